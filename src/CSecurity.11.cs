@@ -12,7 +12,7 @@ namespace WrenchBizLogic {
 				// 1 while this array starts at 0. For example, row 17 "FactoryOrder" matches
 				// SecurityObjectType.FactoryOrder = 18. A new module needs a new row here, a new
 				// enum member, and a larger first dimension.
-				SecurityModuleRightsMsg = new string[18, 2];
+				SecurityModuleRightsMsg = new string[19, 2];
 				SecurityModuleRightsMsg[0, 0] = "Project";
 				SecurityModuleRightsMsg[0, 1] = "Project/Enquiry Management";
 				SecurityModuleRightsMsg[1, 0] = "WorkBreakdownStructure";
@@ -51,6 +51,8 @@ namespace WrenchBizLogic {
                 SecurityModuleRightsMsg[16, 1] = "Part";
                 SecurityModuleRightsMsg[17, 0] = "FactoryOrder";
                 SecurityModuleRightsMsg[17, 1] = "Factory Order";
+                SecurityModuleRightsMsg[18, 0] = "StatutoryBodyGroup";
+                SecurityModuleRightsMsg[18, 1] = "Statutory Body Group";
 
 				// Row i matches SecurityAccess value i, and the same index selects the matching
 				// row of SecurityObjectColumns. The three sequences (this table,
@@ -425,6 +427,18 @@ namespace WrenchBizLogic {
 			ObjectUser          = 4,
 			ObjectGroup         = 5
 		}
+		/// <summary>
+		/// What CDBManager.ExecuteSQLDirectly returns when all statements ran.
+		/// </summary>
+		public enum DBStatus {
+			Success = 1
+		}
+		/// <summary>
+		/// The SEC_INHERITANCE value after which SaveSecurity writes its log.
+		/// </summary>
+		public enum InheritenceType {
+			WithLog = 1
+		}
 		public enum Security_Type {
 			None	= 0,
 			Geno_Key	= 1,
@@ -471,7 +485,8 @@ namespace WrenchBizLogic {
 			Documents = 15,
 			Task = 16,
 			Part = 17,
-            FactoryOrder = 18
+            FactoryOrder = 18,
+            StatutoryBodyGroup = 19
 		}
 		/// <summary>
 		/// The values are not contiguous and are not in order. BomUsage = 502 and Genealogy = 99
@@ -522,6 +537,10 @@ namespace WrenchBizLogic {
 		/// values must stay contiguous from 0 to 63 to keep within both arrays' bounds.
 		/// </summary>
 		public enum SecurityAccess {
+			/// <summary>
+			/// No right: no row of the rights tables is indexed by it.
+			/// </summary>
+			None = -1,
 			Create = 0,
             Edit = 1,
             EditWorkinProgress  = 2,

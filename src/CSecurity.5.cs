@@ -215,24 +215,24 @@ namespace WrenchBizLogic
                 strSql = new string[1];
                 dsTemp = new DataSet();
                 //........................this condition is "Default user group security" TYPE res_type =1
-                if (iSecurity_Res_Type == (int)TypeOfSecurity.DefaultUserGrpSecurity)
+                if (iSecurity_Res_Type == (int)Security_Res_Type.Group)
                 {
                     strSql[0] = " SELECT * FROM SEC_GENEALOGY_USER_GRP WHERE GENO_KEY = -2";
                 }
                 //..............................THIS CONDITION IS FOR "DEFAULT USER SECURITY "TYPE res_type=2
-                else if (iSecurity_Res_Type == (int)TypeOfSecurity.DefaultUserSecurity)
+                else if (iSecurity_Res_Type == (int)Security_Res_Type.User)
                 {
                     strSql[0] = " SELECT * FROM SEC_GENEALOGY_USER  WHERE GENO_KEY = -2";
                 }
                 //....................................THIS CONDITION DEAL WITH TYPE "GENEALOGY SECURITY"res_type=TYPE		
-                else if (iSecurity_Res_Type == (int)TypeOfSecurity.DefaultGeneSecurity)
+                else if (iSecurity_Res_Type == (int)Security_Res_Type.Default_Property)
                 {
 
-                    if (iObject_Type == (int)CSecurity.SecurityObjectType.Document)
+                    if (iObject_Type == (int)CSecurity.SecurityObjectType.Documents)
                     {
                         strSql[0] = " SELECT * FROM DP_LEVEL_DOC  WHERE GENO_KEY = -2";
                     }
-                    else if (iObject_Type == (int)CSecurity.SecurityObjectType.CAD)
+                    else if (iObject_Type == (int)CSecurity.SecurityObjectType.Part)
                     {
                         strSql[0] = " SELECT * FROM DP_LEVEL_PART  WHERE GENO_KEY = -2";
                     }
@@ -244,17 +244,17 @@ namespace WrenchBizLogic
                     {
                         strSql[0] = " SELECT * FROM DP_LEVEL_PROJECT  WHERE GENO_KEY = -2";
                     }
-                    else if (iObject_Type == (int)CSecurity.SecurityObjectType.BOM)
+                    else if (iObject_Type == (int)CSecurity.SecurityObjectType.ProductStructure)
                     {
                         strSql[0] = " SELECT * FROM  DP_LEVEL_BOM  WHERE GENO_KEY = -2";
                     }
                 }
                 //.................................THIS CONDITION DEAL PARTICIULAR OBJECT SECURITY
-                else if (iSecurity_Res_Type == (int)TypeOfSecurity.ProjectOwnerSecurity && iObject_Type == (int)CSecurity.SecurityObjectType.Document)
+                else if (iSecurity_Res_Type == (int)Security_Res_Type.ObjectUser && iObject_Type == (int)CSecurity.SecurityObjectType.Documents)
                 {
                     strSql[0] = " SELECT * FROM SEC_OBJECT_USER WHERE OBJECT_ID = -2";
                 }
-                else if (iSecurity_Res_Type == (int)TypeOfSecurity.DefaultGenoObjectSecurity && iObject_Type == (int)CSecurity.SecurityObjectType.Document)
+                else if (iSecurity_Res_Type == (int)Security_Res_Type.ObjectGroup && iObject_Type == (int)CSecurity.SecurityObjectType.Documents)
                 {
                     strSql[0] = " SELECT * FROM SEC_OBJECT_USER_GRP WHERE OBJECT_ID = -2";
                 }
@@ -452,23 +452,23 @@ namespace WrenchBizLogic
                         //...get the GENO_KEY from the genealogy table
                         if (iObject_Type == 1)
                         {
-                            iGenoKey = (int)ObjectTypeValue.Project;
+                            iGenoKey = (int)Objects.Project;
                         }
                         else if (iObject_Type == 14)
                         {
-                            iGenoKey = (int)ObjectTypeValue.BOM;
+                            iGenoKey = (int)Objects.ProductStructrue;
                         }
                         else if (iObject_Type == 15) //Document
                         {
-                            iGenoKey = (int)ObjectTypeValue.Document;
+                            iGenoKey = (int)Objects.Document;
                         }
                         else if (iObject_Type == 16)
                         {
-                            iGenoKey = (int)ObjectTypeValue.Task;
+                            iGenoKey = (int)Objects.Task;
                         }
                         else if (iObject_Type == 17)
                         {
-                            iGenoKey = (int)ObjectTypeValue.Part;
+                            iGenoKey = (int)Objects.Part;
                         }
 
                         strQ[0] = " SELECT GY.GENO_KEY FROM GENEALOGY " +
@@ -501,7 +501,7 @@ namespace WrenchBizLogic
                                     foreach (DataRow drObject in dsTemp.Tables[0].Rows)
                                     {
                                         /*INHERITANCE LEVEL*/
-                                        if (iInheritenceType == (int)InheritenceLevel.Inheritance)
+                                        if (iInheritenceType == (int)Security_Inheritance.To_Child)
                                         {
                                             CollectGenealogyLevels(iInheritenceType, Convert.ToInt32(drObject["GENO_KEY"].ToString()), iObject_Type, ref dsLevels, ref oDBManager);
                                         }
@@ -512,17 +512,17 @@ namespace WrenchBizLogic
                             }
                             else
                             {
-                                if (((int)CSecurity.SecurityType.GenoObject == iSecurity_Type))
+                                if (((int)CSecurity.Security_Type.Geno_Key == iSecurity_Type))
                                 {
                                     //.............. Genealogy Security
-                                    if (iInheritenceType == (int)InheritenceLevel.Inheritance)
+                                    if (iInheritenceType == (int)Security_Inheritance.To_Child)
                                     {
                                         CollectGenealogyLevels(iInheritenceType, iGenoObjectId, iObject_Type, ref dsLevels, ref oDBManager);
                                     }
                                     CreateQueryForUserGroup(iGroupCode, iSecurity_Type, iObject_Type, iGenoObjectId, iInheritenceType, iMulty, drcheck[0], dsLevels, ref oQuery, ref oDBManager);
                                 }
 
-                                if (((int)CSecurity.SecurityType.OBjectOwner == iSecurity_Type))
+                                if (((int)CSecurity.Security_Type.Object == iSecurity_Type))
                                 {
                                     //............. Particular Object Security
                                     //............. get the apply to the sub objects, if objects owner appply to sub object

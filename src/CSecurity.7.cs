@@ -5,7 +5,6 @@ using System.Data;
 using WrenchSrvShared;
 using System.Text;
 using System.Collections;
-using Microsoft.Practices.EnterpriseLibrary.Data;
 using System.Data.Common;
 using System.Globalization;
 

@@ -182,7 +182,7 @@ namespace WrenchBizLogic
 				// Only these two module types carry several module ids. Every other type keeps
 				// iModuleId at -1, which gives the filter MODULE_ID=-1.
 				if(iModuleTypeId == (int)CSecurity.SecurityObjectType.StatutoryBodyGroup || 
-					iModuleTypeId == (int)CSecurity.SecurityObjectType.DocumentsBom)
+					iModuleTypeId == (int)CSecurity.SecurityObjectType.ProductStructure)
 				{
 					if(rdsModuleAccess.Tables[0].Rows.Count > 1)
 					{
@@ -244,7 +244,7 @@ namespace WrenchBizLogic
 				{
 
 					if(iModuleTypeId == (int)CSecurity.SecurityObjectType.StatutoryBodyGroup || 
-						iModuleTypeId == (int)CSecurity.SecurityObjectType.DocumentsBom)
+						iModuleTypeId == (int)CSecurity.SecurityObjectType.ProductStructure)
 					{
 						DataRow[] dartModuleInfo = null;
 						foreach(DataRow Row in rdsModuleAccess.Tables[0].Rows)
@@ -313,7 +313,7 @@ namespace WrenchBizLogic
 					if( dartModuleInfo.Length > 0)
 					{
 						if(iModuleTypeId == (int)CSecurity.SecurityObjectType.StatutoryBodyGroup || 
-							iModuleTypeId == (int)CSecurity.SecurityObjectType.DocumentsBom)
+							iModuleTypeId == (int)CSecurity.SecurityObjectType.ProductStructure)
 						{
 							DataRow[] dartObjectInfo = null;
 							foreach(DataRow Row in dartModuleInfo)
@@ -471,22 +471,22 @@ namespace WrenchBizLogic
 					case (int)WrenchBizLogic.CSecurity.SecurityObjectType.Documents:
 						sObjectType = "DOC";
 						break;
-					case (int)WrenchBizLogic.CSecurity.SecurityObjectType.DocumentsDcr:
+					case (int)WrenchBizLogic.CSecurity.SecurityObjectType.ChangeRequest:
 						sObjectType = "DCR";
 						break;
-					case (int)WrenchBizLogic.CSecurity.SecurityObjectType.DocumentsDcn:
+					case (int)WrenchBizLogic.CSecurity.SecurityObjectType.ChangeNote:
 						sObjectType = "DCN";
 						break;
-					case (int)WrenchBizLogic.CSecurity.SecurityObjectType.DocumentsBom:
+					case (int)WrenchBizLogic.CSecurity.SecurityObjectType.ProductStructure:
 						sObjectType = "BOM";
 						break;
-					case (int)WrenchBizLogic.CSecurity.SecurityObjectType.DocumentsPrt:
+					case (int)WrenchBizLogic.CSecurity.SecurityObjectType.Part:
 						sObjectType = "PRT";
 						break;
 					case (int)WrenchBizLogic.CSecurity.SecurityObjectType.Task:
 						sObjectType = "TSK";
 						break;
-					case (int)WrenchBizLogic.CSecurity.SecurityObjectType.DocumentsMom:
+					case (int)WrenchBizLogic.CSecurity.SecurityObjectType.MOM:
 						sObjectType = "MOM";
 						break;
 					default:
@@ -807,19 +807,19 @@ namespace WrenchBizLogic
 						sObjectType = "DOC";
 						break;
 					
-					case (int)WrenchBizLogic.CSecurity.SecurityObjectType.DocumentsDcr:
+					case (int)WrenchBizLogic.CSecurity.SecurityObjectType.ChangeRequest:
 						sObjectType = "DCR";
 						break;
 					
-					case (int)WrenchBizLogic.CSecurity.SecurityObjectType.DocumentsDcn:
+					case (int)WrenchBizLogic.CSecurity.SecurityObjectType.ChangeNote:
 						sObjectType = "DCN";
 						break;
 					
-					case (int)WrenchBizLogic.CSecurity.SecurityObjectType.DocumentsBom:
+					case (int)WrenchBizLogic.CSecurity.SecurityObjectType.ProductStructure:
 						sObjectType = "BOM";
 						break;
 					
-					case (int)WrenchBizLogic.CSecurity.SecurityObjectType.DocumentsPrt:
+					case (int)WrenchBizLogic.CSecurity.SecurityObjectType.Part:
 						sObjectType = "PRT";
 						break;
 					
@@ -827,7 +827,7 @@ namespace WrenchBizLogic
 						sObjectType = "TSK";
 						break;
 					
-					case (int)WrenchBizLogic.CSecurity.SecurityObjectType.DocumentsMom:
+					case (int)WrenchBizLogic.CSecurity.SecurityObjectType.MOM:
 						sObjectType = "MOM";
 						break;
 					
