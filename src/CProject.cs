@@ -39,7 +39,7 @@ namespace WrenchBizLogic
                 }
                 else
                 {
-                    sQuery = "SELECT ORDER_ID,ORDER_NO,ORDER_NAME,ORDER_DESC,STATUS,REV_SERIES_ID FROM ORDER_MASTER";
+                    sQuery = "SELECT ORDER_ID,ORDER_NO,ORDER_NAME,ORDER_DESC,STATUS,REV_SERIES_ID FROM ORDER_MASTER WHERE PROJECT_ENQUIRY =0";
                 }
                 oDbmanager = new CDBManager();
                 rdsProjectList = oDbmanager.GetData(sQuery);

@@ -66,5 +66,68 @@ namespace WrenchBizLogic.Tests
             Assert.Equal(-1, NewFrameWork(new CBaton()).GetFileInfo(lsFile + ".missing", ref llLength, ref llError));
             Assert.Equal(0, llLength);
         }
+    
+        private static void CreateServersAndUsers()
+        {
+            TestDatabase.Create(
+                "INSERT INTO SERVER_MST (SERVER_ID, SERVER_DESC, SERVER_URL, ALTERNATE_SERVER_URL, SERVER_VAULT_PATH, DISABLED, CLIENT_LIC_NO) VALUES (1, 'Main', 'http://main', 'http://alt', 'C:\\Vault', 0, 2)",
+                "INSERT INTO SERVER_MST (SERVER_ID, SERVER_DESC, SERVER_URL, ALTERNATE_SERVER_URL, SERVER_VAULT_PATH, DISABLED, CLIENT_LIC_NO) VALUES (2, 'Site', 'http://site', '', 'D:\\Vault\\', 0, 1)",
+                "INSERT INTO SERVER_MST (SERVER_ID, SERVER_DESC, SERVER_URL, SERVER_VAULT_PATH, DISABLED, CLIENT_LIC_NO) VALUES (3, 'Old', 'http://old', 'E:\\Vault', 1, 0)",
+                "INSERT INTO USER_MSTR (LOGIN_NAME, USER_NAME, PASSWORD, USERDISABLED, EXT_MAIL_ID) VALUES ('anna', 'Anna', 'x', 0, 'anna@example.com')",
+                "INSERT INTO USER_MSTR (LOGIN_NAME, USER_NAME, VALID_FROM, VALID_TO, USERDISABLED) VALUES ('bob', 'Bob', '2000-01-01', '2999-01-01', 0)",
+                "INSERT INTO USER_MSTR (LOGIN_NAME, USER_NAME, VALID_TO, USERDISABLED) VALUES ('carl', 'Carl', '2001-01-01', 0)",
+                "INSERT INTO USER_MSTR (LOGIN_NAME, USER_NAME, VALID_FROM, USERDISABLED) VALUES ('dora', 'Dora', '2999-01-01', 0)",
+                "INSERT INTO USER_MSTR (LOGIN_NAME, USER_NAME, USERDISABLED) VALUES ('eve', 'Eve', 1)");
+        }
+
+        [Fact]
+        public void GetServerDetails_GivesTheVaultPathWithItsTrailingBackslash()
+        {
+            CreateServersAndUsers();
+            string lsName = null, lsUrl = null, lsAlternate = null, lsVault = null;
+            List<string> llError = new List<string>();
+
+            Assert.Equal(1, NewFrameWork(new CBaton()).GetServerDetails(1, ref lsName, ref lsUrl, ref lsAlternate, ref lsVault, ref llError));
+            Assert.Equal(new[] { "Main", "http://main", "http://alt", "C:\\Vault\\" }, new[] { lsName, lsUrl, lsAlternate, lsVault });
+            Assert.Equal(1, NewFrameWork(new CBaton()).GetServerDetails(2, ref lsName, ref lsUrl, ref lsAlternate, ref lsVault, ref llError));
+            Assert.Equal("D:\\Vault\\", lsVault);
+            Assert.Equal(-1, NewFrameWork(new CBaton()).GetServerDetails(9, ref lsName, ref lsUrl, ref lsAlternate, ref lsVault, ref llError));
+        }
+
+        [Fact]
+        public void GetServerList_LeavesOutDisabledServers()
+        {
+            CreateServersAndUsers();
+            DataSet ldsServers = null;
+            List<string> llError = new List<string>();
+
+            Assert.Equal(1, NewFrameWork(new CBaton()).GetServerList(ref ldsServers, ref llError));
+            Assert.Equal(new[] { 1, 2 }, ldsServers.Tables[0].Rows.Cast<DataRow>().Select(r => (int)r["SERVER_ID"]).OrderBy(k => k));
+        }
+
+        [Fact]
+        public void GetListofUsers_LeavesOutUsersOutsideTheirValidityOrDisabled()
+        {
+            CreateServersAndUsers();
+            DataSet ldsUsers = null;
+            List<string> llError = new List<string>();
+
+            Assert.Equal(1, NewFrameWork(new CBaton()).GetListofUsers(ref ldsUsers, ref llError));
+            Assert.Equal(new[] { "anna", "bob" }, ldsUsers.Tables[0].Rows.Cast<DataRow>().Select(r => (string)r["LOGIN_NAME"]).OrderBy(k => k));
+        }
+
+        [Fact]
+        public void GetUserInformations_GivesTheBatonUser()
+        {
+            CreateServersAndUsers();
+            CBaton loBaton = new CBaton();
+            loBaton.msLoginName = "ANNA";
+            DataSet ldsUser = null;
+            List<string> llError = new List<string>();
+
+            Assert.Equal(1, NewFrameWork(loBaton).GetUserInformations(ref ldsUser, ref llError));
+            Assert.Single(ldsUser.Tables[0].Rows);
+            Assert.Equal("anna@example.com", ldsUser.Tables[0].Rows[0]["EXT_MAIL_ID"]);
+        }
     }
 }
