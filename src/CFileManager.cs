@@ -72,7 +72,7 @@ namespace WrenchBizLogic
 
                     loDBM = new CDBManager();
 
-                    lsSQL = "INSERT INTO FILE_INDEX(FILE_ID, VAULT_PATH, SERVER_ID, IS_ENCRYPTED) VALUES(" + iFileId + ",'" + lsNewFilePath.Replace("'", "''") + "',1,0)";
+                    lsSQL = "INSERT INTO FILE_INDEX(FILE_ID, VAULT_PATH, SERVER_ID, IS_ENCRYPTED) VALUES(" + iFileId + ",'" + lsNewFilePath.Replace("'", "''") + "'," + iServerId + ",0)";
                     loDBM.ExecuteSQL(lsSQL);
 
                     liRetVal = 1;
