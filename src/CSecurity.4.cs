@@ -412,7 +412,7 @@ namespace WrenchBizLogic
                 else if (iTypeOfSecurity == TypeOfSecurity.Stage)
                 {
                     // The Stage layer only denies. Rows whose user is not in the active stage are
-                    // set to 0 with a message, and all other rows keep their value.
+                    // set to 0 with a message and merged back, and all other rows keep their value.
                     this.SM_IsLinkedToWF(iObjectType, sLoginName, ref rdsObjectAccess);
                     rowArray = null;
                     rowArray = rdsObjectAccess.Tables[0].Select("WF_TEAM_ID <> 0 AND WF_TEAM_ID IS NOT NULL");
@@ -432,6 +432,7 @@ namespace WrenchBizLogic
                                 row["OBJECT_PERMISSION"] = 0;
                                 row["SEC_MESSAGE"] = "You are not a active stage user.You can not add object.";
                             }
+                            rdsObjectAccess.Tables[0].Merge(objDs.Tables[0]);
                         }
                     }
                     rdsObjectAccess.AcceptChanges();

@@ -75,9 +75,10 @@ namespace WrenchBizLogic
             rdsObjectAccess.AcceptChanges();
             drObjectId = null;
 
+            // Rows start allowed: the Stage check only refuses users outside the active stage.
             foreach (DataRow dr in rdsObjectAccess.Tables[0].Rows)
             {
-                dr["OBJECT_PERMISSION"] = 0;
+                dr["OBJECT_PERMISSION"] = 1;
                 dr["WF_TEAM_ID"] = 0;
                 dr["WF_RUN_ID"] = 0;
                 if (dr["GENO_KEY"].ToString().Length == 0)
@@ -412,6 +413,7 @@ namespace WrenchBizLogic
             int iGenoObjectId = 0;
             int iMulty = 0;
             int iSecurityForCGO = 0;
+            int iApplyToAllCGO = 0;
             int iGroupCode = 0;
             int iInheritenceType = 0;
             DataRow[] drcheck = null;
@@ -526,8 +528,8 @@ namespace WrenchBizLogic
                                 {
                                     //............. Particular Object Security
                                     //............. get the apply to the sub objects, if objects owner appply to sub object
-                                    int.TryParse(rdsGroupSecurity.Tables["SEC_RES_PROPERTY"].Rows[0]["APPLY_TO_ALL_CGO"].ToString(), out iSecurityForCGO);
-                                    CreateQueryForUserGroupforObject(iGroupCode, iSecurity_Type, iObject_Type, iGenoObjectId, iInheritenceType, iMulty, iSecurityForCGO, drcheck[0], dsLevels, ref oQuery, ref oDBManager);
+                                    int.TryParse(rdsGroupSecurity.Tables["SEC_RES_PROPERTY"].Rows[0]["APPLY_TO_ALL_CGO"].ToString(), out iApplyToAllCGO);
+                                    CreateQueryForUserGroupforObject(iGroupCode, iSecurity_Type, iObject_Type, iGenoObjectId, iInheritenceType, iMulty, iApplyToAllCGO, drcheck[0], dsLevels, ref oQuery, ref oDBManager);
                                 }
                             }
                         }

@@ -265,11 +265,11 @@ namespace WrenchBizLogic
 									// leaves SEC_MESSAGE unchanged.
 									if(iModulePermission == 0 || iModulePermission == 2)
 									{
-										rdsModuleAccess.Tables[0].Rows[0]["SEC_MESSAGE"] = sNoPermissionMessage.ToString();
+										Row["SEC_MESSAGE"] = sNoPermissionMessage.ToString();
 									}
 									else if(iModulePermission == 1)
 									{
-										rdsModuleAccess.Tables[0].Rows[0]["SEC_MESSAGE"] = string.Empty;
+										Row["SEC_MESSAGE"] = string.Empty;
 									}
 								}
 							}

@@ -121,5 +121,38 @@ namespace WrenchBizLogic.Tests
             Assert.False(loSecurity.SM_CheckGenealogySecurity(CSecurity.SecurityObjectType.Documents, 0, "bob", CSecurity.SecurityAccess.Create, ref llError));
             Assert.Equal("Object Id can not less than 0", llError[llError.Count - 1]);
         }
+    
+        [Fact]
+        public void SM_CheckLinkedObjectWF_LetsOnlyTheActiveStageUserThrough()
+        {
+            CreateDocuments();
+            new WrenchSrvShared.CDBManager().ExecuteSQL(new[] {
+                "INSERT INTO WF_RUN (RUN_ID, STATUS, OBJECT_ID, OBJECT_TYPE, GUIDED_UNGUIDED, WF_TEAM_ID) VALUES (7, 0, 100, 'DOC', 1, 3)",
+                "INSERT INTO WF_RUN_ROUTING_HISTORY (RUN_ID, SENT_TO, SENT_TO_STAGE_ID, STATUS, GUIDED_UNGUIDED) VALUES (7, 'anna', 1, 0, 1)" });
+            CSecurity loSecurity = new CSecurity();
+            List<string> llError = new List<string>();
+
+            Assert.True(loSecurity.SM_CheckLinkedObjectWF(CSecurity.SecurityObjectType.Documents, 100, "anna", CSecurity.SecurityAccess.Create, ref llError));
+            Assert.False(loSecurity.SM_CheckLinkedObjectWF(CSecurity.SecurityObjectType.Documents, 100, "bob", CSecurity.SecurityAccess.Create, ref llError));
+            Assert.Equal(new[] { "You are not a active stage user.You can not add object." }, llError);
+
+            DataSet ldsObjects = Objects(100);
+            Assert.True(loSecurity.SM_CheckLinkedObjectWF(CSecurity.SecurityObjectType.Documents, ref ldsObjects, "ANNA", CSecurity.SecurityAccess.Create));
+            Assert.Equal(1, Permission(ldsObjects, 100));
+        }
+
+        [Fact]
+        public void SM_CheckSecurity_ModuleRightsOfSeveralModulesGoToTheirOwnRows()
+        {
+            TestDatabase.Create(
+                "INSERT INTO SEC_MODULE_USER (LOGIN_NAME, FUNC_ID, MODULE_ID, CAN_ADD) VALUES ('anna', 14, 1, 1)",
+                "INSERT INTO SEC_MODULE_USER (LOGIN_NAME, FUNC_ID, MODULE_ID, CAN_ADD) VALUES ('anna', 14, 2, 0)");
+            DataSet ldsModules = Objects(1, 2);
+
+            Assert.False(new CSecurity().SM_CheckSecurity(CSecurity.SecurityObjectType.ProductStructure, ref ldsModules, "anna", CSecurity.SecurityAccess.Create));
+            Assert.Equal(new[] { 1, 0 }, new[] { Permission(ldsModules, 1), Permission(ldsModules, 2) });
+            Assert.Equal("", ldsModules.Tables[0].Rows.Find(1)["SEC_MESSAGE"]);
+            Assert.Equal("You do not have Create permission in Product Structure.", ldsModules.Tables[0].Rows.Find(2)["SEC_MESSAGE"]);
+        }
     }
 }
