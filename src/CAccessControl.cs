@@ -152,7 +152,7 @@ namespace WrenchBizLogic
             try
             {
                 GetTokenValues(ref vsToken, ref sOldLoginId, ref sLoginId);
-                arrDrRow = dtLicenseTable.Select("LOGIN_ID = " + sLoginId);
+                arrDrRow = dtLicenseTable.Select("LOGIN_ID = '" + sLoginId.Replace("'", "''") + "'");
                 if (arrDrRow != null && arrDrRow.Length > 0)
                 {
                     arrDrRow[0]["LOGIN_ID"]=DBNull.Value;

@@ -154,5 +154,152 @@ namespace WrenchBizLogic.Tests
             Assert.Equal("", ldsModules.Tables[0].Rows.Find(1)["SEC_MESSAGE"]);
             Assert.Equal("You do not have Create permission in Product Structure.", ldsModules.Tables[0].Rows.Find(2)["SEC_MESSAGE"]);
         }
+    
+        [Fact]
+        public void GenerateSecDataSet_GivesThePropertiesAndTheTemplateRowOfEachResType()
+        {
+            TestDatabase.Create();
+            CSecurity loSecurity = new CSecurity();
+            string[] laMsg = new string[1];
+            var loExpected = new[] { (1, "USER_GROUP_ID"), (2, "LOGIN_NAME"), (3, "IN_MAIL_ID"), (4, "OBJECT_ID"), (5, "OBJECT_ID") };
+
+            foreach (var (liResType, lsColumn) in loExpected)
+            {
+                DataSet ldsSecurity = null;
+                Assert.True(loSecurity.GenerateSecDataSet(ref ldsSecurity, 15, liResType, ref laMsg));
+                Assert.Equal(10, ldsSecurity.Tables["SEC_RES_PROPERTY"].Columns.Count);
+                Assert.True(ldsSecurity.Tables["SEC_RIGHTS_DEF_PROP"].Columns.Contains(lsColumn));
+                Assert.Single(ldsSecurity.Tables["SEC_RIGHTS_DEF_PROP"].Rows);
+            }
+            DataSet ldsPart = null;
+            Assert.True(loSecurity.GenerateSecDataSet(ref ldsPart, 17, 3, ref laMsg));
+            Assert.False(ldsPart.Tables["SEC_RIGHTS_DEF_PROP"].Columns.Contains("IN_MAIL_ID"));
+        }
+
+        /// <summary>
+        /// A security data set as the client fills it: the template of GenerateSecDataSet with one
+        /// SEC_RES_PROPERTY row and the template row given the key and rights
+        /// </summary>
+        private static DataSet Security(int iResType, string sGuName, int iSecType, int iGenoObjectId, int iInheritance, params (string, object)[] vaRights)
+        {
+            DataSet ldsSecurity = null;
+            string[] laMsg = new string[1];
+            new CSecurity().GenerateSecDataSet(ref ldsSecurity, 15, iResType, ref laMsg);
+            ldsSecurity.Tables["SEC_RES_PROPERTY"].Rows.Add(sGuName, 15, iGenoObjectId, iSecType, iResType, 0, 0, 0, iInheritance, "admin");
+            DataRow ldrRights = ldsSecurity.Tables["SEC_RIGHTS_DEF_PROP"].Rows[0];
+            foreach (var (lsColumn, loValue) in vaRights)
+            {
+                if (!ldrRights.Table.Columns.Contains(lsColumn))
+                {
+                    ldrRights.Table.Columns.Add(lsColumn, loValue.GetType());
+                }
+                ldrRights[lsColumn] = loValue;
+            }
+            return ldsSecurity;
+        }
+
+        private static DataTable Read(string sSQL)
+        {
+            return new WrenchSrvShared.CDBManager().GetData(sSQL).Tables[0];
+        }
+
+        private static void CreateLevels()
+        {
+            TestDatabase.Create(
+                "INSERT INTO GENEALOGY (GENO_KEY, PARENT_GENO_KEY, LEVEL_NUMBER, LEVEL_CODE, OBJECT, GENEALOGY_STRING) VALUES (1, -1, 0, 'R', 0, 'R')",
+                "INSERT INTO GENEALOGY (GENO_KEY, PARENT_GENO_KEY, LEVEL_NUMBER, LEVEL_CODE, OBJECT, GENEALOGY_STRING) VALUES (2, 1, 1, 'A', 0, 'R-A')",
+                "INSERT INTO GENEALOGY (GENO_KEY, PARENT_GENO_KEY, LEVEL_NUMBER, LEVEL_CODE, OBJECT, GENEALOGY_STRING) VALUES (3, 2, 2, 'B', 0, 'R-A-B')",
+                "INSERT INTO DP_LEVEL_DOC (GENO_KEY, IN_MAIL_ID, START_WORKFLOW, CAN_CHANGE_NUM_LOGIC, IS_MODIFIED) VALUES (1, 'root@example.com', 1, 1, 0)",
+                "INSERT INTO DP_LEVEL_DOC (GENO_KEY, IN_MAIL_ID, START_WORKFLOW, CAN_CHANGE_NUM_LOGIC, IS_MODIFIED) VALUES (2, 'a@example.com', 0, 1, 0)",
+                "INSERT INTO DP_LEVEL_DOC (GENO_KEY, IN_MAIL_ID, START_WORKFLOW, CAN_CHANGE_NUM_LOGIC, IS_MODIFIED) VALUES (3, 'b@example.com', 0, 1, 0)",
+                "INSERT INTO DP_LEVEL_DOC_APPR_MAP (GENO_KEY, APP_STAT_CODE, DESCRIPTION) VALUES (1, 'A1', 'Approved')",
+                "INSERT INTO DOC_INFO (IDOC_ID, GENO_KEY) VALUES (100, 2)",
+                "INSERT INTO DEF_PROP_LOG_FIELDS (FIELD_NAME, OBJECT_TYPE) VALUES ('START_WORKFLOW', 0)",
+                "INSERT INTO DOC_DEFAULTPROPERTIES (FIELDNAME, PROPERTYNAME) VALUES ('START_WORKFLOW', 'Start Workflow')",
+                "INSERT INTO SEC_GENEALOGY_USER_GRP (GENO_KEY, USER_GROUP_ID, OBJECT_TYPE, CAN_ADD, CAN_DELETE, IS_MODIFIED) VALUES (1, 10, 15, 0, 1, 0)");
+        }
+
+        [Fact]
+        public void SaveSecurity_WritesGroupRightsOnALevelByInheritance()
+        {
+            CreateLevels();
+            CSecurity loSecurity = new CSecurity();
+            string[] laMsg = new string[1];
+
+            Assert.True(loSecurity.SaveSecurity(Security(1, "20", 1, 1, 0, ("USER_GROUP_ID", 20), ("OBJECT_TYPE", 15), ("CAN_ADD", 1), ("CAN_DELETE", 0)), null, null, ref laMsg));
+            Assert.Equal(new object[] { 1, 0, 2 }, Read("SELECT CAN_ADD, CAN_DELETE, CAN_EDIT FROM SEC_GENEALOGY_USER_GRP WHERE GENO_KEY = 1 AND USER_GROUP_ID = 20").Rows[0].ItemArray);
+
+            Assert.True(loSecurity.SaveSecurity(Security(1, "10", 1, 2, 1, ("USER_GROUP_ID", 10), ("OBJECT_TYPE", 15)), null, null, ref laMsg));
+            Assert.Equal(new object[] { 0, 1 }, Read("SELECT CAN_ADD, CAN_DELETE FROM SEC_GENEALOGY_USER_GRP WHERE GENO_KEY = 2 AND USER_GROUP_ID = 10").Rows[0].ItemArray);
+
+            Assert.True(loSecurity.SaveSecurity(Security(1, "30", 1, 1, 2, ("USER_GROUP_ID", 30), ("OBJECT_TYPE", 15), ("CAN_ADD", 1)), null, null, ref laMsg));
+            Assert.Equal(new[] { 1, 2, 3 }, Read("SELECT GENO_KEY FROM SEC_GENEALOGY_USER_GRP WHERE USER_GROUP_ID = 30 AND CAN_ADD = 1 ORDER BY GENO_KEY").Rows.Cast<DataRow>().Select(r => (int)r[0]));
+        }
+
+        [Fact]
+        public void SaveSecurity_WritesUserRightsOnALevelAndOnADocument()
+        {
+            CreateLevels();
+            CSecurity loSecurity = new CSecurity();
+            string[] laMsg = new string[1];
+
+            Assert.True(loSecurity.SaveSecurity(null, Security(2, "anna", 1, 2, 0, ("LOGIN_NAME", "anna"), ("OBJECT_TYPE", 15), ("CAN_ADD", 1)), null, ref laMsg));
+            Assert.Equal(1, Read("SELECT CAN_ADD FROM SEC_GENEALOGY_USER WHERE GENO_KEY = 2 AND LOGIN_NAME = 'anna'").Rows[0][0]);
+
+            Assert.True(loSecurity.SaveSecurity(null, Security(4, "anna", 2, 100, 0, ("LOGIN_NAME", "anna"), ("CAN_DELETE", 1), ("CAN_EDIT", 0)), null, ref laMsg));
+            Assert.Equal(new object[] { 1, 0, 2 }, Read("SELECT CAN_DELETE, CAN_EDIT, CAN_ADD FROM SEC_OBJECT_USER WHERE OBJECT_ID = 100 AND OBJECT_TYPE = 15 AND LOGIN_NAME = 'anna'").Rows[0].ItemArray);
+        }
+
+        [Fact]
+        public void SaveSecurity_CopiesDocumentLevelPropertiesAndLogsInheritance()
+        {
+            CreateLevels();
+            CSecurity loSecurity = new CSecurity();
+            string[] laMsg = new string[1];
+
+            DataSet ldsDefaults = Security(3, "1", 1, 1, 2, ("GENO_KEY", 1), ("IN_MAIL_ID", "docs@example.com"), ("START_WORKFLOW", 1), ("CAN_CHANGE_NUM_LOGIC", 1));
+            Assert.True(loSecurity.SaveSecurity(null, null, ldsDefaults, ref laMsg));
+            Assert.Equal(new[] { "docs@example.com", "docs@example.com", "docs@example.com" },
+                Read("SELECT IN_MAIL_ID FROM DP_LEVEL_DOC WHERE GENO_KEY > 0 ORDER BY GENO_KEY").Rows.Cast<DataRow>().Select(r => (string)r[0]));
+            Assert.Equal(new[] { 1, 2, 3 }, Read("SELECT GENO_KEY FROM DP_LEVEL_DOC_APPR_MAP WHERE APP_STAT_CODE = 'A1' ORDER BY GENO_KEY").Rows.Cast<DataRow>().Select(r => (int)r[0]));
+
+            new WrenchSrvShared.CDBManager().ExecuteSQL(new[] { "DELETE FROM OPERATION_LOG", "UPDATE DP_LEVEL_DOC SET START_WORKFLOW = 0 WHERE GENO_KEY = 3" });
+            Assert.True(loSecurity.SaveSecurity(null, null, Security(3, "3", 1, 3, 1, ("GENO_KEY", 3)), ref laMsg));
+            Assert.Equal(1, Read("SELECT START_WORKFLOW FROM DP_LEVEL_DOC WHERE GENO_KEY = 3").Rows[0][0]);
+            DataTable ldtLog = Read("SELECT GENO_KEY, DESCRIPTION FROM OPERATION_LOG");
+            Assert.Single(ldtLog.Rows);
+            Assert.Equal(3, ldtLog.Rows[0]["GENO_KEY"]);
+            Assert.Contains("'Start Workflow' enabled", (string)ldtLog.Rows[0]["DESCRIPTION"]);
+        }
+
+        [Fact]
+        public void SaveSecurity_AFailingBatchReturnsItsError()
+        {
+            CreateLevels();
+            string[] laMsg = new string[1];
+
+            Assert.False(new CSecurity().SaveSecurity(Security(1, "20", 1, 1, 0, ("USER_GROUP_ID", 20), ("OBJECT_TYPE", 15), ("CAN_FLY", 1)), null, null, ref laMsg));
+            Assert.Contains("CAN_FLY", laMsg[0]);
+            Assert.Empty(Read("SELECT * FROM SEC_GENEALOGY_USER_GRP WHERE USER_GROUP_ID = 20").Rows);
+        }
+    
+        [Fact]
+        public void SaveSecurity_EveryGroupGetsObjectRightsOnAllDocumentsOfTheLevel()
+        {
+            CreateLevels();
+            new WrenchSrvShared.CDBManager().ExecuteSQL("INSERT INTO DOC_INFO (IDOC_ID, GENO_KEY) VALUES (101, 2)");
+            DataSet ldsGroups = Security(5, "10", 2, 100, 0, ("USER_GROUP_ID", 10), ("CAN_VIEW", 1));
+            ldsGroups.Tables["SEC_RES_PROPERTY"].Rows[0]["APPLY_TO_ALL_CGO"] = 1;
+            ldsGroups.Tables["SEC_RES_PROPERTY"].Rows.Add("20", 15, 100, 2, 5, 0, 1, 0, 0, "admin");
+            DataRow ldrSecond = ldsGroups.Tables["SEC_RIGHTS_DEF_PROP"].Rows.Add();
+            ldrSecond["USER_GROUP_ID"] = 20;
+            ldrSecond["CAN_VIEW"] = 0;
+            string[] laMsg = new string[1];
+
+            Assert.True(new CSecurity().SaveSecurity(ldsGroups, null, null, ref laMsg));
+            Assert.Equal(new[] { "100/10/1", "100/20/0", "101/10/1", "101/20/0" },
+                Read("SELECT OBJECT_ID, USER_GROUP_ID, CAN_VIEW FROM SEC_OBJECT_USER_GRP WHERE OBJECT_ID > 0 AND OBJECT_TYPE = 15 ORDER BY OBJECT_ID, USER_GROUP_ID")
+                    .Rows.Cast<DataRow>().Select(r => r[0] + "/" + r[1] + "/" + r[2]));
+        }
     }
 }
