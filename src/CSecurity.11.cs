@@ -534,7 +534,7 @@ namespace WrenchBizLogic {
 		/// <summary>
 		/// Each value is the row index into SecurityObjectRightsMsg and SecurityObjectColumns. For
 		/// example, (int)SecurityAccess.CheckOut is 59, which selects the column USR_ACCESS. The
-		/// values must stay contiguous from 0 to 63 to keep within both arrays' bounds.
+		/// values other than None must stay contiguous from 0 to 63 to keep within both arrays' bounds.
 		/// </summary>
 		public enum SecurityAccess {
 			/// <summary>
