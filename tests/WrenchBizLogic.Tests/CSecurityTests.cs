@@ -80,6 +80,8 @@ namespace WrenchBizLogic.Tests
             Assert.True(loSecurity.SM_CheckSecurity(CSecurity.SecurityObjectType.Documents, 100, "anna", CSecurity.SecurityAccess.Delete, ref llError));
             Assert.False(loSecurity.SM_CheckSecurity(CSecurity.SecurityObjectType.Documents, 101, "anna", CSecurity.SecurityAccess.Delete, ref llError));
             Assert.Equal(new[] { "You do not have Delete permission in Document." }, llError);
+            Assert.False(loSecurity.SM_CheckSecurity(CSecurity.SecurityObjectType.Documents, 100, "carl", CSecurity.SecurityAccess.Delete, ref llError));
+            Assert.StartsWith("You do not have Delete permission in this genealogy:", llError[1]);
         }
     
         [Fact]
