@@ -372,10 +372,8 @@ namespace WrenchBizLogic
 								}
 
 
-								vsIntMessageColumn = vsIntMessageColumn + vsGenealogyString + ".";
-
 								drRow["OBJECT_PERMISSION"] = 2;
-								drRow["SEC_MESSAGE"] = vsIntMessageColumn.ToString();
+								drRow["SEC_MESSAGE"] = vsIntMessageColumn + vsGenealogyString + ".";
 							}
 						}
 					}
@@ -523,12 +521,11 @@ namespace WrenchBizLogic
 
 											if (viPermission != 1)
 											{
-												//Duplicate GenealogyString is not Added
-												if (vsIntMessageColumn.Contains(vsGenealogyString) == false)
-												{
-													vsIntMessageColumn = vsIntMessageColumn + vsGenealogyString + ".";
-												}
-												drRow["SEC_MESSAGE"] = vsIntMessageColumn;
+												drRow["SEC_MESSAGE"] = vsIntMessageColumn + vsGenealogyString + ".";
+											}
+											else
+											{
+												drRow["SEC_MESSAGE"] = string.Empty;
 											}
 										}
 
@@ -549,23 +546,13 @@ namespace WrenchBizLogic
 												if (drrDenied.Length == 0)
 												{
 													drRow["OBJECT_PERMISSION"] = 2;
-													//Duplicate GenealogyString is not Added
-													if (vsIntMessageColumn.Contains(dsMultipleTablePermission.Tables[0].Rows[0]["GENEALOGY_STRING"].ToString()) == false)
-													{
-														vsIntMessageColumn = vsIntMessageColumn + dsMultipleTablePermission.Tables[0].Rows[0]["GENEALOGY_STRING"] + ".";
-													}
-													drRow["SEC_MESSAGE"] = vsIntMessageColumn;
+													drRow["SEC_MESSAGE"] = vsIntMessageColumn + dsMultipleTablePermission.Tables[0].Rows[0]["GENEALOGY_STRING"] + ".";
 
 												}
 												else
 												{
 													drRow["OBJECT_PERMISSION"] = 0;
-													//Duplicate GenealogyString is not Added
-													if (vsIntMessageColumn.Contains(dsMultipleTablePermission.Tables[0].Rows[0]["GENEALOGY_STRING"].ToString()) == false)
-													{
-														vsIntMessageColumn = vsIntMessageColumn + dsMultipleTablePermission.Tables[0].Rows[0]["GENEALOGY_STRING"] + ".";
-													}
-													drRow["SEC_MESSAGE"] = vsIntMessageColumn;
+													drRow["SEC_MESSAGE"] = vsIntMessageColumn + dsMultipleTablePermission.Tables[0].Rows[0]["GENEALOGY_STRING"] + ".";
 												}
 												drrDenied = null;
 											}

@@ -383,10 +383,9 @@ namespace WrenchBizLogic
                                 }
                             }
                             rowArray = null;
-                            // This selects from the whole table, not just the undecided rows, so
-                            // module security runs on every row without genealogy, including rows
-                            // decided earlier in this call.
-                            rowArray = rdsObjectAccess.Tables[0].Select("GENO_KEY = 0 OR GENO_KEY IS NULL");
+                            // Module security runs on the rows without genealogy that are still
+                            // undecided, so rows decided earlier in this call keep their result.
+                            rowArray = rdsObjectAccess.Tables[0].Select("(GENO_KEY = 0 OR GENO_KEY IS NULL) AND (OBJECT_PERMISSION =" + 2 + "OR OBJECT_PERMISSION IS NULL)");
                             if (rowArray.Length > 0)
                             {
                                 objDs = null;
@@ -658,8 +657,9 @@ namespace WrenchBizLogic
 
         /// <summary>
         /// Genealogy-level form of the table check. It requires GENO_KEY, makes GENO_KEY the
-        /// primary key, and starts rows at 0 rather than 2. A row is allowed only if the level
-        /// check sets it to 1. Duplicate GENO_KEY values make the key assignment throw.
+        /// primary key, and starts rows undecided at 2, so that group rights can settle a level
+        /// without a user row. A row is allowed only if the level check sets it to 1. Duplicate
+        /// GENO_KEY values make the key assignment throw.
         /// </summary>
         public bool SM_CheckGenealogySecurity(SecurityObjectType iObjectType, ref DataSet rdsObjectAccess, string sLoginName, SecurityAccess iObjectAccess)
         {
@@ -717,7 +717,7 @@ namespace WrenchBizLogic
             columnArray1 = null;
             foreach (DataRow row in rdsObjectAccess.Tables[0].Rows)
             {
-                row["OBJECT_PERMISSION"] = 0;
+                row["OBJECT_PERMISSION"] = 2;
                 row["WF_TEAM_ID"] = 0;
                 row["WF_RUN_ID"] = 0;
                 // OBJECT_ID is reset to 0 on every row, so object ids passed in are not kept by

@@ -281,15 +281,19 @@ namespace WrenchBizLogic
 						if(rdsObjectSecDetails.Tables[0].Rows[0]["SEC_SETTING"].ToString().Length >0)
 						{
 							int.TryParse(rdsObjectSecDetails.Tables[0].Rows[0]["SEC_SETTING"].ToString(),out iModulePermission);
-							rdsModuleAccess.Tables[0].Rows[0]["OBJECT_PERMISSION"] = iModulePermission;
-							
-							if(iModulePermission == 0 || iModulePermission == 2)
+							// The one module setting applies to every row passed in.
+							foreach(DataRow Row in rdsModuleAccess.Tables[0].Rows)
 							{
-								rdsModuleAccess.Tables[0].Rows[0]["SEC_MESSAGE"] = sNoPermissionMessage.ToString();
-							}
-							else if(iModulePermission == 1)
-							{
-								rdsModuleAccess.Tables[0].Rows[0]["SEC_MESSAGE"] = string.Empty;
+								Row["OBJECT_PERMISSION"] = iModulePermission;
+
+								if(iModulePermission == 0 || iModulePermission == 2)
+								{
+									Row["SEC_MESSAGE"] = sNoPermissionMessage.ToString();
+								}
+								else if(iModulePermission == 1)
+								{
+									Row["SEC_MESSAGE"] = string.Empty;
+								}
 							}
 						}
 					}
@@ -297,10 +301,13 @@ namespace WrenchBizLogic
 				else if(rdsObjectSecDetails != null && rdsObjectSecDetails.Tables.Count > 0 
 						   && rdsObjectSecDetails.Tables[0].Rows.Count < 1)
 				{
-					// When there is no user-level row at all, the first row is marked 2 so that
+					// When there is no user-level row at all, every row is marked 2 so that
 					// the group pass below can fill it.
-					rdsModuleAccess.Tables[0].Rows[0]["OBJECT_PERMISSION"] = 2;
-					rdsModuleAccess.Tables[0].Rows[0]["SEC_MESSAGE"] = sNoPermissionMessage.ToString();
+					foreach(DataRow Row in rdsModuleAccess.Tables[0].Rows)
+					{
+						Row["OBJECT_PERMISSION"] = 2;
+						Row["SEC_MESSAGE"] = sNoPermissionMessage.ToString();
+					}
 				}
 				
 				if( rdsObjectSecDetails!=null && rdsObjectSecDetails.Tables.Count >1
@@ -366,25 +373,29 @@ namespace WrenchBizLogic
 						{
 							DataRow[] darrPermissions = rdsObjectSecDetails.Tables[1].Select("SEC_SETTING = 1");
 
-							if(darrPermissions.Length == 0)
+							// The group result applies to every row still at 2.
+							foreach(DataRow Row in dartModuleInfo)
 							{
-								DataRow[] dartPermissions = rdsObjectSecDetails.Tables[1].Select("SEC_SETTING = 0");
-
-								if(dartPermissions.Length == 0)
+								if(darrPermissions.Length == 0)
 								{
-									rdsModuleAccess.Tables[0].Rows[0]["OBJECT_PERMISSION"] = 2;
-									rdsModuleAccess.Tables[0].Rows[0]["SEC_MESSAGE"] = sNoPermissionMessage.ToString();
+									DataRow[] dartPermissions = rdsObjectSecDetails.Tables[1].Select("SEC_SETTING = 0");
+
+									if(dartPermissions.Length == 0)
+									{
+										Row["OBJECT_PERMISSION"] = 2;
+										Row["SEC_MESSAGE"] = sNoPermissionMessage.ToString();
+									}
+									else
+									{
+										Row["OBJECT_PERMISSION"] = 0;
+										Row["SEC_MESSAGE"] = sNoPermissionMessage.ToString();
+									}
 								}
 								else
 								{
-									rdsModuleAccess.Tables[0].Rows[0]["OBJECT_PERMISSION"] = 0;
-									rdsModuleAccess.Tables[0].Rows[0]["SEC_MESSAGE"] = sNoPermissionMessage.ToString();
+									Row["OBJECT_PERMISSION"] = 1;
+									Row["SEC_MESSAGE"] = string.Empty;
 								}
-							}
-							else
-							{
-								rdsModuleAccess.Tables[0].Rows[0]["OBJECT_PERMISSION"] = 1;
-								rdsModuleAccess.Tables[0].Rows[0]["SEC_MESSAGE"] = string.Empty;
 							}
 						}
 					}

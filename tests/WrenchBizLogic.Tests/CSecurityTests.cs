@@ -124,6 +124,67 @@ namespace WrenchBizLogic.Tests
             Assert.Equal("Object Id can not less than 0", llError[llError.Count - 1]);
         }
     
+        private static DataSet Levels(params int[] iaGenoKeys)
+        {
+            DataSet ldsLevels = Objects(iaGenoKeys);
+            ldsLevels.Tables[0].Columns["OBJECT_ID"].ColumnName = "GENO_KEY";
+            return ldsLevels;
+        }
+
+        [Fact]
+        public void SM_CheckSecurity_EachRowOfSeveralComesOutAsWhenCheckedAlone()
+        {
+            TestDatabase.Create(
+                "INSERT INTO GENEALOGY (GENO_KEY, PARENT_GENO_KEY, LEVEL_NUMBER, LEVEL_CODE, OBJECT, GENEALOGY_STRING) VALUES (5, -1, 0, 'D', 0, 'DOCS')",
+                "INSERT INTO GENEALOGY (GENO_KEY, PARENT_GENO_KEY, LEVEL_NUMBER, LEVEL_CODE, OBJECT, GENEALOGY_STRING) VALUES (31, -1, 0, 'A', 0, 'BOM-A')",
+                "INSERT INTO GENEALOGY (GENO_KEY, PARENT_GENO_KEY, LEVEL_NUMBER, LEVEL_CODE, OBJECT, GENEALOGY_STRING) VALUES (32, 31, 1, 'B', 0, 'BOM-B')",
+                "INSERT INTO GENEALOGY (GENO_KEY, PARENT_GENO_KEY, LEVEL_NUMBER, LEVEL_CODE, OBJECT, GENEALOGY_STRING) VALUES (33, 32, 2, 'C', 0, 'BOM-C')",
+                "INSERT INTO DOC_INFO (IDOC_ID, GENO_KEY) VALUES (502, 5)",
+                "INSERT INTO DOC_INFO (IDOC_ID, GENO_KEY) VALUES (503, 5)",
+                "INSERT INTO ORDER_MASTER (ORDER_ID, ORDER_NO, PROJECT_ENQUIRY, GENO_KEY) VALUES (70, 'P70', 0, 0)",
+                "INSERT INTO ORDER_MASTER (ORDER_ID, ORDER_NO, PROJECT_ENQUIRY, GENO_KEY) VALUES (71, 'P71', 0, 0)",
+                "INSERT INTO USERS_IN_GROUP (GROUP_CODE, LOGIN_NAME) VALUES (10, 'anna')",
+                "INSERT INTO USERS_IN_GROUP (GROUP_CODE, LOGIN_NAME) VALUES (20, 'bob')",
+                "INSERT INTO SEC_OBJECT_USER (OBJECT_ID, OBJECT_TYPE, LOGIN_NAME, CAN_DELETE) VALUES (502, 15, 'anna', 0)",
+                "INSERT INTO SEC_OBJECT_USER_GRP (OBJECT_ID, OBJECT_TYPE, USER_GROUP_ID, CAN_DELETE) VALUES (503, 15, 20, 1)",
+                "INSERT INTO SEC_MODULE_USER (LOGIN_NAME, FUNC_ID, MODULE_ID, CAN_DELETE) VALUES ('anna', 15, -1, 1)",
+                "INSERT INTO SEC_MODULE_USER_GRP (USER_GROUP_ID, FUNC_ID, MODULE_ID, CAN_DELETE) VALUES (20, 15, -1, 0)",
+                "INSERT INTO SEC_MODULE_USER (LOGIN_NAME, FUNC_ID, MODULE_ID, CAN_COMPLETE) VALUES ('anna', 1, -1, 1)",
+                "INSERT INTO SEC_MODULE_USER_GRP (USER_GROUP_ID, FUNC_ID, MODULE_ID, CAN_COMPLETE) VALUES (20, 1, -1, 1)",
+                "INSERT INTO SEC_GENEALOGY_USER (GENO_KEY, LOGIN_NAME, OBJECT_TYPE, CAN_APPROVE) VALUES (31, 'anna', 14, 1)",
+                "INSERT INTO SEC_GENEALOGY_USER_GRP (GENO_KEY, USER_GROUP_ID, OBJECT_TYPE, CAN_APPROVE) VALUES (33, 10, 14, 1)",
+                "INSERT INTO SEC_GENEALOGY_USER_GRP (GENO_KEY, USER_GROUP_ID, OBJECT_TYPE, CAN_APPROVE) VALUES (31, 20, 14, 1)",
+                "INSERT INTO SEC_GENEALOGY_USER_GRP (GENO_KEY, USER_GROUP_ID, OBJECT_TYPE, CAN_APPROVE) VALUES (33, 20, 14, 0)");
+            CSecurity loSecurity = new CSecurity();
+            List<string> llError = new List<string>();
+
+            // The module step leaves a row that the object rights decided as it was.
+            DataSet ldsObjects = Objects(502, 504);
+            loSecurity.SM_CheckSecurity(CSecurity.SecurityObjectType.Documents, ref ldsObjects, "anna", CSecurity.SecurityAccess.Delete);
+            Assert.Equal(new[] { 0, 1 }, new[] { Permission(ldsObjects, 502), Permission(ldsObjects, 504) });
+            Assert.False(loSecurity.SM_CheckSecurity(CSecurity.SecurityObjectType.Documents, 502, "anna", CSecurity.SecurityAccess.Delete, ref llError));
+            ldsObjects = Objects(501, 503);
+            loSecurity.SM_CheckSecurity(CSecurity.SecurityObjectType.Documents, ref ldsObjects, "bob", CSecurity.SecurityAccess.Delete);
+            Assert.Equal(new[] { 0, 1 }, new[] { Permission(ldsObjects, 501), Permission(ldsObjects, 503) });
+
+            // One module right, of the user or of a group, goes to every project of the call.
+            foreach (string lsLogin in new[] { "anna", "bob" })
+            {
+                DataSet ldsProjects = Objects(70, 71);
+                Assert.True(loSecurity.SM_CheckSecurity(CSecurity.SecurityObjectType.Project, ref ldsProjects, lsLogin, CSecurity.SecurityAccess.Approve));
+            }
+
+            // A level that only a group grants is granted beside a level that a user row grants.
+            DataSet ldsLevels = Levels(31, 33);
+            Assert.True(loSecurity.SM_CheckGenealogySecurity(CSecurity.SecurityObjectType.ProductStructure, ref ldsLevels, "anna", CSecurity.SecurityAccess.Complete));
+
+            // Each refused level names its own genealogy, and a granted level has no message.
+            ldsLevels = Levels(31, 32, 33);
+            Assert.False(loSecurity.SM_CheckGenealogySecurity(CSecurity.SecurityObjectType.ProductStructure, ref ldsLevels, "bob", CSecurity.SecurityAccess.Complete));
+            string lsDenied = "You do not have Validate/Complete permission in this genealogy:";
+            Assert.Equal(new[] { "", lsDenied + "BOM-B.", lsDenied + "BOM-C." }, new[] { 31, 32, 33 }.Select(k => (string)ldsLevels.Tables[0].Rows.Find(k)["SEC_MESSAGE"]));
+        }
+
         [Fact]
         public void SM_CheckLinkedObjectWF_LetsOnlyTheActiveStageUserThrough()
         {
