@@ -372,14 +372,13 @@ namespace WrenchBizLogic
 						else if(rdsObjectSecDetails.Tables[1].Rows.Count > 0)
 						{
 							DataRow[] darrPermissions = rdsObjectSecDetails.Tables[1].Select("SEC_SETTING = 1");
+							DataRow[] dartPermissions = rdsObjectSecDetails.Tables[1].Select("SEC_SETTING = 0");
 
 							// The group result applies to every row still at 2.
 							foreach(DataRow Row in dartModuleInfo)
 							{
 								if(darrPermissions.Length == 0)
 								{
-									DataRow[] dartPermissions = rdsObjectSecDetails.Tables[1].Select("SEC_SETTING = 0");
-
 									if(dartPermissions.Length == 0)
 									{
 										Row["OBJECT_PERMISSION"] = 2;
