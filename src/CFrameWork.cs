@@ -63,6 +63,8 @@ namespace WrenchBizLogic
             {
                 oBaton.Alert.Add(ex.Message);
                 oBaton.Alert.Add("<STACKTRACE>" + ex.StackTrace.ToString());
+                rsMsg.Add(ex.Message);
+                rsMsg.Add("<STACKTRACE>" + ex.StackTrace.ToString());
             }
             finally
             {

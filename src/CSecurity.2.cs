@@ -77,8 +77,8 @@ namespace WrenchBizLogic
                     sAccessType = " WR.RUN_ID in (" + sLogin + ")";
                 }
 
-                // When no row carries a run id, no query is built and rdsUserRights stays a
-                // DataSet with no tables. The check below then throws.
+                // When no row carries a run id, no query is built and the rows are left
+                // unchanged.
                 if (sLogin.Length > 0 && sAccessType.Length > 0)
                 {
                     sbSQL = new System.Text.StringBuilder();
@@ -91,13 +91,19 @@ namespace WrenchBizLogic
                     sbSQL.Append(" WFRH.STATUS = 0 AND WR.STATUS = 0 and WFRH.SENT_TO = '" + CTools.CompileSQL(sLoginName.ToString()) + "' AND WFRH.GUIDED_UNGUIDED = 1");
                 }
 
+                if (sbSQL == null)
+                {
+                    return;
+                }
+
                 if (sbSQL != null && sbSQL.Length > 0)
                 {
                     rdsUserRights = dbMgr.GetData(sbSQL.ToString());
                 }
 
                 sbSQL = null;
-                // Unlike the other checks, a missing result here is an error, not a silent return.
+                // Unlike the other checks, a missing result of a query that ran is an error, not
+                // a silent return.
                 if (rdsUserRights == null || rdsUserRights.Tables.Count < 1)
                 {
                     throw new System.ApplicationException("Failed to read work flow details.");
@@ -584,15 +590,14 @@ namespace WrenchBizLogic
                 // Checking Associated tables
                 if (rdsObjectAccess.Tables[0].Rows.Count > 1)
                 {
-                    // Unlike the other list builders, this one does not skip empty ids. An empty
-                    // OBJECT_ID adds an empty element to the list.
+                    // Empty ids are skipped, so the list holds no empty element.
                     foreach (System.Data.DataRow drRow in rdsObjectAccess.Tables[0].Rows)
                     {
                         if (sObjectIdList == string.Empty)
                         {
                             sObjectIdList = SM_ToSqlInteger(drRow["OBJECT_ID"].ToString());
                         }
-                        else
+                        else if (drRow["OBJECT_ID"].ToString().Length > 0)
                         {
                             sObjectIdList = sObjectIdList + "," + SM_ToSqlInteger(drRow["OBJECT_ID"].ToString());
                         }
@@ -932,23 +937,26 @@ namespace WrenchBizLogic
                     sKeyList = "SEC_GENO_WF_RES";
                 }
 
-                // With one row, an empty GENO_KEY yields an empty key and a filter with no value.
+                // With one row, an empty GENO_KEY yields an empty key, no filter and no query.
                 if (rdsObjectAccess.Tables[0].Rows.Count == 1)
                 {
                     sKey = SM_ToSqlInteger(rdsObjectAccess.Tables[0].Rows[0]["GENO_KEY"].ToString());
-                    sKeyList1 = " WHERE GENO_KEY = " + sKey;
+                    if (sKey.Length > 0)
+                    {
+                        sKeyList1 = " WHERE GENO_KEY = " + sKey;
+                    }
                 }
                 else if (rdsObjectAccess.Tables[0].Rows.Count > 1)
                 {
-                    // Empty GENO_KEY values are not skipped while the list is built, but they are
-                    // skipped when results are written back.
+                    // Empty GENO_KEY values are skipped while the list is built and when results
+                    // are written back.
                     foreach (System.Data.DataRow drRow in rdsObjectAccess.Tables[0].Rows)
                     {
                         if (sKey.Length == 0)
                         {
                             sKey = SM_ToSqlInteger(drRow["GENO_KEY"].ToString());
                         }
-                        else
+                        else if (drRow["GENO_KEY"].ToString().Length > 0)
                         {
                             sKey = sKey + "," + SM_ToSqlInteger(drRow["GENO_KEY"].ToString());
                         }

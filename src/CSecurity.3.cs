@@ -10,7 +10,7 @@ namespace WrenchBizLogic
 			// Rewrites IS_WF_RES, OBJECT_PERMISSION and SEC_MESSAGE on rows of the first table
 			// whose WF_RUN_ID is filled. The rows must already carry those columns and WF_RUN_ID,
 			// which is why this runs after CheckSecurity. If the lookup finds no stage resources
-			// for this login, it returns and leaves every row as it was.
+			// for this login, every row with a run id is denied.
 			WrenchSrvShared.CDBManager objDB = new WrenchSrvShared.CDBManager();
 			{
 				string[] argsSQL = new string[2];
@@ -47,15 +47,14 @@ namespace WrenchBizLogic
 				}
 				else if (rdsObjectAccess.Tables[0].Rows.Count > 1)
 				{
-					// Every row's WF_RUN_ID is joined into the list, so an empty value in a later
-					// row leaves an empty item between the commas.
+					// Every filled WF_RUN_ID is joined into the list; empty values are skipped.
 					foreach (System.Data.DataRow drRow in rdsObjectAccess.Tables[0].Rows)
 					{
 						if (vsRunId.Length == 0)
 						{
 							vsRunId = drRow["WF_RUN_ID"].ToString();
 						}
-						else
+						else if (drRow["WF_RUN_ID"].ToString().Length > 0)
 						{
 							vsRunId = vsRunId + "," + drRow["WF_RUN_ID"];
 						}
@@ -72,7 +71,7 @@ namespace WrenchBizLogic
 					dsObjectAccess = objDB.GetData(argsSQL);
 					argsSQL = null;
 
-					if (dsObjectAccess == null || dsObjectAccess.Tables.Count < 1 || dsObjectAccess.Tables[0].Rows.Count < 1)
+					if (dsObjectAccess == null || dsObjectAccess.Tables.Count < 1)
 					{
 						return;
 					}
@@ -148,7 +147,8 @@ namespace WrenchBizLogic
 
 				// This call fills vsResolvedColumn, the grant column to read, and
 				// vsIntMessageColumn, the base message text for rows without OBJECT_RIGHTS. If no
-				// column is resolved, no query runs and the rows stay as they are.
+				// column is resolved, or no row has a GENO_KEY, no query runs and the rows stay as
+				// they are.
 				SM_ResolveSecurityAccess(iObjectType, CSecurity.SecurityAccessType.Level, iObjectAccess, CSecurity.TypeOfSecurity.Level, ref rdsObjectAccess, sLoginName, ref vsResolvedColumn, ref vsIntMessageColumn);
 
 				if (rdsObjectAccess.Tables[0].Rows.Count > 1)
@@ -159,7 +159,7 @@ namespace WrenchBizLogic
 						{
 							vsInValues = drRow["GENO_KEY"].ToString();
 						}
-						else
+						else if (drRow["GENO_KEY"].ToString().Length > 0)
 						{
 							vsInValues = vsInValues + "," + drRow["GENO_KEY"];
 						}
@@ -180,7 +180,7 @@ namespace WrenchBizLogic
 				}
 
 
-				if (vsResolvedColumn.Length > 0)
+				if (vsResolvedColumn.Length > 0 && vsWhereValue.Length > 0)
 				{
 
 					sbSQL = new System.Text.StringBuilder();
@@ -619,14 +619,14 @@ namespace WrenchBizLogic
 					else if (rdsObjectAccess.Tables[0].Rows.Count > 1)
 					{
 						// Builds an IDOC_ID list from OBJECT_ID, for example "IDOC_ID in(4,5)". An
-						// empty id adds an empty item to the list.
+						// empty id is skipped.
 						foreach (System.Data.DataRow drRow in rdsObjectAccess.Tables[0].Rows)
 						{
 							if (vsInValues == string.Empty)
 							{
 								vsInValues = drRow["OBJECT_ID"].ToString();
 							}
-							else
+							else if (drRow["OBJECT_ID"].ToString().Length > 0)
 							{
 								vsInValues = vsInValues + "," + drRow["OBJECT_ID"];
 							}

@@ -439,8 +439,8 @@ namespace WrenchBizLogic
                 else if (iTypeOfSecurity == TypeOfSecurity.StageSecurity)
                 {
                     // StageSecurity denies rows with no workflow team and rows whose user is not
-                    // in the active stage. It then runs stage security on the remaining rows and
-                    // merges the result back.
+                    // in the active stage, merging those denials back. It then runs stage
+                    // security on the remaining rows and merges the result back.
                     this.SM_IsLinkedToWF(iObjectType, sLoginName, ref rdsObjectAccess);
                     rowArray = null;
                     rowArray = rdsObjectAccess.Tables[0].Select("WF_TEAM_ID = 0 OR WF_TEAM_ID IS NULL");
@@ -470,6 +470,7 @@ namespace WrenchBizLogic
                                 row3["OBJECT_PERMISSION"] = 0;
                                 row3["SEC_MESSAGE"] = "You are not a active stage user.You can not check stage permission.";
                             }
+                            rdsObjectAccess.Tables[0].Merge(objDs.Tables[0]);
                         }
                         rowArray = null;
                         rowArray = objDs.Tables[0].Select("USER_IN_ACTIVE = 1");

@@ -37,12 +37,12 @@ namespace WrenchBizLogic
                                             if (esValues.Length == 0)
                                             {
                                                 if (oSelectedRow[iCounter].ToString().Length > 0)
-                                                    esValues = oSelectedRow.Table.Columns[iCounter].ColumnName + " = " + oSelectedRow[iCounter].ToString() + ",";
+                                                    esValues = QuoteColumnName(oSelectedRow.Table.Columns[iCounter].ColumnName) + " = " + FormatPermissionValue(oSelectedRow[iCounter].ToString()) + ",";
                                             }
                                             else
                                             {
                                                 if (oSelectedRow[iCounter].ToString().Length > 0)
-                                                    esValues = esValues + oSelectedRow.Table.Columns[iCounter].ColumnName + " = " + oSelectedRow[iCounter].ToString() + ",";
+                                                    esValues = esValues + QuoteColumnName(oSelectedRow.Table.Columns[iCounter].ColumnName) + " = " + FormatPermissionValue(oSelectedRow[iCounter].ToString()) + ",";
                                             }
                                         }
                                     }
@@ -51,17 +51,17 @@ namespace WrenchBizLogic
                                         if (esValues.Length == 0)
                                         {
                                             if (oSelectedRow[iCounter].ToString().Length > 0)
-                                                esValues = oSelectedRow.Table.Columns[iCounter].ColumnName + " = " + oSelectedRow[iCounter].ToString() + ",";
+                                                esValues = QuoteColumnName(oSelectedRow.Table.Columns[iCounter].ColumnName) + " = " + FormatPermissionValue(oSelectedRow[iCounter].ToString()) + ",";
                                             else
-                                                esValues = oSelectedRow.Table.Columns[iCounter].ColumnName + " = 2 ,";
+                                                esValues = QuoteColumnName(oSelectedRow.Table.Columns[iCounter].ColumnName) + " = 2 ,";
 
                                         }
                                         else
                                         {
                                             if (oSelectedRow[iCounter].ToString().Length > 0)
-                                                esValues = esValues + oSelectedRow.Table.Columns[iCounter].ColumnName + " = " + oSelectedRow[iCounter].ToString() + ",";
+                                                esValues = esValues + QuoteColumnName(oSelectedRow.Table.Columns[iCounter].ColumnName) + " = " + FormatPermissionValue(oSelectedRow[iCounter].ToString()) + ",";
                                             else
-                                                esValues = esValues + oSelectedRow.Table.Columns[iCounter].ColumnName + " = 2 ,";
+                                                esValues = esValues + QuoteColumnName(oSelectedRow.Table.Columns[iCounter].ColumnName) + " = 2 ,";
 
                                         }
                                     }
@@ -117,12 +117,12 @@ namespace WrenchBizLogic
                                                     if (esValues.Length == 0)
                                                     {
                                                         if (oSelectedRow[iCounter].ToString().Length > 0)
-                                                            esValues = oSelectedRow.Table.Columns[iCounter].ColumnName + " = " + oSelectedRow[iCounter].ToString() + ",";
+                                                            esValues = QuoteColumnName(oSelectedRow.Table.Columns[iCounter].ColumnName) + " = " + FormatPermissionValue(oSelectedRow[iCounter].ToString()) + ",";
                                                     }
                                                     else
                                                     {
                                                         if (oSelectedRow[iCounter].ToString().Length > 0)
-                                                            esValues = esValues + oSelectedRow.Table.Columns[iCounter].ColumnName + " = " + oSelectedRow[iCounter].ToString() + ",";
+                                                            esValues = esValues + QuoteColumnName(oSelectedRow.Table.Columns[iCounter].ColumnName) + " = " + FormatPermissionValue(oSelectedRow[iCounter].ToString()) + ",";
                                                     }
                                                 }
                                             }
@@ -131,16 +131,16 @@ namespace WrenchBizLogic
                                                 if (esValues.Length == 0)
                                                 {
                                                     if (oSelectedRow[iCounter].ToString().Length > 0)
-                                                        esValues = oSelectedRow.Table.Columns[iCounter].ColumnName + " = " + oSelectedRow[iCounter].ToString() + ",";
+                                                        esValues = QuoteColumnName(oSelectedRow.Table.Columns[iCounter].ColumnName) + " = " + FormatPermissionValue(oSelectedRow[iCounter].ToString()) + ",";
                                                     else
-                                                        esValues = oSelectedRow.Table.Columns[iCounter].ColumnName + " = 2 ,";
+                                                        esValues = QuoteColumnName(oSelectedRow.Table.Columns[iCounter].ColumnName) + " = 2 ,";
                                                 }
                                                 else
                                                 {
                                                     if (oSelectedRow[iCounter].ToString().Length > 0)
-                                                        esValues = esValues + oSelectedRow.Table.Columns[iCounter].ColumnName + " = " + oSelectedRow[iCounter].ToString() + ",";
+                                                        esValues = esValues + QuoteColumnName(oSelectedRow.Table.Columns[iCounter].ColumnName) + " = " + FormatPermissionValue(oSelectedRow[iCounter].ToString()) + ",";
                                                     else
-                                                        esValues = esValues + oSelectedRow.Table.Columns[iCounter].ColumnName + " = 2 ,";
+                                                        esValues = esValues + QuoteColumnName(oSelectedRow.Table.Columns[iCounter].ColumnName) + " = 2 ,";
 
                                                 }
                                             }

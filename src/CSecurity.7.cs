@@ -464,9 +464,14 @@ namespace WrenchBizLogic
                                             {
                                                 sbQuery.Append(" SELECT_DOCUMENT_TEMPLATE = 0, ");
                                             }
-                                            // CAN_CHANGE_NUM_LOGIC has no empty fallback, so an
-                                            // empty value makes Convert.ToInt32 throw.
-                                            sbQuery.Append(" CAN_CHANGE_NUM_LOGIC= " + System.Convert.ToInt32(rdsGenoKeys.Tables[1].Rows[0]["CAN_CHANGE_NUM_LOGIC"].ToString()) + " ");
+                                            if (rdsGenoKeys.Tables[1].Rows[0]["CAN_CHANGE_NUM_LOGIC"].ToString().Length > 0)
+                                            {
+                                                sbQuery.Append(" CAN_CHANGE_NUM_LOGIC= " + System.Convert.ToInt32(rdsGenoKeys.Tables[1].Rows[0]["CAN_CHANGE_NUM_LOGIC"].ToString()) + " ");
+                                            }
+                                            else
+                                            {
+                                                sbQuery.Append(" CAN_CHANGE_NUM_LOGIC= 0 ");
+                                            }
                                             // Rows whose is_modified holds this genealogy key are
                                             // updated together with the key's own row.
                                             sbQuery.Append(" WHERE GENO_KEY = " + System.Convert.ToInt32(rdsGenoKeys.Tables[0].Rows[iRow]["GENO_KEY"].ToString()) + " OR is_modified=" + System.Convert.ToInt32(rdsGenoKeys.Tables[0].Rows[iRow]["GENO_KEY"].ToString()) + " ");

@@ -542,7 +542,7 @@ namespace WrenchBizLogic
                                 if (rRow[i].ToString().Length > 0)
                                 {
                                     sQuery = rRow.Table.Columns[i].ColumnName + " = " +
-                                             rRow[i].ToString() + ",";
+                                             Convert.ToString(rRow[i] is bool ? (object)Convert.ToInt32(rRow[i]) : rRow[i], System.Globalization.CultureInfo.InvariantCulture) + ",";
                                 }
                                 else if (rRow.Table.Columns.Contains("PART_LENGTH") && rRow.Table.Columns[i].ColumnName.ToString().Equals("PART_LENGTH"))
                                 {
@@ -600,7 +600,7 @@ namespace WrenchBizLogic
                                 if (rRow[i].ToString().Length > 0)
                                 {
                                     sQuery = sQuery + rRow.Table.Columns[i].ColumnName + " = " +
-                                             rRow[i].ToString() + ",";
+                                             Convert.ToString(rRow[i] is bool ? (object)Convert.ToInt32(rRow[i]) : rRow[i], System.Globalization.CultureInfo.InvariantCulture) + ",";
                                 }
                                 else if (rRow.Table.Columns.Contains("PART_LENGTH") && rRow.Table.Columns[i].ColumnName.ToString().Equals("PART_LENGTH")) 
                                 {

@@ -189,12 +189,12 @@ namespace WrenchBizLogic
 						foreach(DataRow Row in rdsModuleAccess.Tables[0].Rows)
 						{
 							// Builds a comma-separated list of module ids for the IN filter, for
-							// example "3,7,12".
+							// example "3,7,12". Empty ids are skipped.
 							if(sModuleIds == string.Empty)
 							{
 								sModuleIds = SM_ToIdValue(Row["OBJECT_ID"]);
 							}
-							else
+							else if(Row["OBJECT_ID"].ToString().Length > 0)
 							{
 								sModuleIds = sModuleIds + "," + SM_ToIdValue(Row["OBJECT_ID"]);
 							}
@@ -532,7 +532,7 @@ namespace WrenchBizLogic
 						{
 							sObjectIDs = SM_ToIdValue(Row["OBJECT_ID"]);
 						}
-						else
+						else if(Row["OBJECT_ID"].ToString().Length > 0)
 						{
 							sObjectIDs = sObjectIDs + "," + SM_ToIdValue(Row["OBJECT_ID"]);
 						}
@@ -861,7 +861,7 @@ namespace WrenchBizLogic
 							{
 								sObjectIDs = SM_ToIdValue(Row["OBJECT_ID"]);
 							}
-							else
+							else if(Row["OBJECT_ID"].ToString().Length > 0)
 							{
 								sObjectIDs = sObjectIDs + "," + SM_ToIdValue(Row["OBJECT_ID"]);
 							}
@@ -950,7 +950,7 @@ namespace WrenchBizLogic
 							{
 								sObjectIDs = SM_ToIdValue(Row["OBJECT_ID"]);
 							}          
-							else
+							else if(Row["OBJECT_ID"].ToString().Length > 0)
 							{
 								sObjectIDs = sObjectIDs + "," + SM_ToIdValue(Row["OBJECT_ID"]);
 							}

@@ -250,7 +250,7 @@ namespace WrenchBizLogic
 				lDecCnt = CryptStream.Read(DecryptText, 0, DecryptText.Length);
 				MemStream.Close();
 				CryptStream.Close();
-				DecryptStringReturn = System.Text.Encoding.Unicode.GetString(DecryptText, 0, lDecCnt);
+				DecryptStringReturn = System.Text.Encoding.Unicode.GetString(DecryptText, 0, lDecCnt).TrimEnd('\0');
 			}
 			finally
 			{
@@ -343,9 +343,15 @@ namespace WrenchBizLogic
 			}
 			finally
 			{
-				if (cs != null) cs.Close();
-				if (fsOutput != null) fsOutput.Close();
-				if (fsInput != null) fsInput.Close();
+				try
+				{
+					if (cs != null) cs.Close();
+				}
+				finally
+				{
+					if (fsOutput != null) fsOutput.Close();
+					if (fsInput != null) fsInput.Close();
+				}
 				fsInput = null;
 				fsOutput = null;
 				Algorithm = null;
@@ -392,9 +398,15 @@ namespace WrenchBizLogic
 			}
 			finally
 			{
-				if (cs != null) cs.Close();
-				if (fsOutput != null) fsOutput.Close();
-				if (fsInput != null) fsInput.Close();
+				try
+				{
+					if (cs != null) cs.Close();
+				}
+				finally
+				{
+					if (fsOutput != null) fsOutput.Close();
+					if (fsInput != null) fsInput.Close();
+				}
 				fsInput = null;
 				fsOutput = null;
 				Algorithm = null;

@@ -22,6 +22,10 @@ namespace WrenchBizLogic
             DataView oDvCopy = new DataView(oDsCharValues.Tables[0]);
             oDvCopy.Sort = "TABLE_ID ASC";
             DataTable dt_new = oDvCopy.ToTable();
+            if (dt_new.Rows.Count == 0)
+            {
+                return;
+            }
             Int32 maxMapID = Convert.ToInt32(dt_new.Rows[dt_new.Rows.Count - 1]["TABLE_ID"].ToString());
             string[] arrsqlIns = new string[maxMapID];
             string[] arrsqlUpd = new string[maxMapID];
@@ -81,7 +85,7 @@ namespace WrenchBizLogic
                         {
                             if (dr["CHAR_VALUE"].ToString().Trim() != "")
                             {
-                                arrsqlUpd[istValue] = arrsqlUpd[istValue] + QuoteName(dr["FIELD_NAME"].ToString()) + "='" + System.Convert.ToDateTime(dr["CHAR_VALUE"].ToString().Trim()).ToString("yyyy/MM/dd HH:mm") + "'";
+                                arrsqlUpd[istValue] = arrsqlUpd[istValue] + QuoteName(dr["FIELD_NAME"].ToString()) + "='" + System.Convert.ToDateTime(dr["CHAR_VALUE"].ToString().Trim()).ToString("yyyy/MM/dd HH:mm", System.Globalization.CultureInfo.InvariantCulture) + "'";
                             }
                             else
                             {
@@ -128,7 +132,7 @@ namespace WrenchBizLogic
                             {
                                 if (dr["CHAR_VALUE"].ToString().Trim() != "")
                                 {
-                                    arrsqlIns[istValue] = arrsqlIns[istValue] + ",'" + Convert.ToDateTime(dr["CHAR_VALUE"].ToString().Trim()).ToString("yyyy/MM/dd HH:mm") + "'";
+                                    arrsqlIns[istValue] = arrsqlIns[istValue] + ",'" + Convert.ToDateTime(dr["CHAR_VALUE"].ToString().Trim()).ToString("yyyy/MM/dd HH:mm", System.Globalization.CultureInfo.InvariantCulture) + "'";
                                 }
                                 else
                                 {
@@ -153,7 +157,7 @@ namespace WrenchBizLogic
                             {
                                 if (dr["CHAR_VALUE"].ToString().Trim() != "")
                                 {
-                                    arrsqlIns[istValue] = ObjType + "," + ObjID + "," + iRev_NO + ",'" + Convert.ToDateTime(dr["CHAR_VALUE"].ToString().Trim()).ToString("yyyy/MM/dd HH:mm") + "'";
+                                    arrsqlIns[istValue] = ObjType + "," + ObjID + "," + iRev_NO + ",'" + Convert.ToDateTime(dr["CHAR_VALUE"].ToString().Trim()).ToString("yyyy/MM/dd HH:mm", System.Globalization.CultureInfo.InvariantCulture) + "'";
                                 }
                                 else
                                 {
@@ -213,9 +217,9 @@ namespace WrenchBizLogic
                         Int32.TryParse(dr["OBJECT"].ToString(), out  viObject);
                         Int32.TryParse(dr["OBJECT_ID"].ToString(), out  viObjecId); 
                         Int32.TryParse(dr["OBJECT_REV_NO"].ToString(), out  viObjectRev);
-                        if (!arrObj.Contains(viObjecId))
+                        if (!arrObj.Contains(viObject + "," + viObjecId + "," + viObjectRev))
                         {
-                            arrObj.Add(viObjecId);
+                            arrObj.Add(viObject + "," + viObjecId + "," + viObjectRev);
                             vArrSql.Add("DELETE FROM CUSTOM_OBJECT_CHAR_LOV_VALUES WHERE OBJECT=" + viObject + " AND OBJECT_REV_NO=" + viObjectRev + " AND OBJECT_ID=" + viObjecId);
                     }
                     }

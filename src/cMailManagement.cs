@@ -157,7 +157,7 @@ namespace WrenchBizLogic
                      dr["MAIL_STATUS"] = -1;
                      dr["REMARKS"] = exce.Message;
 
-                     oDsMailInfo.Tables["TO"].AcceptChanges();
+                     oDsMailInfo.Tables["CC"].AcceptChanges();
                  }
              }
           }

@@ -70,6 +70,7 @@ namespace WrenchBizLogic
                 oDrFiles = oDsXrefs.Tables["FILES"].Select("IS_FIRST_LEVEL = 1 AND REQUIRED = 1");
                 if (oDrFiles.Length > 0)
                 {
+                    sSQL = string.Empty;
                     foreach (DataRow dr in oDrFiles)
                     {
                         if ((oDrFiles[0].Table.Columns.Contains("QUANTITY")) && (dr["QUANTITY"] != DBNull.Value))
@@ -89,7 +90,10 @@ namespace WrenchBizLogic
                             }
                         }
 
-                        alSQL.Add(sSQL);
+                        if (sSQL.Length > 0)
+                        {
+                            alSQL.Add(sSQL);
+                        }
                         sSQL = string.Empty;
                     }
                 }

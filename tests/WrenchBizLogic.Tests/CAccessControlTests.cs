@@ -116,6 +116,7 @@ namespace WrenchBizLogic.Tests
             Assert.Equal("bob", loCaller.msLoginName);
             Assert.Equal(-1, loCaller.iServerId);
             Cryptography loCrypto = new Cryptography();
+            Assert.Equal("secret", loCrypto.DecryptString(loCrypto.EncryptString("secret")));
             string lsMadeUp = loCrypto.EncryptString(loCrypto.EncryptString("999,PC2", "20200101000000") + "20200101000000");
             Assert.Equal("Token is Invalid", Assert.Throws<ArgumentException>(() => NewAccessControl(loCaller).ValidateToken(lsMadeUp, ref ldtLicense)).Message);
 

@@ -100,6 +100,18 @@ namespace WrenchBizLogic.Tests
             ldsProjects = Objects(7);
             Assert.False(loSecurity.SM_CheckSecurity(CSecurity.SecurityObjectType.Project, ref ldsProjects, "bob", CSecurity.SecurityAccess.Create));
             Assert.Equal("You do not have Create permission in Project/Enquiry Management.", ldsProjects.Tables[0].Rows[0]["SEC_MESSAGE"]);
+
+            // On a secured genealogy with a running workflow, View is left to the run's stage
+            // resources: a user who is none of them is refused with their message.
+            new WrenchSrvShared.CDBManager().ExecuteSQL(new[] {
+                "INSERT INTO DP_LEVEL_DOC (GENO_KEY, SEC_GENO_WF_RES) VALUES (1, 1)",
+                "INSERT INTO WF_RUN (RUN_ID, STATUS, OBJECT_ID, OBJECT_TYPE, GUIDED_UNGUIDED, WF_TEAM_ID) VALUES (7, 0, 100, 'DOC', 1, 3)",
+                "INSERT INTO WF_RUN_ROUTING_HISTORY (RUN_ID, SENT_TO, SENT_TO_STAGE_ID, STATUS, GUIDED_UNGUIDED) VALUES (7, 'carl', 1, 0, 1)" });
+            List<string> llError = new List<string>();
+            Assert.False(loSecurity.SM_CheckSecurity(CSecurity.SecurityObjectType.Documents, 100, "carl", CSecurity.SecurityAccess.View, ref llError));
+            Assert.Equal(new[] { "You do not have the security permission to View in the genealogy level" }, llError);
+            new WrenchSrvShared.CDBManager().ExecuteSQL("INSERT INTO WF_RUN_STAGE_RES_LIST (RUN_ID, LOGIN_NAME) VALUES (7, 'carl')");
+            Assert.True(loSecurity.SM_CheckSecurity(CSecurity.SecurityObjectType.Documents, 100, "carl", CSecurity.SecurityAccess.View, ref llError));
         }
 
         [Fact]
@@ -333,6 +345,13 @@ namespace WrenchBizLogic.Tests
             Assert.Single(ldtLog.Rows);
             Assert.Equal(3, ldtLog.Rows[0]["GENO_KEY"]);
             Assert.Contains("'Start Workflow' enabled", (string)ldtLog.Rows[0]["DESCRIPTION"]);
+
+            // A source level without a numbering-change flag gives its same-level keys 0.
+            new WrenchSrvShared.CDBManager().ExecuteSQL("UPDATE DP_LEVEL_DOC SET CAN_CHANGE_NUM_LOGIC = NULL WHERE GENO_KEY = 2");
+            DataSet ldsSameLevel = Security(3, "2", 1, 2, 0, ("GENO_KEY", 2), ("IN_MAIL_ID", "same@example.com"));
+            ldsSameLevel.Tables["SEC_RES_PROPERTY"].Rows[0]["APPLY_TO_SAME_LGS"] = 1;
+            Assert.True(loSecurity.SaveSecurity(null, null, ldsSameLevel, ref laMsg));
+            Assert.Equal(new object[] { "same@example.com", 0 }, Read("SELECT IN_MAIL_ID, CAN_CHANGE_NUM_LOGIC FROM DP_LEVEL_DOC WHERE GENO_KEY = 2").Rows[0].ItemArray);
         }
 
         [Fact]
