@@ -288,9 +288,9 @@ namespace WrenchBizLogic
                                         rows = rdsUserRights.Tables[0].Select(sColumnName + " = " + System.Convert.ToInt32(drRow["OBJECT_ID"].ToString()));
                                         if (rows.Length > 0)
                                         {
-                                            // Stored as text; callers later parse it with
-                                            // SM_ToSqlInteger.
-                                            drRow["GENO_KEY"] = rows[0]["GENO_KEY"].ToString();
+                                            // Stored as it is read, so a record without a
+                                            // GENO_KEY leaves the row's GENO_KEY null.
+                                            drRow["GENO_KEY"] = rows[0]["GENO_KEY"];
                                         }
                                     }
 
@@ -988,8 +988,9 @@ namespace WrenchBizLogic
                             arrRows = rdsUserRights.Tables[0].Select("GENO_KEY =" + System.Convert.ToInt32(drRow["GENO_KEY"].ToString()));
                             if (arrRows.Length > 0 && arrRows[0].Table.Columns.Contains(sKeyList))
                             {
-                                // The first match wins and is stored as text.
-                                drRow["SECURE_GENO"] = arrRows[0][sKeyList].ToString();
+                                // The first match wins; a level without the flag leaves
+                                // SECURE_GENO null.
+                                drRow["SECURE_GENO"] = arrRows[0][sKeyList];
                             }
                         }
 

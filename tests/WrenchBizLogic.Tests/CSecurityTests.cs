@@ -88,14 +88,16 @@ namespace WrenchBizLogic.Tests
         public void SM_CheckSecurity_WithoutObjectRightsTheGenealogyOrTheModuleDecides()
         {
             CreateDocuments();
-            new WrenchSrvShared.CDBManager().ExecuteSQL("INSERT INTO ORDER_MASTER (ORDER_ID, ORDER_NO, PROJECT_ENQUIRY, GENO_KEY) VALUES (7, 'P7', 0, 0)");
+            new WrenchSrvShared.CDBManager().ExecuteSQL(new[] {
+                "INSERT INTO ORDER_MASTER (ORDER_ID, ORDER_NO, PROJECT_ENQUIRY, GENO_KEY) VALUES (7, 'P7', 0, 0)",
+                "INSERT INTO ORDER_MASTER (ORDER_ID, ORDER_NO, PROJECT_ENQUIRY, GENO_KEY) VALUES (8, 'P8', 0, NULL)" });
             CSecurity loSecurity = new CSecurity();
             DataSet ldsObjects = Objects(100, 101);
 
             Assert.False(loSecurity.SM_CheckSecurity(CSecurity.SecurityObjectType.Documents, ref ldsObjects, "bob", CSecurity.SecurityAccess.Delete));
             Assert.Equal(new[] { 1, 0 }, new[] { Permission(ldsObjects, 100), Permission(ldsObjects, 101) });
 
-            DataSet ldsProjects = Objects(7);
+            DataSet ldsProjects = Objects(7, 8);
             Assert.True(loSecurity.SM_CheckSecurity(CSecurity.SecurityObjectType.Project, ref ldsProjects, "anna", CSecurity.SecurityAccess.Create));
             ldsProjects = Objects(7);
             Assert.False(loSecurity.SM_CheckSecurity(CSecurity.SecurityObjectType.Project, ref ldsProjects, "bob", CSecurity.SecurityAccess.Create));
@@ -105,11 +107,13 @@ namespace WrenchBizLogic.Tests
             // resources: a user who is none of them is refused with their message.
             new WrenchSrvShared.CDBManager().ExecuteSQL(new[] {
                 "INSERT INTO DP_LEVEL_DOC (GENO_KEY, SEC_GENO_WF_RES) VALUES (1, 1)",
+                "INSERT INTO DP_LEVEL_DOC (GENO_KEY) VALUES (2)",
                 "INSERT INTO WF_RUN (RUN_ID, STATUS, OBJECT_ID, OBJECT_TYPE, GUIDED_UNGUIDED, WF_TEAM_ID) VALUES (7, 0, 100, 'DOC', 1, 3)",
                 "INSERT INTO WF_RUN_ROUTING_HISTORY (RUN_ID, SENT_TO, SENT_TO_STAGE_ID, STATUS, GUIDED_UNGUIDED) VALUES (7, 'carl', 1, 0, 1)" });
             List<string> llError = new List<string>();
             Assert.False(loSecurity.SM_CheckSecurity(CSecurity.SecurityObjectType.Documents, 100, "carl", CSecurity.SecurityAccess.View, ref llError));
-            Assert.Equal(new[] { "You do not have the security permission to View in the genealogy level" }, llError);
+            Assert.False(loSecurity.SM_CheckSecurity(CSecurity.SecurityObjectType.Documents, 101, "carl", CSecurity.SecurityAccess.View, ref llError));
+            Assert.Equal(new[] { "You do not have the security permission to View in the genealogy level", "You do not have View permission in this genealogy:ROOT-A." }, llError);
             new WrenchSrvShared.CDBManager().ExecuteSQL("INSERT INTO WF_RUN_STAGE_RES_LIST (RUN_ID, LOGIN_NAME) VALUES (7, 'carl')");
             Assert.True(loSecurity.SM_CheckSecurity(CSecurity.SecurityObjectType.Documents, 100, "carl", CSecurity.SecurityAccess.View, ref llError));
         }
