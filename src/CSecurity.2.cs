@@ -90,8 +90,7 @@ namespace WrenchBizLogic
                     // through CTools.CompileSQL before it is embedded in the quoted literal.
                     sbSQL.Append(" WFRH.STATUS = 0 AND WR.STATUS = 0 and WFRH.SENT_TO = '" + CTools.CompileSQL(sLoginName.ToString()) + "' AND WFRH.GUIDED_UNGUIDED = 1");
                 }
-
-                if (sbSQL == null)
+                else
                 {
                     return;
                 }

@@ -217,9 +217,10 @@ namespace WrenchBizLogic
                         Int32.TryParse(dr["OBJECT"].ToString(), out  viObject);
                         Int32.TryParse(dr["OBJECT_ID"].ToString(), out  viObjecId); 
                         Int32.TryParse(dr["OBJECT_REV_NO"].ToString(), out  viObjectRev);
-                        if (!arrObj.Contains(viObject + "," + viObjecId + "," + viObjectRev))
+                        string sObjKey = viObject + "," + viObjecId + "," + viObjectRev;
+                        if (!arrObj.Contains(sObjKey))
                         {
-                            arrObj.Add(viObject + "," + viObjecId + "," + viObjectRev);
+                            arrObj.Add(sObjKey);
                             vArrSql.Add("DELETE FROM CUSTOM_OBJECT_CHAR_LOV_VALUES WHERE OBJECT=" + viObject + " AND OBJECT_REV_NO=" + viObjectRev + " AND OBJECT_ID=" + viObjecId);
                     }
                     }
