@@ -776,8 +776,8 @@ namespace WrenchBizLogic
         public static partial class CSecurityMsg
         {
             /// <summary>
-            /// Two-dimensional tables shared by every caller. They are only declared here, and
-            /// nothing in this part sets or reads them.
+            /// Two-dimensional tables shared by every caller. They are declared here and filled by
+            /// the static constructor in CSecurity.Definitions.cs.
             /// </summary>
             public static string[,] SecurityModuleRightsMsg;
             public static string[,] SecurityObjectRightsMsg;
