@@ -18,10 +18,9 @@ namespace WrenchBizLogic
         /// <param name="sLoginName"> User name</param>
         private void WF_IsUserInActiveWFStage(CSecurity.SecurityObjectType iObjectType, CSecurity.SecurityAccess iObjectAccess, ref System.Data.DataSet rdsObjectAccess, string sLoginName)
         {
-            // Builds a comma-separated list of workflow run ids; despite its name, it never holds
-            // a login.
-            string sAccessType = string.Empty;
-            string sLogin = string.Empty;
+            // sRunIds builds a comma-separated list of workflow run ids.
+            string sRunIdFilter = string.Empty;
+            string sRunIds = string.Empty;
             var rdsUserRights = new System.Data.DataSet();
             CDBManager dbMgr = null;
             System.Text.StringBuilder sbSQL = null;
@@ -53,15 +52,15 @@ namespace WrenchBizLogic
                 {
                     if (drRow["WF_RUN_ID"].ToString().Length > 0)
                     {
-                        if (sLogin.Length == 0)
+                        if (sRunIds.Length == 0)
                         {
                             // SM_ToSqlInteger throws on a non-integer run id, so bad text fails
                             // here, before any SQL is built. Example: "0042" becomes "42".
-                            sLogin = SM_ToSqlInteger(drRow["WF_RUN_ID"].ToString());
+                            sRunIds = SM_ToSqlInteger(drRow["WF_RUN_ID"].ToString());
                         }
                         else
                         {
-                            sLogin = sLogin + "," + SM_ToSqlInteger(drRow["WF_RUN_ID"].ToString());
+                            sRunIds = sRunIds + "," + SM_ToSqlInteger(drRow["WF_RUN_ID"].ToString());
                         }
                     }
                 }
@@ -70,25 +69,25 @@ namespace WrenchBizLogic
                 // collected. Two rows with one run id between them still give a valid "IN (7)".
                 if (rdsObjectAccess.Tables[0].Rows.Count == 1)
                 {
-                    sAccessType = "WR.RUN_ID =" + sLogin;
+                    sRunIdFilter = "WR.RUN_ID =" + sRunIds;
                 }
                 else if (rdsObjectAccess.Tables[0].Rows.Count > 1)
                 {
-                    sAccessType = " WR.RUN_ID in (" + sLogin + ")";
+                    sRunIdFilter = " WR.RUN_ID in (" + sRunIds + ")";
                 }
 
                 // When no row carries a run id, no query is built and the rows are left
                 // unchanged.
-                if (sLogin.Length > 0 && sAccessType.Length > 0)
+                if (sRunIds.Length > 0 && sRunIdFilter.Length > 0)
                 {
                     sbSQL = new System.Text.StringBuilder();
                     sbSQL.Append("select WFRH.SENT_TO,WFRH.RUN_ID from WF_RUN_ROUTING_HISTORY WFRH,WF_RUN WR WHERE WR.RUN_ID");
-                    sbSQL.Append(" = WFRH.RUN_ID AND " + sAccessType + " ");
+                    sbSQL.Append(" = WFRH.RUN_ID AND " + sRunIdFilter + " ");
                     sbSQL.Append(" and ");
                     // Only routing entries with STATUS 0 on both the history and the run, sent to
                     // this login and with GUIDED_UNGUIDED 1, count as active. The login passes
                     // through CTools.CompileSQL before it is embedded in the quoted literal.
-                    sbSQL.Append(" WFRH.STATUS = 0 AND WR.STATUS = 0 and WFRH.SENT_TO = '" + CTools.CompileSQL(sLoginName.ToString()) + "' AND WFRH.GUIDED_UNGUIDED = 1");
+                    sbSQL.Append(" WFRH.STATUS = 0 AND WR.STATUS = 0 and WFRH.SENT_TO = '" + CTools.CompileSQL(sLoginName) + "' AND WFRH.GUIDED_UNGUIDED = 1");
                 }
                 else
                 {
@@ -155,10 +154,10 @@ namespace WrenchBizLogic
         {
             string sColumnName = string.Empty;
             var sTableName = string.Empty;
-            var sKey = string.Empty;
-            var sObjectIdList1 = string.Empty;
-            var rdsUserRights = new System.Data.DataSet();
-            var blService = false;
+            var sObjectIds = string.Empty;
+            var sObjectFilter = string.Empty;
+            var rdsGenealogy = new System.Data.DataSet();
+            var bHasGenealogy = false;
             CDBManager dbMgr = null;
             System.Text.StringBuilder sbSQL = null;
             try
@@ -167,7 +166,7 @@ namespace WrenchBizLogic
                 // An empty input or a -1 id returns false without writing GENO_KEY.
                 if (rdsObjectAccess == null || rdsObjectAccess.Tables.Count < 1 || rdsObjectAccess.Tables[0].Rows.Count < 1)
                 {
-                    return blService;
+                    return bHasGenealogy;
                 }
 
                 if (rdsObjectAccess.Tables[0].Rows.Count > 0)
@@ -175,7 +174,7 @@ namespace WrenchBizLogic
                     var arrRows = rdsObjectAccess.Tables[0].Select("OBJECT_ID = -1");
                     if (arrRows.Length > 0)
                     {
-                        return blService;
+                        return bHasGenealogy;
                     }
 
                     arrRows = null;
@@ -191,26 +190,25 @@ namespace WrenchBizLogic
                     case CSecurity.SecurityObjectType.Project:
                     case CSecurity.SecurityObjectType.ProductStructure:
                         // Picks the table and key column that hold GENO_KEY for the object type.
-                        int iObjType = (int)iObjectType;
-                        switch (iObjType)
+                        switch (iObjectType)
                         {
-                            case (int)CSecurity.SecurityObjectType.Documents:
+                            case CSecurity.SecurityObjectType.Documents:
                                 sTableName = "DOC_INFO";
                                 sColumnName = "IDOC_ID";
                                 break;
-                            case (int)CSecurity.SecurityObjectType.Part:
+                            case CSecurity.SecurityObjectType.Part:
                                 sTableName = "PART_MASTER";
                                 sColumnName = "PART_ID";
                                 break;
-                            case (int)CSecurity.SecurityObjectType.Task:
+                            case CSecurity.SecurityObjectType.Task:
                                 sTableName = "WBS_DETAILS";
                                 sColumnName = "TASK_ID";
                                 break;
-                            case (int)CSecurity.SecurityObjectType.Project:
+                            case CSecurity.SecurityObjectType.Project:
                                 sTableName = "ORDER_MASTER";
                                 sColumnName = "ORDER_ID";
                                 break;
-                            case (int)CSecurity.SecurityObjectType.ProductStructure:
+                            case CSecurity.SecurityObjectType.ProductStructure:
                                 sTableName = "BOM_HDR";
                                 sColumnName = "BOM_ID";
                                 break;
@@ -222,13 +220,13 @@ namespace WrenchBizLogic
                         {
                             if (drRow["OBJECT_ID"].ToString().Length > 0)
                             {
-                                if (sKey.Length == 0)
+                                if (sObjectIds.Length == 0)
                                 {
-                                    sKey = SM_ToSqlInteger(drRow["OBJECT_ID"].ToString());
+                                    sObjectIds = SM_ToSqlInteger(drRow["OBJECT_ID"].ToString());
                                 }
                                 else
                                 {
-                                    sKey = sKey + "," + SM_ToSqlInteger(drRow["OBJECT_ID"].ToString());
+                                    sObjectIds = sObjectIds + "," + SM_ToSqlInteger(drRow["OBJECT_ID"].ToString());
                                 }
                             }
                         }
@@ -237,14 +235,14 @@ namespace WrenchBizLogic
                         // collected key with several rows still yields "in(5)".
                         if (rdsObjectAccess.Tables[0].Rows.Count == 1)
                         {
-                            sObjectIdList1 = "WHERE " + sColumnName + " = " + sKey;
+                            sObjectFilter = "WHERE " + sColumnName + " = " + sObjectIds;
                         }
                         else if (rdsObjectAccess.Tables[0].Rows.Count > 1)
                         {
-                            sObjectIdList1 = "WHERE " + sColumnName + " in(" + sKey + ")";
+                            sObjectFilter = "WHERE " + sColumnName + " in(" + sObjectIds + ")";
                         }
 
-                        if (sKey.Length > 0 && sTableName.Length > 0 && sColumnName.Length > 0)
+                        if (sObjectIds.Length > 0 && sTableName.Length > 0 && sColumnName.Length > 0)
                         {
                             sbSQL = new System.Text.StringBuilder();
                             // Product structures take the lineage key from GENEALOGY through the
@@ -254,28 +252,28 @@ namespace WrenchBizLogic
                             {
                                 sbSQL.Append("SELECT DISTINCT GEN.GENO_KEY,BH.BOM_CATEGORY_ID,BH.BOM_ID FROM GENEALOGY GEN ");
                                 sbSQL.Append(" LEFT OUTER JOIN BOM_HDR BH ON BH.BOM_CATEGORY_ID = GEN.OBJECT_CATEGORY ");
-                                sbSQL.Append(sObjectIdList1 + " AND GEN.OBJECT = 8");
+                                sbSQL.Append(sObjectFilter + " AND GEN.OBJECT = 8");
                             }
                             else
                             {
                                 // The other types read GENO_KEY straight from their own record
                                 // table.
-                                sbSQL.Append("SELECT GENO_KEY," + sColumnName + " FROM " + sTableName + " " + sObjectIdList1);
+                                sbSQL.Append("SELECT GENO_KEY," + sColumnName + " FROM " + sTableName + " " + sObjectFilter);
                             }
 
                             if (sbSQL != null && sbSQL.Length > 0)
                             {
-                                rdsUserRights = dbMgr.GetData(sbSQL.ToString());
+                                rdsGenealogy = dbMgr.GetData(sbSQL.ToString());
                             }
 
                             sbSQL = null;
                             // No lineage rows means false, and no row is updated.
-                            if (rdsUserRights == null || rdsUserRights.Tables.Count < 1 || rdsUserRights.Tables[0].Rows.Count < 1)
+                            if (rdsGenealogy == null || rdsGenealogy.Tables.Count < 1 || rdsGenealogy.Tables[0].Rows.Count < 1)
                             {
-                                return blService;
+                                return bHasGenealogy;
                             }
 
-                            if (rdsUserRights.Tables[0].Rows.Count > 0)
+                            if (rdsGenealogy.Tables[0].Rows.Count > 0)
                             {
                                 System.Data.DataRow[] rows = null;
                                 foreach (System.Data.DataRow drRow in rdsObjectAccess.Tables[0].Rows)
@@ -284,7 +282,7 @@ namespace WrenchBizLogic
                                     {
                                         // Only the first matching row is used; when one BOM_ID
                                         // matches several GENO_KEY values, the rest are ignored.
-                                        rows = rdsUserRights.Tables[0].Select(sColumnName + " = " + System.Convert.ToInt32(drRow["OBJECT_ID"].ToString()));
+                                        rows = rdsGenealogy.Tables[0].Select(sColumnName + " = " + System.Convert.ToInt32(drRow["OBJECT_ID"].ToString()));
                                         if (rows.Length > 0)
                                         {
                                             // Stored as it is read, so a record without a
@@ -300,19 +298,19 @@ namespace WrenchBizLogic
 
                         break;
                     default:
-                        return blService;
+                        return bHasGenealogy;
                 }
 
                 // True here also covers a supported type whose key list came out empty and so ran
                 // no query.
-                blService = true;
-                return blService;
+                bHasGenealogy = true;
+                return bHasGenealogy;
             }
             finally
             {
                 dbMgr = null;
                 sbSQL = null;
-                rdsUserRights = null;
+                rdsGenealogy = null;
             }
         }
 
@@ -324,10 +322,10 @@ namespace WrenchBizLogic
         /// <param name="iObjectType">The object type</param>
         private void SM_ProjectObjectSecurity(ref System.Data.DataSet rdsObjectAccess, string sLoginName, CSecurity.SecurityObjectType iObjectType)
         {
-            var sTableName = string.Empty;
-            var sObjectIdList = string.Empty;
-            var sObjectIdList1 = string.Empty;
-            var sObjectIdList2 = string.Empty;
+            var sPermissionColumn = string.Empty;
+            var sObjectIds = string.Empty;
+            var sObjectFilter = string.Empty;
+            var sNoPermissionMessage = string.Empty;
             var rdsUserRights = new System.Data.DataSet();
             CDBManager dbMgr = null;
             System.Text.StringBuilder sbSQL = null;
@@ -356,33 +354,33 @@ namespace WrenchBizLogic
                 {
                     if (iObjectType == CSecurity.SecurityObjectType.Project)
                     {
-                        sTableName = "EDIT_PROJECT";
-                        sObjectIdList2 = "You do not have edit security permission in this project/enquiry.";
+                        sPermissionColumn = "EDIT_PROJECT";
+                        sNoPermissionMessage = "You do not have edit security permission in this project/enquiry.";
                     }
                     else if (iObjectType == CSecurity.SecurityObjectType.WorkBreakdownStructure)
                     {
-                        // For WBS this holds a two-column select list, not a table name. Further
-                        // down it is reset to the bare column name so it can index the result row.
-                        sTableName = "WBS_PERMISSION,WBS_HEADER.WBS_ID";
-                        sObjectIdList2 = "You do not have edit security permission in this project/enquiry.";
+                        // For WBS this holds a two-column select list. Further down it is reset to
+                        // the bare column name so it can index the result row.
+                        sPermissionColumn = "WBS_PERMISSION,WBS_HEADER.WBS_ID";
+                        sNoPermissionMessage = "You do not have edit security permission in this project/enquiry.";
                     }
 
                     // With one row, its OBJECT_ID is used directly. An empty id leaves the filter
                     // empty, so no query runs.
                     if (rdsObjectAccess.Tables[0].Rows.Count == 1)
                     {
-                        sObjectIdList = SM_ToSqlInteger(rdsObjectAccess.Tables[0].Rows[0]["OBJECT_ID"].ToString());
-                        if (sObjectIdList.Length > 0)
+                        sObjectIds = SM_ToSqlInteger(rdsObjectAccess.Tables[0].Rows[0]["OBJECT_ID"].ToString());
+                        if (sObjectIds.Length > 0)
                         {
                             if (iObjectType != CSecurity.SecurityObjectType.WorkBreakdownStructure)
                             {
-                                sObjectIdList1 = " WHERE ORDER_ID = " + sObjectIdList + " AND ORDER_RES.LOGIN_NAME ='" + CTools.CompileSQL(sLoginName) + "'";
+                                sObjectFilter = " WHERE ORDER_ID = " + sObjectIds + " AND ORDER_RES.LOGIN_NAME ='" + CTools.CompileSQL(sLoginName) + "'";
                             }
                             else
                             {
                                 // A WBS id is mapped to its project through WBS_HEADER, so
                                 // membership is checked on the owning project.
-                                sObjectIdList1 = " INNER JOIN WBS_HEADER ON WBS_HEADER.ORDER_ID = ORDER_RES.ORDER_ID WHERE ORDER_RES.ORDER_ID in(SELECT ORDER_ID FROM WBS_HEADER WHERE WBS_ID =" + sObjectIdList + ") AND ORDER_RES.LOGIN_NAME ='" + CTools.CompileSQL(sLoginName) + "'";
+                                sObjectFilter = " INNER JOIN WBS_HEADER ON WBS_HEADER.ORDER_ID = ORDER_RES.ORDER_ID WHERE ORDER_RES.ORDER_ID in(SELECT ORDER_ID FROM WBS_HEADER WHERE WBS_ID =" + sObjectIds + ") AND ORDER_RES.LOGIN_NAME ='" + CTools.CompileSQL(sLoginName) + "'";
                             }
                         }
                     }
@@ -392,41 +390,41 @@ namespace WrenchBizLogic
                         {
                             if (drRow["OBJECT_ID"].ToString().Length > 0)
                             {
-                                if (sObjectIdList.Length == 0)
+                                if (sObjectIds.Length == 0)
                                 {
-                                    sObjectIdList = SM_ToSqlInteger(drRow["OBJECT_ID"].ToString());
+                                    sObjectIds = SM_ToSqlInteger(drRow["OBJECT_ID"].ToString());
                                 }
                                 else
                                 {
-                                    sObjectIdList = sObjectIdList + "," + SM_ToSqlInteger(drRow["OBJECT_ID"].ToString());
+                                    sObjectIds = sObjectIds + "," + SM_ToSqlInteger(drRow["OBJECT_ID"].ToString());
                                 }
                             }
                         }
 
-                        if (sObjectIdList.Length > 0)
+                        if (sObjectIds.Length > 0)
                         {
                             if (iObjectType != CSecurity.SecurityObjectType.WorkBreakdownStructure)
                             {
-                                sObjectIdList1 = " WHERE ORDER_ID in(" + sObjectIdList + ")AND ORDER_RES.LOGIN_NAME ='" + CTools.CompileSQL(sLoginName) + "'";
+                                sObjectFilter = " WHERE ORDER_ID in(" + sObjectIds + ")AND ORDER_RES.LOGIN_NAME ='" + CTools.CompileSQL(sLoginName) + "'";
                             }
                             else
                             {
-                                sObjectIdList1 = " INNER JOIN WBS_HEADER ON WBS_HEADER.ORDER_ID = ORDER_RES.ORDER_ID WHERE ORDER_RES.ORDER_ID in(SELECT ORDER_ID FROM WBS_HEADER WHERE WBS_ID in (" + sObjectIdList + ")) AND ORDER_RES.LOGIN_NAME ='" + CTools.CompileSQL(sLoginName) + "'";
+                                sObjectFilter = " INNER JOIN WBS_HEADER ON WBS_HEADER.ORDER_ID = ORDER_RES.ORDER_ID WHERE ORDER_RES.ORDER_ID in(SELECT ORDER_ID FROM WBS_HEADER WHERE WBS_ID in (" + sObjectIds + ")) AND ORDER_RES.LOGIN_NAME ='" + CTools.CompileSQL(sLoginName) + "'";
                             }
                         }
                     }
 
                     // Both the permission column and a filter are needed; otherwise no query is
                     // built and the method returns at the next check.
-                    if (sTableName.Length > 0 && sObjectIdList1.Length > 0)
+                    if (sPermissionColumn.Length > 0 && sObjectFilter.Length > 0)
                     {
                         sbSQL = new System.Text.StringBuilder();
-                        sbSQL.Append("SELECT " + sTableName + ",ORDER_RES.ORDER_ID FROM ORDER_RES " + sObjectIdList1);
+                        sbSQL.Append("SELECT " + sPermissionColumn + ",ORDER_RES.ORDER_ID FROM ORDER_RES " + sObjectFilter);
                         // The WBS user query goes into the same command text. Its result is read
                         // from the second table further down.
                         if (iObjectType == CSecurity.SecurityObjectType.WorkBreakdownStructure)
                         {
-                            sbSQL.Append("SELECT WBS_PERMISSION,WBS_ID FROM WBS_USERS WHERE LOGIN_NAME ='" + CTools.CompileSQL(sLoginName) + "' AND WBS_ID in(" + sObjectIdList + ")");
+                            sbSQL.Append("SELECT WBS_PERMISSION,WBS_ID FROM WBS_USERS WHERE LOGIN_NAME ='" + CTools.CompileSQL(sLoginName) + "' AND WBS_ID in(" + sObjectIds + ")");
                         }
                     }
 
@@ -449,7 +447,7 @@ namespace WrenchBizLogic
                         foreach (System.Data.DataRow drRow in rdsObjectAccess.Tables[0].Rows)
                         {
                             drRow["OBJECT_PERMISSION"] = 0;
-                            drRow["SEC_MESSAGE"] = sObjectIdList2.ToString();
+                            drRow["SEC_MESSAGE"] = sNoPermissionMessage;
                         }
                     }
                     else
@@ -467,7 +465,7 @@ namespace WrenchBizLogic
                                         // Switches to the bare column name, because the select
                                         // list above qualified WBS_ID but the permission column
                                         // comes back as WBS_PERMISSION.
-                                        sTableName = "WBS_PERMISSION";
+                                        sPermissionColumn = "WBS_PERMISSION";
                                     }
                                     else
                                     {
@@ -482,12 +480,12 @@ namespace WrenchBizLogic
                                         // A stored 0 denies and a stored 1 maps to
                                         // OBJECT_PERMISSION 2. An empty or other value leaves the
                                         // row unchanged.
-                                        if (rows[0][sTableName].ToString().Length > 0 && System.Convert.ToInt32(rows[0][sTableName].ToString()) == 0)
+                                        if (rows[0][sPermissionColumn].ToString().Length > 0 && System.Convert.ToInt32(rows[0][sPermissionColumn].ToString()) == 0)
                                         {
                                             drRow["OBJECT_PERMISSION"] = 0;
-                                            drRow["SEC_MESSAGE"] = sObjectIdList2.ToString();
+                                            drRow["SEC_MESSAGE"] = sNoPermissionMessage;
                                         }
-                                        else if (rows[0][sTableName].ToString().Length > 0 && System.Convert.ToInt32(rows[0][sTableName].ToString()) == 1)
+                                        else if (rows[0][sPermissionColumn].ToString().Length > 0 && System.Convert.ToInt32(rows[0][sPermissionColumn].ToString()) == 1)
                                         {
                                             drRow["OBJECT_PERMISSION"] = 2;
                                         }
@@ -551,15 +549,15 @@ namespace WrenchBizLogic
         private void SM_DocumentObjectSecurity(ref System.Data.DataSet rdsObjectAccess, CSecurity.SecurityObjectType iObjectType, string sLoginName, CSecurity.SecurityAccess iObjectAccess)
         {
             string sSelectColumnName = string.Empty;
-            var sAccessType = string.Empty;
-            var sObjectIdList = string.Empty;
-            var sObjectIdList1 = string.Empty;
+            var sNoPermissionMessage = string.Empty;
+            var sObjectIds = string.Empty;
+            var sObjectFilter = string.Empty;
             var rdsUserRights = new System.Data.DataSet();
             int iRights = -1;
-            int iForSelectColumn = -1;
-            int iForGroupSelectColumn = -1;
+            int iPermission = -1;
+            int iGroupPermission = -1;
             string sForViewOrEditColumn = string.Empty;
-            string sForViewOrEditColumnName = string.Empty;
+            string sForViewOrEditMessage = string.Empty;
             CDBManager dbMgr = null;
             System.Text.StringBuilder sbSQL = null;
             try
@@ -584,7 +582,7 @@ namespace WrenchBizLogic
 
                 // Fills the permission column name and the default denial message. An empty column
                 // name ends the method below without touching any row.
-                this.SM_ResolveSecurityAccess(iObjectType, CSecurity.SecurityAccessType.Object, iObjectAccess, CSecurity.TypeOfSecurity.Object, ref rdsObjectAccess, sLoginName, ref sSelectColumnName, ref sAccessType);
+                this.SM_ResolveSecurityAccess(iObjectType, CSecurity.SecurityAccessType.Object, iObjectAccess, CSecurity.TypeOfSecurity.Object, ref rdsObjectAccess, sLoginName, ref sSelectColumnName, ref sNoPermissionMessage);
 
                 // Checking Associated tables
                 if (rdsObjectAccess.Tables[0].Rows.Count > 1)
@@ -592,29 +590,29 @@ namespace WrenchBizLogic
                     // Empty ids are skipped, so the list holds no empty element.
                     foreach (System.Data.DataRow drRow in rdsObjectAccess.Tables[0].Rows)
                     {
-                        if (sObjectIdList == string.Empty)
+                        if (sObjectIds == string.Empty)
                         {
-                            sObjectIdList = SM_ToSqlInteger(drRow["OBJECT_ID"].ToString());
+                            sObjectIds = SM_ToSqlInteger(drRow["OBJECT_ID"].ToString());
                         }
                         else if (drRow["OBJECT_ID"].ToString().Length > 0)
                         {
-                            sObjectIdList = sObjectIdList + "," + SM_ToSqlInteger(drRow["OBJECT_ID"].ToString());
+                            sObjectIds = sObjectIds + "," + SM_ToSqlInteger(drRow["OBJECT_ID"].ToString());
                         }
                     }
 
-                    if (sObjectIdList.Length > 0)
+                    if (sObjectIds.Length > 0)
                     {
                         // This filter is shared by the user query and the group query, so both
                         // cover the same ids.
-                        sObjectIdList1 = " AND OBJECT_ID in(" + sObjectIdList + ")";
+                        sObjectFilter = " AND OBJECT_ID in(" + sObjectIds + ")";
                     }
                 }
                 else if (rdsObjectAccess.Tables[0].Rows.Count == 1)
                 {
-                    sObjectIdList = SM_ToSqlInteger(rdsObjectAccess.Tables[0].Rows[0]["OBJECT_ID"].ToString());
-                    if (sObjectIdList.Length > 0)
+                    sObjectIds = SM_ToSqlInteger(rdsObjectAccess.Tables[0].Rows[0]["OBJECT_ID"].ToString());
+                    if (sObjectIds.Length > 0)
                     {
-                        sObjectIdList1 = " AND OBJECT_ID=" + sObjectIdList;
+                        sObjectFilter = " AND OBJECT_ID=" + sObjectIds;
                     }
                 }
 
@@ -631,7 +629,7 @@ namespace WrenchBizLogic
                 sbSQL.Append(" INNER JOIN GENEALOGY on GENEALOGY.GENO_KEY = DOC_INFO.GENO_KEY ");
                 // Both sides are upper-cased, so the login match ignores case.
                 sbSQL.Append(" WHERE UPPER(LOGIN_NAME) = '" + CTools.CompileSQL(sLoginName.ToUpper()) + "'");
-                sbSQL.Append(" AND OBJECT_TYPE = " + (int)iObjectType + " " + sObjectIdList1 + " ");
+                sbSQL.Append(" AND OBJECT_TYPE = " + (int)iObjectType + " " + sObjectFilter + " ");
 
                 // Checking Associated group tables
                 sbSQL.Append(" ;SELECT  " + sSelectColumnName + ",OBJECT_ID,GENEALOGY.GENEALOGY_STRING  FROM ");
@@ -640,7 +638,7 @@ namespace WrenchBizLogic
                 sbSQL.Append(" INNER JOIN DOC_INFO ON DOC_INFO.IDOC_ID = SEC_OBJECT_USER_GRP.OBJECT_ID");
                 sbSQL.Append(" INNER JOIN GENEALOGY on GENEALOGY.GENO_KEY = DOC_INFO.GENO_KEY ");
                 sbSQL.Append(" WHERE UPPER(USERS_IN_GROUP.LOGIN_NAME) ='" + CTools.CompileSQL(sLoginName.ToUpper()) + "'");
-                sbSQL.Append(" AND OBJECT_TYPE = " + (int)iObjectType + " " + sObjectIdList1);
+                sbSQL.Append(" AND OBJECT_TYPE = " + (int)iObjectType + " " + sObjectFilter);
                 if (sbSQL != null && sbSQL.Length > 0)
                 {
                     rdsUserRights = dbMgr.GetData(sbSQL.ToString());
@@ -658,7 +656,7 @@ namespace WrenchBizLogic
                     {
                         if (drRow["OBJECT_ID"].ToString().Length > 0)
                         {
-                            iForSelectColumn = -1;
+                            iPermission = -1;
                             // When the caller supplies OBJECT_RIGHTS, the column checked depends
                             // on view versus edit, as chosen by SM_ColumnCreationForViewOrEdit.
                             // Without OBJECT_RIGHTS, the column from SM_ResolveSecurityAccess is
@@ -667,7 +665,7 @@ namespace WrenchBizLogic
                             {
                                 iRights = -1;
                                 sForViewOrEditColumn = string.Empty;
-                                sForViewOrEditColumnName = string.Empty;
+                                sForViewOrEditMessage = string.Empty;
                                 if (drRow["OBJECT_RIGHTS"].ToString().Length > 0)
                                 {
                                     // A missing or unparsable OBJECT_RIGHTS leaves iRights at -1,
@@ -675,7 +673,7 @@ namespace WrenchBizLogic
                                     int.TryParse(drRow["OBJECT_RIGHTS"].ToString(), out iRights);
                                 }
 
-                                this.SM_ColumnCreationForViewOrEdit(iObjectType, iObjectAccess, iRights, ref sForViewOrEditColumn, ref sForViewOrEditColumnName, CSecurity.SecurityAccessType.Object);
+                                this.SM_ColumnCreationForViewOrEdit(iObjectType, iObjectAccess, iRights, ref sForViewOrEditColumn, ref sForViewOrEditMessage, CSecurity.SecurityAccessType.Object);
                                 rows = rdsUserRights.Tables[0].Select("OBJECT_ID=" + System.Convert.ToInt32(drRow["OBJECT_ID"].ToString()));
                                 if (rows.Length > 0 && rows[0].Table.Columns.Contains(sForViewOrEditColumn) && rows[0][sForViewOrEditColumn].ToString().Length > 0)
                                 {
@@ -685,7 +683,7 @@ namespace WrenchBizLogic
                                     // message.
                                     if (System.Convert.ToInt32(rows[0][sForViewOrEditColumn].ToString()) != 1)
                                     {
-                                        drRow["SEC_MESSAGE"] = sForViewOrEditColumnName.ToString();
+                                        drRow["SEC_MESSAGE"] = sForViewOrEditMessage;
                                     }
                                 }
 
@@ -696,14 +694,14 @@ namespace WrenchBizLogic
                                 rows = rdsUserRights.Tables[0].Select("OBJECT_ID=" + System.Convert.ToInt32(drRow["OBJECT_ID"].ToString()));
                                 if (rows.Length > 0 && rows[0].Table.Columns.Contains(sSelectColumnName))
                                 {
-                                    // A failed parse sets iForSelectColumn to 0, and that 0 is
+                                    // A failed parse sets iPermission to 0, and that 0 is
                                     // written as the permission with the denial message.
-                                    int.TryParse(rows[0][sSelectColumnName].ToString(), out iForSelectColumn);
-                                    drRow["OBJECT_PERMISSION"] = iForSelectColumn;
+                                    int.TryParse(rows[0][sSelectColumnName].ToString(), out iPermission);
+                                    drRow["OBJECT_PERMISSION"] = iPermission;
                                     drRow["GENEALOGY_STRING"] = rows[0]["GENEALOGY_STRING"];
-                                    if (iForSelectColumn == 0)
+                                    if (iPermission == 0)
                                     {
-                                        drRow["SEC_MESSAGE"] = sAccessType.ToString();
+                                        drRow["SEC_MESSAGE"] = sNoPermissionMessage;
                                     }
                                 }
 
@@ -720,20 +718,20 @@ namespace WrenchBizLogic
                         {
                             iRights = -1;
                             sForViewOrEditColumn = string.Empty;
-                            sForViewOrEditColumnName = string.Empty;
+                            sForViewOrEditMessage = string.Empty;
                             if (drRow["OBJECT_RIGHTS"].ToString().Length > 0)
                             {
                                 int.TryParse(drRow["OBJECT_RIGHTS"].ToString(), out iRights);
                             }
 
-                            this.SM_ColumnCreationForViewOrEdit(iObjectType, iObjectAccess, iRights, ref sForViewOrEditColumn, ref sForViewOrEditColumnName, CSecurity.SecurityAccessType.Object);
+                            this.SM_ColumnCreationForViewOrEdit(iObjectType, iObjectAccess, iRights, ref sForViewOrEditColumn, ref sForViewOrEditMessage, CSecurity.SecurityAccessType.Object);
                             drRow["OBJECT_PERMISSION"] = 2;
-                            drRow["SEC_MESSAGE"] = sForViewOrEditColumnName.ToString();
+                            drRow["SEC_MESSAGE"] = sForViewOrEditMessage;
                         }
                         else
                         {
                             drRow["OBJECT_PERMISSION"] = 2;
-                            drRow["SEC_MESSAGE"] = sAccessType.ToString();
+                            drRow["SEC_MESSAGE"] = sNoPermissionMessage;
                         }
                     }
                 }
@@ -742,82 +740,82 @@ namespace WrenchBizLogic
                 // that ended at 2, so a direct grant or denial is never overridden by a group.
                 if (rdsUserRights != null && rdsUserRights.Tables.Count > 1 && rdsUserRights.Tables[1].Rows.Count > 0)
                 {
-                    var arrRow = rdsObjectAccess.Tables[0].Select("OBJECT_PERMISSION = 2");
-                    if (arrRow.Length > 0)
+                    var arrUndecided = rdsObjectAccess.Tables[0].Select("OBJECT_PERMISSION = 2");
+                    if (arrUndecided.Length > 0)
                     {
-                        System.Data.DataRow[] arrRows1;
+                        System.Data.DataRow[] arrGroupRows;
                         System.Data.DataSet rdsSecurity;
-                        System.Data.DataRow[] rows2;
-                        System.Data.DataRow[] rows3;
+                        System.Data.DataRow[] arrGranted;
+                        System.Data.DataRow[] arrDenied;
 
-                        foreach (System.Data.DataRow drRow in arrRow)
+                        foreach (System.Data.DataRow drRow in arrUndecided)
                         {
-                            iForGroupSelectColumn = -1;
+                            iGroupPermission = -1;
                             if (drRow["OBJECT_ID"].ToString().Length > 0 && drRow.Table.Columns.Contains("OBJECT_RIGHTS"))
                             {
                                 iRights = -1;
                                 sForViewOrEditColumn = string.Empty;
-                                sForViewOrEditColumnName = string.Empty;
+                                sForViewOrEditMessage = string.Empty;
                                 if (drRow["OBJECT_RIGHTS"].ToString().Length > 0)
                                 {
                                     int.TryParse(drRow["OBJECT_RIGHTS"].ToString(), out iRights);
                                 }
 
-                                this.SM_ColumnCreationForViewOrEdit(iObjectType, iObjectAccess, iRights, ref sForViewOrEditColumn, ref sForViewOrEditColumnName, CSecurity.SecurityAccessType.Object);
-                                arrRows1 = rdsUserRights.Tables[1].Select("OBJECT_ID=" + System.Convert.ToInt32(drRow["OBJECT_ID"].ToString()));
+                                this.SM_ColumnCreationForViewOrEdit(iObjectType, iObjectAccess, iRights, ref sForViewOrEditColumn, ref sForViewOrEditMessage, CSecurity.SecurityAccessType.Object);
+                                arrGroupRows = rdsUserRights.Tables[1].Select("OBJECT_ID=" + System.Convert.ToInt32(drRow["OBJECT_ID"].ToString()));
                                 // A single group entry is taken as is; an unparsable value becomes
                                 // 0.
-                                if (arrRows1.Length == 1)
+                                if (arrGroupRows.Length == 1)
                                 {
-                                    if (arrRows1[0].Table.Columns.Contains(sForViewOrEditColumn))
+                                    if (arrGroupRows[0].Table.Columns.Contains(sForViewOrEditColumn))
                                     {
-                                        int.TryParse(arrRows1[0][sForViewOrEditColumn].ToString(), out iForGroupSelectColumn);
-                                        drRow["OBJECT_PERMISSION"] = iForGroupSelectColumn;
-                                        drRow["GENEALOGY_STRING"] = arrRows1[0]["GENEALOGY_STRING"];
-                                        if (iForGroupSelectColumn != 1)
+                                        int.TryParse(arrGroupRows[0][sForViewOrEditColumn].ToString(), out iGroupPermission);
+                                        drRow["OBJECT_PERMISSION"] = iGroupPermission;
+                                        drRow["GENEALOGY_STRING"] = arrGroupRows[0]["GENEALOGY_STRING"];
+                                        if (iGroupPermission != 1)
                                         {
-                                            drRow["SEC_MESSAGE"] = sForViewOrEditColumnName.ToString();
+                                            drRow["SEC_MESSAGE"] = sForViewOrEditMessage;
                                         }
                                     }
                                 }
-                                else if (arrRows1.Length > 1)
+                                else if (arrGroupRows.Length > 1)
                                 {
                                     // Several groups give several rows for one document. They are
                                     // copied into their own DataSet so Select can count grants and
                                     // denials among them only.
                                     rdsSecurity = new System.Data.DataSet();
-                                    rdsSecurity.Merge(arrRows1);
+                                    rdsSecurity.Merge(arrGroupRows);
                                     rdsSecurity.AcceptChanges();
                                     if (rdsSecurity.Tables[0].Columns.Contains(sForViewOrEditColumn))
                                     {
                                         // Any group granting 1 wins: permission 1 with the message
                                         // cleared. If none grants, any 0 denies. If neither 1 nor
                                         // 0 appears, the row stays at 2.
-                                        rows2 = rdsSecurity.Tables[0].Select(sForViewOrEditColumn + "= 1");
-                                        if (rows2.Length == 0)
+                                        arrGranted = rdsSecurity.Tables[0].Select(sForViewOrEditColumn + "= 1");
+                                        if (arrGranted.Length == 0)
                                         {
-                                            rows3 = rdsSecurity.Tables[0].Select(sForViewOrEditColumn + "= 0");
-                                            if (rows3.Length == 0)
+                                            arrDenied = rdsSecurity.Tables[0].Select(sForViewOrEditColumn + "= 0");
+                                            if (arrDenied.Length == 0)
                                             {
                                                 drRow["OBJECT_PERMISSION"] = 2;
-                                                drRow["SEC_MESSAGE"] = sForViewOrEditColumnName.ToString();
+                                                drRow["SEC_MESSAGE"] = sForViewOrEditMessage;
                                             }
                                             else
                                             {
                                                 drRow["OBJECT_PERMISSION"] = 0;
-                                                drRow["SEC_MESSAGE"] = sForViewOrEditColumnName.ToString();
+                                                drRow["SEC_MESSAGE"] = sForViewOrEditMessage;
                                             }
 
-                                            rows3 = null;
+                                            arrDenied = null;
                                         }
                                         else
                                         {
                                             drRow["OBJECT_PERMISSION"] = 1;
-                                            drRow["GENEALOGY_STRING"] = rows2[0]["GENEALOGY_STRING"];
+                                            drRow["GENEALOGY_STRING"] = arrGranted[0]["GENEALOGY_STRING"];
                                             drRow["SEC_MESSAGE"] = string.Empty;
                                         }
 
-                                        rows2 = null;
+                                        arrGranted = null;
                                     }
 
                                     rdsSecurity = null;
@@ -825,61 +823,61 @@ namespace WrenchBizLogic
                             }
                             else if (drRow["OBJECT_ID"].ToString().Length > 0)
                             {
-                                arrRows1 = rdsUserRights.Tables[1].Select("OBJECT_ID=" + System.Convert.ToInt32(drRow["OBJECT_ID"].ToString()));
-                                if (arrRows1.Length == 1)
+                                arrGroupRows = rdsUserRights.Tables[1].Select("OBJECT_ID=" + System.Convert.ToInt32(drRow["OBJECT_ID"].ToString()));
+                                if (arrGroupRows.Length == 1)
                                 {
-                                    if (arrRows1[0].Table.Columns.Contains(sSelectColumnName))
+                                    if (arrGroupRows[0].Table.Columns.Contains(sSelectColumnName))
                                     {
-                                        int.TryParse(arrRows1[0][sSelectColumnName].ToString(), out iForGroupSelectColumn);
-                                        drRow["GENEALOGY_STRING"] = arrRows1[0]["GENEALOGY_STRING"];
-                                        drRow["OBJECT_PERMISSION"] = iForGroupSelectColumn;
-                                        if (iForGroupSelectColumn != 1)
+                                        int.TryParse(arrGroupRows[0][sSelectColumnName].ToString(), out iGroupPermission);
+                                        drRow["GENEALOGY_STRING"] = arrGroupRows[0]["GENEALOGY_STRING"];
+                                        drRow["OBJECT_PERMISSION"] = iGroupPermission;
+                                        if (iGroupPermission != 1)
                                         {
-                                            drRow["SEC_MESSAGE"] = sAccessType.ToString();
+                                            drRow["SEC_MESSAGE"] = sNoPermissionMessage;
                                         }
                                     }
                                 }
-                                else if (arrRows1.Length > 1)
+                                else if (arrGroupRows.Length > 1)
                                 {
                                     rdsSecurity = new System.Data.DataSet();
-                                    rdsSecurity.Merge(arrRows1);
+                                    rdsSecurity.Merge(arrGroupRows);
                                     rdsSecurity.AcceptChanges();
                                     if (rdsSecurity.Tables[0].Columns.Contains(sSelectColumnName))
                                     {
-                                        rows2 = rdsSecurity.Tables[0].Select(sSelectColumnName + "= 1");
-                                        if (rows2.Length == 0)
+                                        arrGranted = rdsSecurity.Tables[0].Select(sSelectColumnName + "= 1");
+                                        if (arrGranted.Length == 0)
                                         {
-                                            rows3 = rdsSecurity.Tables[0].Select(sSelectColumnName + "= 0");
-                                            if (rows3.Length == 0)
+                                            arrDenied = rdsSecurity.Tables[0].Select(sSelectColumnName + "= 0");
+                                            if (arrDenied.Length == 0)
                                             {
                                                 drRow["OBJECT_PERMISSION"] = 2;
-                                                drRow["SEC_MESSAGE"] = sAccessType.ToString();
+                                                drRow["SEC_MESSAGE"] = sNoPermissionMessage;
                                             }
                                             else
                                             {
                                                 drRow["OBJECT_PERMISSION"] = 0;
-                                                drRow["SEC_MESSAGE"] = sAccessType.ToString();
+                                                drRow["SEC_MESSAGE"] = sNoPermissionMessage;
                                             }
 
-                                            rows3 = null;
+                                            arrDenied = null;
                                         }
                                         else
                                         {
                                             drRow["OBJECT_PERMISSION"] = 1;
-                                            drRow["GENEALOGY_STRING"] = rows2[0]["GENEALOGY_STRING"];
+                                            drRow["GENEALOGY_STRING"] = arrGranted[0]["GENEALOGY_STRING"];
                                             drRow["SEC_MESSAGE"] = string.Empty;
                                         }
 
-                                        rows2 = null;
+                                        arrGranted = null;
                                     }
                                 }
 
-                                arrRows1 = null;
+                                arrGroupRows = null;
                             }
                         }
                     }
 
-                    arrRow = null;
+                    arrUndecided = null;
                     // Commits the permission edits, but only when the group pass ran. After the
                     // user pass alone, the rows are left modified.
                     rdsObjectAccess.AcceptChanges();
@@ -903,11 +901,11 @@ namespace WrenchBizLogic
         private void SM_CheckSecuredGenealogySecurity(CSecurity.SecurityObjectType iObjectType, ref System.Data.DataSet rdsObjectAccess, string sLoginName, CSecurity.SecurityAccess iObjectAccess)
         {
             var sTableName = string.Empty;
-            var sKeyList = string.Empty;
+            var sSecuredColumn = string.Empty;
             string[] sSecuredGenoQuery = new string[2];
-            string sKeyList1 = string.Empty;
-            string sKey = string.Empty;
-            var rdsUserRights = new System.Data.DataSet();
+            string sGenoKeyFilter = string.Empty;
+            string sGenoKeys = string.Empty;
+            var rdsSecuredLevels = new System.Data.DataSet();
             CDBManager dbMgr = null;
             try
             {
@@ -929,20 +927,19 @@ namespace WrenchBizLogic
                 }
 
                 System.Data.DataRow[] arrRows;
-                int iObjType = (int)iObjectType;
-                if (iObjType == (int)CSecurity.SecurityObjectType.Documents)
+                if (iObjectType == CSecurity.SecurityObjectType.Documents)
                 {
                     sTableName = "DP_LEVEL_DOC";
-                    sKeyList = "SEC_GENO_WF_RES";
+                    sSecuredColumn = "SEC_GENO_WF_RES";
                 }
 
                 // With one row, an empty GENO_KEY yields an empty key, no filter and no query.
                 if (rdsObjectAccess.Tables[0].Rows.Count == 1)
                 {
-                    sKey = SM_ToSqlInteger(rdsObjectAccess.Tables[0].Rows[0]["GENO_KEY"].ToString());
-                    if (sKey.Length > 0)
+                    sGenoKeys = SM_ToSqlInteger(rdsObjectAccess.Tables[0].Rows[0]["GENO_KEY"].ToString());
+                    if (sGenoKeys.Length > 0)
                     {
-                        sKeyList1 = " WHERE GENO_KEY = " + sKey;
+                        sGenoKeyFilter = " WHERE GENO_KEY = " + sGenoKeys;
                     }
                 }
                 else if (rdsObjectAccess.Tables[0].Rows.Count > 1)
@@ -951,30 +948,30 @@ namespace WrenchBizLogic
                     // are written back.
                     foreach (System.Data.DataRow drRow in rdsObjectAccess.Tables[0].Rows)
                     {
-                        if (sKey.Length == 0)
+                        if (sGenoKeys.Length == 0)
                         {
-                            sKey = SM_ToSqlInteger(drRow["GENO_KEY"].ToString());
+                            sGenoKeys = SM_ToSqlInteger(drRow["GENO_KEY"].ToString());
                         }
                         else if (drRow["GENO_KEY"].ToString().Length > 0)
                         {
-                            sKey = sKey + "," + SM_ToSqlInteger(drRow["GENO_KEY"].ToString());
+                            sGenoKeys = sGenoKeys + "," + SM_ToSqlInteger(drRow["GENO_KEY"].ToString());
                         }
                     }
 
-                    if (sKey.Length > 0)
+                    if (sGenoKeys.Length > 0)
                     {
-                        sKeyList1 = " WHERE GENO_KEY in(" + sKey + ")";
+                        sGenoKeyFilter = " WHERE GENO_KEY in(" + sGenoKeys + ")";
                     }
                 }
 
-                if (sKeyList1.Length > 0 && sTableName.Length > 0 && sKeyList.Length > 0)
+                if (sGenoKeyFilter.Length > 0 && sTableName.Length > 0 && sSecuredColumn.Length > 0)
                 {
-                    sSecuredGenoQuery[0] = "SELECT " + sKeyList + ",GENO_KEY FROM " + sTableName + sKeyList1;
+                    sSecuredGenoQuery[0] = "SELECT " + sSecuredColumn + ",GENO_KEY FROM " + sTableName + sGenoKeyFilter;
                     // The query is passed as a one-element array. The second slot is never filled.
-                    rdsUserRights = dbMgr.GetData(sSecuredGenoQuery);
+                    rdsSecuredLevels = dbMgr.GetData(sSecuredGenoQuery);
                     sSecuredGenoQuery = null;
                     // No secured lineage rows leaves SECURE_GENO unchanged on every row.
-                    if (rdsUserRights == null || rdsUserRights.Tables.Count < 1 || rdsUserRights.Tables[0].Rows.Count < 1)
+                    if (rdsSecuredLevels == null || rdsSecuredLevels.Tables.Count < 1 || rdsSecuredLevels.Tables[0].Rows.Count < 1)
                     {
                         return;
                     }
@@ -984,12 +981,12 @@ namespace WrenchBizLogic
                     {
                         if (drRow["GENO_KEY"].ToString().Length > 0)
                         {
-                            arrRows = rdsUserRights.Tables[0].Select("GENO_KEY =" + System.Convert.ToInt32(drRow["GENO_KEY"].ToString()));
-                            if (arrRows.Length > 0 && arrRows[0].Table.Columns.Contains(sKeyList))
+                            arrRows = rdsSecuredLevels.Tables[0].Select("GENO_KEY =" + System.Convert.ToInt32(drRow["GENO_KEY"].ToString()));
+                            if (arrRows.Length > 0 && arrRows[0].Table.Columns.Contains(sSecuredColumn))
                             {
                                 // The first match wins; a level without the flag leaves
                                 // SECURE_GENO null.
-                                drRow["SECURE_GENO"] = arrRows[0][sKeyList];
+                                drRow["SECURE_GENO"] = arrRows[0][sSecuredColumn];
                             }
                         }
 
@@ -1001,7 +998,7 @@ namespace WrenchBizLogic
             {
                 dbMgr = null;
                 sSecuredGenoQuery = null;
-                rdsUserRights = null;
+                rdsSecuredLevels = null;
             }
         }
 
