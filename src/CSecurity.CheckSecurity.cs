@@ -15,16 +15,12 @@ namespace WrenchBizLogic
         /// </summary>
         private void SM_ResolveSecurityAccess(SecurityObjectType iObjectType, SecurityAccessType IsTypeOfAccess, SecurityAccess iAccess, TypeOfSecurity iTypeSecurity, ref DataSet rdsObjectAccess, string sLoginName, ref string sPermission, ref string sMessage)
         {
-            string str = string.Empty;
-            string str2 = string.Empty;
             // The module message table is indexed from zero and the object types from one, so type
             // 1 reads row 0. A type value of 0 or below would index outside the table.
-            int index = (int) iObjectType - 1;
-            str2 = CSecurityMsg.SecurityModuleRightsMsg[index, 1];
-            string str3 = string.Empty;
+            string sModuleName = CSecurityMsg.SecurityModuleRightsMsg[(int) iObjectType - 1, 1];
             // This is the default action wording. The branches below replace it for particular
             // object type and access pairs, and later assignments win.
-            str3 = CSecurityMsg.SecurityObjectRightsMsg[(int) iAccess, 1];
+            string sActionName = CSecurityMsg.SecurityObjectRightsMsg[(int) iAccess, 1];
             if (IsTypeOfAccess == SecurityAccessType.Module)
             {
                 // Module Approve is checked against the CAN_COMPLETE column, not the column the
@@ -32,41 +28,39 @@ namespace WrenchBizLogic
                 if (iAccess == SecurityAccess.Approve)
                 {
                     sPermission = "CAN_COMPLETE";
-                    str3 = "Release";
+                    sActionName = "Release";
                 }
                 else
                 {
-                    str = string.Empty;
-                    str = CSecurityMsg.SecurityObjectColumns[(int) iAccess, 1];
-                    sPermission = str;
+                    sPermission = CSecurityMsg.SecurityObjectColumns[(int) iAccess, 1];
                 }
                 // These checks run after the wording is first set, so Create and Edit always read
                 // "Create" and "Manage" at module level, whatever the table holds.
                 if (iAccess == SecurityAccess.Create)
                 {
-                    str3 = "Create";
+                    sActionName = "Create";
                 }
                 else if (iAccess == SecurityAccess.Edit)
                 {
-                    str3 = "Manage";
+                    sActionName = "Manage";
                 }
                 if (iObjectType == SecurityObjectType.ChangeNote)
                 {
                     if (iAccess == SecurityAccess.Approve)
                     {
-                        str3 = "Release/Close";
+                        sActionName = "Release/Close";
                     }
                 }
                 else if ((iObjectType == SecurityObjectType.ChangeRequest) && (iAccess == SecurityAccess.Approve))
                 {
-                    str3 = "Release/Close";
+                    sActionName = "Release/Close";
                 }
                 if ((iObjectType == SecurityObjectType.FactoryOrder) && (iAccess == SecurityAccess.Complete))
                 {
-                    str3 = "Release";
+                    sActionName = "Release";
                 }
             }
-            else if (((IsTypeOfAccess == SecurityAccessType.Level) || (IsTypeOfAccess == SecurityAccessType.Object)) && ((((iAccess == SecurityAccess.Edit) || (iAccess == SecurityAccess.AddMarkup)) || ((iAccess == SecurityAccess.AddComments) || (iAccess == SecurityAccess.AddSpecter))) || ((iAccess == SecurityAccess.CheckOut) || (iAccess == SecurityAccess.AddSquadCheckComments))))
+            else if ((IsTypeOfAccess == SecurityAccessType.Level || IsTypeOfAccess == SecurityAccessType.Object) && (iAccess == SecurityAccess.Edit || iAccess == SecurityAccess.AddMarkup || iAccess == SecurityAccess.AddComments || iAccess == SecurityAccess.AddSpecter || iAccess == SecurityAccess.CheckOut || iAccess == SecurityAccess.AddSquadCheckComments))
             {
                 sPermission = string.Empty;
                 this.SM_CheckViewOrEditSecurity(iObjectType, ref rdsObjectAccess, sLoginName, iAccess, IsTypeOfAccess, ref sPermission, ref sMessage);
@@ -75,11 +69,9 @@ namespace WrenchBizLogic
             // This condition is the exact complement of the edit-like set handled above, for Level
             // and Object access. Because that branch returns first, AddMarkup can never reach the
             // Documents check below. That check is kept as it stands.
-            if (((IsTypeOfAccess == SecurityAccessType.Level) || (IsTypeOfAccess == SecurityAccessType.Object)) && ((!((iAccess == SecurityAccess.Edit) || (iAccess == SecurityAccess.AddMarkup)) && !((iAccess == SecurityAccess.AddComments) || (iAccess == SecurityAccess.CheckOut))) && (iAccess != SecurityAccess.AddSquadCheckComments) && (iAccess != SecurityAccess.AddSpecter)))
+            if ((IsTypeOfAccess == SecurityAccessType.Level || IsTypeOfAccess == SecurityAccessType.Object) && iAccess != SecurityAccess.Edit && iAccess != SecurityAccess.AddMarkup && iAccess != SecurityAccess.AddComments && iAccess != SecurityAccess.CheckOut && iAccess != SecurityAccess.AddSquadCheckComments && iAccess != SecurityAccess.AddSpecter)
             {
-                str = string.Empty;
-                str = CSecurityMsg.SecurityObjectColumns[(int) iAccess, 1];
-                sPermission = str;
+                sPermission = CSecurityMsg.SecurityObjectColumns[(int) iAccess, 1];
                 // Documents and ProductStructure use their own permission columns for these
                 // actions, replacing the table lookup done just before.
                 if (iObjectType == SecurityObjectType.Documents)
@@ -87,7 +79,7 @@ namespace WrenchBizLogic
                     if (iAccess == SecurityAccess.AddMarkup)
                     {
                         sPermission = "CAN_ADD_ATTACHMENTS";
-                        str3 = "Add Attachments/Comments/Markups";
+                        sActionName = "Add Attachments/Comments/Markups";
                     }
                 }
                 else if (iObjectType == SecurityObjectType.ProductStructure)
@@ -95,37 +87,37 @@ namespace WrenchBizLogic
                     if (iAccess == SecurityAccess.Complete)
                     {
                         sPermission = "CAN_APPROVE";
-                        str3 = "Validate/Complete";
+                        sActionName = "Validate/Complete";
                     }
                     else if (iAccess == SecurityAccess.Revise)
                     {
                         sPermission = "CAN_RAISE_CHANGE";
-                        str3 = "Revise";
+                        sActionName = "Revise";
                     }
                     else if (iAccess == SecurityAccess.Fast_Track)
                     {
                         sPermission = "CAN_FAST_TRACK_REVISE_BOM";
-                        str3 = "Fast Track Revision";
+                        sActionName = "Fast Track Revision";
                     }
                     else if (iAccess == SecurityAccess.Approve_Reject_Request)
                     {
                         sPermission = "CAN_APP_REJ_CR_REQUEST_BOM";
-                        str3 = "Accept/Reject Change Request";
+                        sActionName = "Accept/Reject Change Request";
                     }
                     else if (iAccess == SecurityAccess.Approve_Reject_CN_Request)
                     {
                         sPermission = "CAN_APP_REJ_CN_REQUEST_BOM";
-                        str3 = "Accept/Reject Change Note Request";
+                        sActionName = "Accept/Reject Change Note Request";
                     }
                     else if (iAccess == SecurityAccess.Assign_Reassign_Resourse)
                     {
                         // Only the wording changes here and in Delete. The permission column stays
                         // the one read from SecurityObjectColumns.
-                        str3 = "Manage Workflow";
+                        sActionName = "Manage Workflow";
                     }
                     else if (iAccess == SecurityAccess.Delete)
                     {
-                        str3 = "Remove";
+                        sActionName = "Remove";
                     }
                 }
                 // This is a separate if, not an else-if, so Project wording is applied after the
@@ -135,19 +127,19 @@ namespace WrenchBizLogic
                 {
                     if (iAccess == SecurityAccess.Create)
                     {
-                        str3 = "Create";
+                        sActionName = "Create";
                     }
                     else if (iAccess == SecurityAccess.Edit)
                     {
-                        str3 = "Manage";
+                        sActionName = "Manage";
                     }
                     else if (iAccess == SecurityAccess.Approve)
                     {
-                        str3 = "Release/Close";
+                        sActionName = "Release/Close";
                     }
                     else if (iAccess == SecurityAccess.Delete)
                     {
-                        str3 = "Remove";
+                        sActionName = "Remove";
                     }
                 }
             }
@@ -156,7 +148,7 @@ namespace WrenchBizLogic
                 if ((iAccess == SecurityAccess.Edit) && (iObjectType == SecurityObjectType.ProductStructure))
                 {
                     sPermission = "USR_ACCESS";
-                    str3 = "Edit BOM";
+                    sActionName = "Edit BOM";
                 }
                 else if (iAccess == SecurityAccess.View)
                 {
@@ -165,7 +157,7 @@ namespace WrenchBizLogic
                 else if (iAccess == SecurityAccess.AddAttachment)
                 {
                     sPermission = "USER_ACCESS_COMMENT";
-                    str3 = "Comment/Attachment";
+                    sActionName = "Comment/Attachment";
                 }
                 else if (iAccess == SecurityAccess.ViewSpecter)
                 {
@@ -174,13 +166,11 @@ namespace WrenchBizLogic
                 else if (iAccess == SecurityAccess.CheckOut)
                 {
                     sPermission = "USER_ACCESS_CHECKIN_CHECKOUT";
-                    str3 = "Check In/Check Out/Replace";
+                    sActionName = "Check In/Check Out/Replace";
                 }
                 else
                 {
-                    str = string.Empty;
-                    str = CSecurityMsg.SecurityObjectColumns[(int) iAccess, 1];
-                    sPermission = str;
+                    sPermission = CSecurityMsg.SecurityObjectColumns[(int) iAccess, 1];
                 }
             }
             // The wording depends on which security layer failed: object, genealogy level, or
@@ -189,16 +179,15 @@ namespace WrenchBizLogic
             {
                 if (iTypeSecurity == TypeOfSecurity.Object)
                 {
-                    object[] objArray1 = new object[] { "You do not have ", str3, " permission in ", str2, "." };
-                    sMessage = string.Concat(objArray1);
+                    sMessage = "You do not have " + sActionName + " permission in " + sModuleName + ".";
                 }
                 else if (iTypeSecurity == TypeOfSecurity.Level)
                 {
-                    sMessage = "You do not have " + str3 + " permission in this genealogy:";
+                    sMessage = "You do not have " + sActionName + " permission in this genealogy:";
                 }
                 else if (iTypeSecurity == TypeOfSecurity.Stage)
                 {
-                    sMessage = "You do not have security permission to " + str3 + " in this workflow stage.";
+                    sMessage = "You do not have security permission to " + sActionName + " in this workflow stage.";
                 }
             }
         }
@@ -211,57 +200,54 @@ namespace WrenchBizLogic
         /// </summary>
         private void SM_ColumnCreationForViewOrEdit(SecurityObjectType iObjectType, SecurityAccess iObjectAccess, int iPermission, ref string sRights, ref string sfailureMessage, SecurityAccessType IsTypeOfAccess)
         {
-            string str = string.Empty;
-            int index = (int) iObjectType - 1;
-            str = CSecurityMsg.SecurityModuleRightsMsg[index, 1];
-            string str2 = string.Empty;
-            str2 = CSecurityMsg.SecurityObjectRightsMsg[iPermission, 1];
+            string sModuleName = CSecurityMsg.SecurityModuleRightsMsg[(int) iObjectType - 1, 1];
+            string sRightName = CSecurityMsg.SecurityObjectRightsMsg[iPermission, 1];
             if (IsTypeOfAccess == SecurityAccessType.Object)
             {
-                object[] objArray1 = new object[] { "You do not have ", str2, " permission in this ", str, "." };
-                sfailureMessage = string.Concat(objArray1);
+                sfailureMessage = "You do not have " + sRightName + " permission in this " + sModuleName + ".";
             }
             else
             {
-                sfailureMessage = "You do not have " + str2 + " permission in this genealogy:";
+                sfailureMessage = "You do not have " + sRightName + " permission in this genealogy:";
             }
             if (iObjectAccess == SecurityAccess.View)
             {
-                // Codes 8, 9 and 10 select the work-in-progress, transmittal-released and
-                // workflow-completed view columns. Code 0x3d, which is 61, shares the
-                // workflow-completed view column.
-                if (iPermission == 8)
+                // The work-in-progress, transmittal-released and workflow-completed view codes
+                // select their view columns. ViewObsoletedocuments shares the workflow-completed
+                // view column.
+                if (iPermission == (int) SecurityAccess.ViewWorkinProgress)
                 {
                     sRights = "CAN_VIEW_WORK_IN_PROGRESS";
                 }
-                else if (iPermission == 9)
+                else if (iPermission == (int) SecurityAccess.ViewTransmittalReleased)
                 {
                     sRights = "CAN_VIEW_TRANSMITTAL_RELEASED";
                 }
-                else if (iPermission == 10)
+                else if (iPermission == (int) SecurityAccess.ViewWorkflowCompleted)
                 {
                     sRights = "CAN_VIEW_WORKFLOW_COMPLETED";
                 }
-                else if (iPermission == 0x3d)
+                else if (iPermission == (int) SecurityAccess.ViewObsoletedocuments)
                 {
                     sRights = "CAN_VIEW_WORKFLOW_COMPLETED";
                 }
             }
-            else if (((((iObjectAccess == SecurityAccess.Edit) || (iObjectAccess == SecurityAccess.AddMarkup)) || ((iObjectAccess == SecurityAccess.AddComments) || (iObjectAccess == SecurityAccess.AddSpecter))) || ((iObjectAccess == SecurityAccess.CheckOut) || (iObjectAccess == SecurityAccess.AddSquadCheckComments))) && ((((iPermission == 2) || (iPermission == 3)) || ((iPermission == 4) || (iPermission == 60))) || (iPermission == 0x3d)))
+            else if ((iObjectAccess == SecurityAccess.Edit || iObjectAccess == SecurityAccess.AddMarkup || iObjectAccess == SecurityAccess.AddComments || iObjectAccess == SecurityAccess.AddSpecter || iObjectAccess == SecurityAccess.CheckOut || iObjectAccess == SecurityAccess.AddSquadCheckComments)
+                && (iPermission == (int) SecurityAccess.EditWorkinProgress || iPermission == (int) SecurityAccess.EditTransmittalReleased || iPermission == (int) SecurityAccess.EditWorkflowCompleted || iPermission == (int) SecurityAccess.EditObsoletedocuments || iPermission == (int) SecurityAccess.ViewObsoletedocuments))
             {
-                if (iPermission == 2)
+                if (iPermission == (int) SecurityAccess.EditWorkinProgress)
                 {
                     sRights = "CAN_EDIT_WORK_IN_PROGRESS";
                 }
-                else if (iPermission == 3)
+                else if (iPermission == (int) SecurityAccess.EditTransmittalReleased)
                 {
                     sRights = "CAN_EDIT_TRANSMITTAL_RELEASED";
                 }
-                else if (iPermission == 4)
+                else if (iPermission == (int) SecurityAccess.EditWorkflowCompleted)
                 {
                     sRights = "CAN_EDIT_WORKFLOW_COMPLETED";
                 }
-                else if (iPermission == 60)
+                else if (iPermission == (int) SecurityAccess.EditObsoletedocuments)
                 {
                     sRights = "CAN_EDIT_WORKFLOW_COMPLETED";
                 }
@@ -287,7 +273,7 @@ namespace WrenchBizLogic
                 if (iTypeOfSecurity == TypeOfSecurity.Object)
                 {
                     this.SM_ObjectSecurity(iObjectType, ref rdsObjectAccess, sLoginName, iObjectAccess);
-                    rowArray = rdsObjectAccess.Tables[0].Select("OBJECT_PERMISSION =" + 2 + "OR OBJECT_PERMISSION IS NULL");
+                    rowArray = rdsObjectAccess.Tables[0].Select("OBJECT_PERMISSION =" + (int) SecurityAccessValues.Unspecfiled + "OR OBJECT_PERMISSION IS NULL");
                     if (rowArray.Length != 0)
                     {
                         // The selected rows are copied into a new DataSet so the helper only sees
@@ -329,7 +315,7 @@ namespace WrenchBizLogic
                         objDs = null;
                         // Undecided rows are selected again after the stage merge, so objects
                         // already decided by stage security skip the genealogy and module checks.
-                        rowArray = rdsObjectAccess.Tables[0].Select("OBJECT_PERMISSION =" + 2 + "OR OBJECT_PERMISSION IS NULL");
+                        rowArray = rdsObjectAccess.Tables[0].Select("OBJECT_PERMISSION =" + (int) SecurityAccessValues.Unspecfiled + "OR OBJECT_PERMISSION IS NULL");
                         if (rowArray.Length > 0)
                         {
                             objDs = new DataSet();
@@ -385,7 +371,7 @@ namespace WrenchBizLogic
                             rowArray = null;
                             // Module security runs on the rows without genealogy that are still
                             // undecided, so rows decided earlier in this call keep their result.
-                            rowArray = rdsObjectAccess.Tables[0].Select("(GENO_KEY = 0 OR GENO_KEY IS NULL) AND (OBJECT_PERMISSION =" + 2 + "OR OBJECT_PERMISSION IS NULL)");
+                            rowArray = rdsObjectAccess.Tables[0].Select("(GENO_KEY = 0 OR GENO_KEY IS NULL) AND (OBJECT_PERMISSION =" + (int) SecurityAccessValues.Unspecfiled + "OR OBJECT_PERMISSION IS NULL)");
                             if (rowArray.Length > 0)
                             {
                                 objDs = null;
@@ -446,10 +432,10 @@ namespace WrenchBizLogic
                     rowArray = rdsObjectAccess.Tables[0].Select("WF_TEAM_ID = 0 OR WF_TEAM_ID IS NULL");
                     if (rowArray.Length > 0)
                     {
-                        foreach (DataRow row2 in rowArray)
+                        foreach (DataRow row in rowArray)
                         {
-                            row2["OBJECT_PERMISSION"] = 0;
-                            row2["SEC_MESSAGE"] = "Current object havn't a work flow. you can not check stage permission for this object.";
+                            row["OBJECT_PERMISSION"] = 0;
+                            row["SEC_MESSAGE"] = "Current object havn't a work flow. you can not check stage permission for this object.";
                         }
                     }
                     rowArray = null;
@@ -465,10 +451,10 @@ namespace WrenchBizLogic
                         rowArray = objDs.Tables[0].Select("USER_IN_ACTIVE = 0");
                         if (rowArray.Length > 0)
                         {
-                            foreach (DataRow row3 in rowArray)
+                            foreach (DataRow row in rowArray)
                             {
-                                row3["OBJECT_PERMISSION"] = 0;
-                                row3["SEC_MESSAGE"] = "You are not a active stage user.You can not check stage permission.";
+                                row["OBJECT_PERMISSION"] = 0;
+                                row["SEC_MESSAGE"] = "You are not a active stage user.You can not check stage permission.";
                             }
                             rdsObjectAccess.Tables[0].Merge(objDs.Tables[0]);
                         }
@@ -553,10 +539,8 @@ namespace WrenchBizLogic
             {
                 rdsObjectAccess.Tables[0].Columns.Add("WF_RUN_ID", typeof(int));
             }
-            DataColumn[] columnArray1 = new DataColumn[] { rdsObjectAccess.Tables[0].Columns["OBJECT_ID"] };
-            rdsObjectAccess.Tables[0].PrimaryKey = columnArray1;
+            rdsObjectAccess.Tables[0].PrimaryKey = new DataColumn[] { rdsObjectAccess.Tables[0].Columns["OBJECT_ID"] };
             rdsObjectAccess.AcceptChanges();
-            columnArray1 = null;
             // Every row starts undecided at 2 so the object layer evaluates it. Any earlier result
             // in the row is discarded. An existing GENO_KEY is kept and only an empty one becomes
             // 0.
@@ -586,9 +570,9 @@ namespace WrenchBizLogic
                 DataRow[] rowArray = rdsObjectAccess.Tables[0].Select("OBJECT_PERMISSION <> 1");
                 if (rowArray.Length > 0)
                 {
-                    foreach (DataRow row2 in rowArray)
+                    foreach (DataRow row in rowArray)
                     {
-                        row2["OBJECT_PERMISSION"] = 0;
+                        row["OBJECT_PERMISSION"] = 0;
                     }
                     return false;
                 }
@@ -617,11 +601,9 @@ namespace WrenchBizLogic
                 table.Columns.Add("USER_IN_ACTIVE", typeof(int));
                 table.Columns.Add("SECURE_GENO", typeof(int));
                 table.Columns.Add("IS_WF_RES", typeof(int));
-                DataColumn[] columnArray1 = new DataColumn[] { table.Columns["OBJECT_ID"] };
-                table.PrimaryKey = columnArray1;
+                table.PrimaryKey = new DataColumn[] { table.Columns["OBJECT_ID"] };
                 objDs.Tables.Add(table);
                 objDs.AcceptChanges();
-                columnArray1 = null;
                 DataRow row = objDs.Tables[0].NewRow();
                 row["OBJECT_ID"] = iObjectID;
                 row["OBJECT_PERMISSION"] = 2;
@@ -712,10 +694,8 @@ namespace WrenchBizLogic
             {
                 rdsObjectAccess.Tables[0].Columns.Add("WF_RUN_ID", typeof(int));
             }
-            DataColumn[] columnArray1 = new DataColumn[] { rdsObjectAccess.Tables[0].Columns["GENO_KEY"] };
-            rdsObjectAccess.Tables[0].PrimaryKey = columnArray1;
+            rdsObjectAccess.Tables[0].PrimaryKey = new DataColumn[] { rdsObjectAccess.Tables[0].Columns["GENO_KEY"] };
             rdsObjectAccess.AcceptChanges();
-            columnArray1 = null;
             foreach (DataRow row in rdsObjectAccess.Tables[0].Rows)
             {
                 row["OBJECT_PERMISSION"] = 2;
@@ -739,9 +719,9 @@ namespace WrenchBizLogic
                 DataRow[] rowArray = rdsObjectAccess.Tables[0].Select("OBJECT_PERMISSION <> 1");
                 if (rowArray.Length > 0)
                 {
-                    foreach (DataRow row2 in rowArray)
+                    foreach (DataRow row in rowArray)
                     {
-                        row2["OBJECT_PERMISSION"] = 0;
+                        row["OBJECT_PERMISSION"] = 0;
                     }
                     return false;
                 }
@@ -775,11 +755,9 @@ namespace WrenchBizLogic
                 table.Columns.Add("USER_IN_ACTIVE", typeof(int));
                 table.Columns.Add("SECURE_GENO", typeof(int));
                 table.Columns.Add("IS_WF_RES", typeof(int));
-                DataColumn[] columnArray1 = new DataColumn[] { table.Columns["OBJECT_ID"] };
-                table.PrimaryKey = columnArray1;
+                table.PrimaryKey = new DataColumn[] { table.Columns["OBJECT_ID"] };
                 objDs.Tables.Add(table);
                 objDs.AcceptChanges();
-                columnArray1 = null;
                 DataRow row = objDs.Tables[0].NewRow();
                 row["OBJECT_ID"] = 0;
                 row["OBJECT_PERMISSION"] = 0;

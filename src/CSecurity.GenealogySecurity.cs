@@ -15,8 +15,8 @@ namespace WrenchBizLogic
 			{
 				string[] argsSQL = new string[2];
 				var vsWhere = string.Empty;
-				var vsRunId = string.Empty;
-				System.Data.DataSet dsObjectAccess = new System.Data.DataSet();
+				var vsRunIds = string.Empty;
+				System.Data.DataSet dsStageResources = new System.Data.DataSet();
 
 				if (rdsObjectAccess == null || rdsObjectAccess.Tables.Count < 1 || rdsObjectAccess.Tables[0].Rows.Count < 1)
 				{
@@ -39,10 +39,10 @@ namespace WrenchBizLogic
 				// If no run id is found, no query runs and nothing is changed.
 				if (rdsObjectAccess.Tables[0].Rows.Count == 1)
 				{
-					vsRunId = rdsObjectAccess.Tables[0].Rows[0]["WF_RUN_ID"].ToString();
-					if (vsRunId.Length > 0)
+					vsRunIds = rdsObjectAccess.Tables[0].Rows[0]["WF_RUN_ID"].ToString();
+					if (vsRunIds.Length > 0)
 					{
-						vsWhere = "RUN_ID = " + vsRunId;
+						vsWhere = "RUN_ID = " + vsRunIds;
 					}
 				}
 				else if (rdsObjectAccess.Tables[0].Rows.Count > 1)
@@ -50,28 +50,28 @@ namespace WrenchBizLogic
 					// Every filled WF_RUN_ID is joined into the list; empty values are skipped.
 					foreach (System.Data.DataRow drRow in rdsObjectAccess.Tables[0].Rows)
 					{
-						if (vsRunId.Length == 0)
+						if (vsRunIds.Length == 0)
 						{
-							vsRunId = drRow["WF_RUN_ID"].ToString();
+							vsRunIds = drRow["WF_RUN_ID"].ToString();
 						}
 						else if (drRow["WF_RUN_ID"].ToString().Length > 0)
 						{
-							vsRunId = vsRunId + "," + drRow["WF_RUN_ID"];
+							vsRunIds = vsRunIds + "," + drRow["WF_RUN_ID"];
 						}
 					}
-					if (vsRunId.Length > 0)
+					if (vsRunIds.Length > 0)
 					{
-						vsWhere = "RUN_ID in(" + vsRunId + ")";
+						vsWhere = "RUN_ID in(" + vsRunIds + ")";
 					}
 				}
 
 				if (vsWhere.Length > 0)
 				{
 					argsSQL[0] = "SELECT RUN_ID,LOGIN_NAME FROM WF_RUN_STAGE_RES_LIST WHERE " + vsWhere + "AND LOGIN_NAME ='" + WrenchSrvShared.CTools.CompileSQL(sLoginName) + "'";
-					dsObjectAccess = objDB.GetData(argsSQL);
+					dsStageResources = objDB.GetData(argsSQL);
 					argsSQL = null;
 
-					if (dsObjectAccess == null || dsObjectAccess.Tables.Count < 1)
+					if (dsStageResources == null || dsStageResources.Tables.Count < 1)
 					{
 						return;
 					}
@@ -86,7 +86,7 @@ namespace WrenchBizLogic
 						if (drRow["WF_RUN_ID"].ToString().Length > 0)
 						{
 							// Convert.ToInt32 throws if WF_RUN_ID is not a whole number.
-							drSelect = dsObjectAccess.Tables[0].Select("RUN_ID =" + System.Convert.ToInt32(drRow["WF_RUN_ID"].ToString()) + " AND " + "LOGIN_NAME ='" + WrenchSrvShared.CTools.CompileSQL(sLoginName) + "'");
+							drSelect = dsStageResources.Tables[0].Select("RUN_ID =" + System.Convert.ToInt32(drRow["WF_RUN_ID"].ToString()) + " AND " + "LOGIN_NAME ='" + WrenchSrvShared.CTools.CompileSQL(sLoginName) + "'");
 							if (drSelect.Length > 0)
 							{
 								drRow["IS_WF_RES"] = 1;
@@ -115,11 +115,11 @@ namespace WrenchBizLogic
 			// every row is set to permission 2 with a denial message. Third, rows still at 2 are
 			// settled from group grants in the second result table. The third table holds
 			// GENEALOGY_STRING by GENO_KEY and is used only to build messages.
-			var vsInValues = string.Empty;
+			var vsGenoKeys = string.Empty;
 			var vsResolvedColumn = string.Empty;
-			var vsMessageColumn = string.Empty;
-			var vsWhereValue = string.Empty;
-			string vsIntMessageColumn = string.Empty;
+			var vsViewOrEditColumn = string.Empty;
+			var vsGenoKeyFilter = string.Empty;
+			string vsNoPermissionMessage = string.Empty;
 			int viPermission = -1;
 			int viObjectRight = -1;
 
@@ -128,7 +128,7 @@ namespace WrenchBizLogic
 
 			WrenchSrvShared.CDBManager objDB = new WrenchSrvShared.CDBManager();
 			{
-				System.Data.DataSet dsObjectAccess = new System.Data.DataSet();
+				System.Data.DataSet dsLevelRights = new System.Data.DataSet();
 
 				System.Text.StringBuilder sbSQL = null;
 				if (rdsObjectAccess == null || rdsObjectAccess.Tables.Count < 1 || rdsObjectAccess.Tables[0].Rows.Count < 1)
@@ -146,41 +146,41 @@ namespace WrenchBizLogic
 				}
 
 				// This call fills vsResolvedColumn, the grant column to read, and
-				// vsIntMessageColumn, the base message text for rows without OBJECT_RIGHTS. If no
+				// vsNoPermissionMessage, the base message text for rows without OBJECT_RIGHTS. If no
 				// column is resolved, or no row has a GENO_KEY, no query runs and the rows stay as
 				// they are.
-				SM_ResolveSecurityAccess(iObjectType, CSecurity.SecurityAccessType.Level, iObjectAccess, CSecurity.TypeOfSecurity.Level, ref rdsObjectAccess, sLoginName, ref vsResolvedColumn, ref vsIntMessageColumn);
+				SM_ResolveSecurityAccess(iObjectType, CSecurity.SecurityAccessType.Level, iObjectAccess, CSecurity.TypeOfSecurity.Level, ref rdsObjectAccess, sLoginName, ref vsResolvedColumn, ref vsNoPermissionMessage);
 
 				if (rdsObjectAccess.Tables[0].Rows.Count > 1)
 				{
 					foreach (System.Data.DataRow drRow in rdsObjectAccess.Tables[0].Rows)
 					{
-						if (vsInValues == string.Empty)
+						if (vsGenoKeys == string.Empty)
 						{
-							vsInValues = drRow["GENO_KEY"].ToString();
+							vsGenoKeys = drRow["GENO_KEY"].ToString();
 						}
 						else if (drRow["GENO_KEY"].ToString().Length > 0)
 						{
-							vsInValues = vsInValues + "," + drRow["GENO_KEY"];
+							vsGenoKeys = vsGenoKeys + "," + drRow["GENO_KEY"];
 						}
 					}
-					if (vsInValues.Length > 0)
+					if (vsGenoKeys.Length > 0)
 					{
-						vsWhereValue = " GENO_KEY in(" + vsInValues + ")";
+						vsGenoKeyFilter = " GENO_KEY in(" + vsGenoKeys + ")";
 					}
 				}
 				else if (rdsObjectAccess.Tables[0].Rows.Count == 1)
 				{
-					vsInValues = rdsObjectAccess.Tables[0].Rows[0]["GENO_KEY"].ToString();
+					vsGenoKeys = rdsObjectAccess.Tables[0].Rows[0]["GENO_KEY"].ToString();
 
-					if (vsInValues.Length > 0)
+					if (vsGenoKeys.Length > 0)
 					{
-						vsWhereValue = " GENO_KEY=" + vsInValues;
+						vsGenoKeyFilter = " GENO_KEY=" + vsGenoKeys;
 					}
 				}
 
 
-				if (vsResolvedColumn.Length > 0 && vsWhereValue.Length > 0)
+				if (vsResolvedColumn.Length > 0 && vsGenoKeyFilter.Length > 0)
 				{
 
 					sbSQL = new System.Text.StringBuilder();
@@ -193,7 +193,7 @@ namespace WrenchBizLogic
 					sbSQL.Append(" INNER JOIN GENEALOGY on GENEALOGY.GENO_KEY = SEC_GENEALOGY_USER.GENO_KEY ");
 
 					sbSQL.Append(" WHERE UPPER(LOGIN_NAME) = '" + WrenchSrvShared.CTools.CompileSQL(sLoginName.ToUpper()) + "'");
-					sbSQL.Append(" AND OBJECT_TYPE = " + (int)iObjectType + " AND SEC_GENEALOGY_USER." + vsWhereValue + " ");
+					sbSQL.Append(" AND OBJECT_TYPE = " + (int)iObjectType + " AND SEC_GENEALOGY_USER." + vsGenoKeyFilter + " ");
 
 
 					sbSQL.Append(" ;SELECT " + vsResolvedColumn + ",SEC_GENEALOGY_USER_GRP.GENO_KEY AS OBJECT_ID,GENEALOGY.GENEALOGY_STRING FROM ");
@@ -202,23 +202,23 @@ namespace WrenchBizLogic
 					sbSQL.Append(" INNER JOIN GENEALOGY on GENEALOGY.GENO_KEY = SEC_GENEALOGY_USER_GRP.GENO_KEY ");
 
 					sbSQL.Append(" WHERE UPPER(USERS_IN_GROUP.LOGIN_NAME) ='" + WrenchSrvShared.CTools.CompileSQL(sLoginName.ToUpper()) + "'");
-					sbSQL.Append(" AND OBJECT_TYPE = " + (int)iObjectType + "AND SEC_GENEALOGY_USER_GRP." + vsWhereValue);
+					sbSQL.Append(" AND OBJECT_TYPE = " + (int)iObjectType + "AND SEC_GENEALOGY_USER_GRP." + vsGenoKeyFilter);
 
 					// The genealogy string lookup is added only when there are GENO_KEY values.
 					// Without it, table 2 is missing and messages carry no genealogy text.
-					if (vsWhereValue.Length > 0)
+					if (vsGenoKeyFilter.Length > 0)
 					{
-						sbSQL.Append(" ;SELECT GENEALOGY_STRING,GENO_KEY FROM GENEALOGY WHERE" + vsWhereValue);
+						sbSQL.Append(" ;SELECT GENEALOGY_STRING,GENO_KEY FROM GENEALOGY WHERE" + vsGenoKeyFilter);
 					}
 
 
 					if (sbSQL != null && sbSQL.Length > 0)
 					{
-						dsObjectAccess = objDB.GetData(sbSQL.ToString());
+						dsLevelRights = objDB.GetData(sbSQL.ToString());
 					}
 					sbSQL = null;
 
-					if (dsObjectAccess != null && dsObjectAccess.Tables.Count > 0 && dsObjectAccess.Tables[0].Rows.Count > 0)
+					if (dsLevelRights != null && dsLevelRights.Tables.Count > 0 && dsLevelRights.Tables[0].Rows.Count > 0)
 					{
 						System.Data.DataRow[] drSelect;
 						foreach (System.Data.DataRow drRow in rdsObjectAccess.Tables[0].Rows)
@@ -232,7 +232,7 @@ namespace WrenchBizLogic
 								if (drRow["GENO_KEY"].ToString().Length > 0 && drRow.Table.Columns.Contains("OBJECT_RIGHTS"))
 								{
 									viObjectRight = -1;
-									vsMessageColumn = string.Empty;
+									vsViewOrEditColumn = string.Empty;
 									vsSecMessage = string.Empty;
 									if (drRow["OBJECT_RIGHTS"].ToString().Length > 0)
 									{
@@ -241,24 +241,24 @@ namespace WrenchBizLogic
 										int.TryParse(drRow["OBJECT_RIGHTS"].ToString(), out viObjectRight);
 									}
 									//Security Message to be written based on bit value
-									SM_ColumnCreationForViewOrEdit(iObjectType, iObjectAccess, viObjectRight, ref vsMessageColumn, ref vsSecMessage, CSecurity.SecurityAccessType.Level);
+									SM_ColumnCreationForViewOrEdit(iObjectType, iObjectAccess, viObjectRight, ref vsViewOrEditColumn, ref vsSecMessage, CSecurity.SecurityAccessType.Level);
 
-									drSelect = dsObjectAccess.Tables[0].Select("OBJECT_ID=" + System.Convert.ToInt32(drRow["GENO_KEY"].ToString()));
+									drSelect = dsLevelRights.Tables[0].Select("OBJECT_ID=" + System.Convert.ToInt32(drRow["GENO_KEY"].ToString()));
 									// A GENO_KEY with no user grant row is left untouched here.
 									// Only the step for an empty user result sets permission 2.
 									if (drSelect.Length > 0)
 									{
 
-										if (drSelect[0].Table.Columns.Contains(vsMessageColumn) && drSelect[0][vsMessageColumn].ToString().Length > 0)
+										if (drSelect[0].Table.Columns.Contains(vsViewOrEditColumn) && drSelect[0][vsViewOrEditColumn].ToString().Length > 0)
 										{
 											// A grant value other than 1 keeps the status message
 											// and appends the genealogy string. A value of 1
 											// leaves SEC_MESSAGE as it was.
-											drRow["OBJECT_PERMISSION"] = System.Convert.ToInt32(drSelect[0][vsMessageColumn].ToString());
+											drRow["OBJECT_PERMISSION"] = System.Convert.ToInt32(drSelect[0][vsViewOrEditColumn].ToString());
 											vsGenealogyString = string.Empty;
-											if (dsObjectAccess.Tables.Count > 2 && dsObjectAccess.Tables[2].Rows.Count > 0)
+											if (dsLevelRights.Tables.Count > 2 && dsLevelRights.Tables[2].Rows.Count > 0)
 											{
-												System.Data.DataRow[] drrGenealogy = dsObjectAccess.Tables[2].Select("GENO_KEY=" + System.Convert.ToInt32(drRow["GENO_KEY"].ToString()));
+												System.Data.DataRow[] drrGenealogy = dsLevelRights.Tables[2].Select("GENO_KEY=" + System.Convert.ToInt32(drRow["GENO_KEY"].ToString()));
 												if (drrGenealogy.Length > 0 && drrGenealogy[0]["GENEALOGY_STRING"].ToString().Length > 0)
 												{
 													drRow["GENEALOGY_STRING"] = drrGenealogy[0]["GENEALOGY_STRING"];
@@ -268,7 +268,7 @@ namespace WrenchBizLogic
 											}
 
 
-											if (System.Convert.ToInt32(drSelect[0][vsMessageColumn].ToString()) != 1)
+											if (System.Convert.ToInt32(drSelect[0][vsViewOrEditColumn].ToString()) != 1)
 											{
 												drRow["SEC_MESSAGE"] = vsSecMessage + vsGenealogyString + ".";
 											}
@@ -279,7 +279,7 @@ namespace WrenchBizLogic
 								}
 								else if (drRow["GENO_KEY"].ToString().Length > 0)
 								{
-									System.Data.DataRow[] drSelectRecord = dsObjectAccess.Tables[0].Select("OBJECT_ID=" + System.Convert.ToInt32(drRow["GENO_KEY"].ToString()));
+									System.Data.DataRow[] drSelectRecord = dsLevelRights.Tables[0].Select("OBJECT_ID=" + System.Convert.ToInt32(drRow["GENO_KEY"].ToString()));
 									if (drSelectRecord.Length > 0)
 									{
 
@@ -288,9 +288,9 @@ namespace WrenchBizLogic
 											int.TryParse(drSelectRecord[0][vsResolvedColumn].ToString(), out viPermission);
 											drRow["OBJECT_PERMISSION"] = viPermission;
 											vsGenealogyString = string.Empty;
-											if (dsObjectAccess.Tables.Count > 2 && dsObjectAccess.Tables[2].Rows.Count > 0)
+											if (dsLevelRights.Tables.Count > 2 && dsLevelRights.Tables[2].Rows.Count > 0)
 											{
-												System.Data.DataRow[] drrGenealogy = dsObjectAccess.Tables[2].Select("GENO_KEY=" + System.Convert.ToInt32(drRow["GENO_KEY"].ToString()));
+												System.Data.DataRow[] drrGenealogy = dsLevelRights.Tables[2].Select("GENO_KEY=" + System.Convert.ToInt32(drRow["GENO_KEY"].ToString()));
 												if (drrGenealogy.Length > 0 && drrGenealogy[0]["GENEALOGY_STRING"].ToString().Length > 0)
 												{
 													drRow["GENEALOGY_STRING"] = drrGenealogy[0]["GENEALOGY_STRING"];
@@ -303,7 +303,7 @@ namespace WrenchBizLogic
 
 											if (viPermission != 1)
 											{
-												drRow["SEC_MESSAGE"] = vsIntMessageColumn + vsGenealogyString + ".";
+												drRow["SEC_MESSAGE"] = vsNoPermissionMessage + vsGenealogyString + ".";
 											}
 
 										}
@@ -316,7 +316,7 @@ namespace WrenchBizLogic
 							}
 						}
 					}
-					else if (dsObjectAccess != null && dsObjectAccess.Tables.Count > 0 && dsObjectAccess.Tables[0].Rows.Count < 1)
+					else if (dsLevelRights != null && dsLevelRights.Tables.Count > 0 && dsLevelRights.Tables[0].Rows.Count < 1)
 					{
 						// No user grant rows at all: every row is marked 2, meaning undecided, so
 						// that the group step below can settle it. If the group step finds
@@ -327,19 +327,19 @@ namespace WrenchBizLogic
 							if (drRow.Table.Columns.Contains("OBJECT_RIGHTS"))
 							{
 								viObjectRight = -1;
-								vsMessageColumn = string.Empty;
+								vsViewOrEditColumn = string.Empty;
 								vsSecMessage = string.Empty;
 								if (drRow["OBJECT_RIGHTS"].ToString().Length > 0)
 								{
 									int.TryParse(drRow["OBJECT_RIGHTS"].ToString(), out viObjectRight);
 								}
 								//Security Message to be written based on bit value
-								SM_ColumnCreationForViewOrEdit(iObjectType, iObjectAccess, viObjectRight, ref vsMessageColumn, ref vsSecMessage, CSecurity.SecurityAccessType.Level);
+								SM_ColumnCreationForViewOrEdit(iObjectType, iObjectAccess, viObjectRight, ref vsViewOrEditColumn, ref vsSecMessage, CSecurity.SecurityAccessType.Level);
 
 								vsGenealogyString = string.Empty;
-								if (dsObjectAccess.Tables.Count > 2 && dsObjectAccess.Tables[2].Rows.Count > 0)
+								if (dsLevelRights.Tables.Count > 2 && dsLevelRights.Tables[2].Rows.Count > 0)
 								{
-									System.Data.DataRow[] drrGenealogy = dsObjectAccess.Tables[2].Select("GENO_KEY=" + System.Convert.ToInt32(drRow["GENO_KEY"].ToString()));
+									System.Data.DataRow[] drrGenealogy = dsLevelRights.Tables[2].Select("GENO_KEY=" + System.Convert.ToInt32(drRow["GENO_KEY"].ToString()));
 
 									if (drrGenealogy.Length > 0 && drrGenealogy[0]["GENEALOGY_STRING"].ToString().Length > 0)
 									{
@@ -353,15 +353,15 @@ namespace WrenchBizLogic
 
 
 								drRow["OBJECT_PERMISSION"] = 2;
-								drRow["SEC_MESSAGE"] = vsSecMessage.ToString();
+								drRow["SEC_MESSAGE"] = vsSecMessage;
 
 							}
 							else
 							{
 								vsGenealogyString = string.Empty;
-								if (dsObjectAccess.Tables.Count > 2 && dsObjectAccess.Tables[2].Rows.Count > 0)
+								if (dsLevelRights.Tables.Count > 2 && dsLevelRights.Tables[2].Rows.Count > 0)
 								{
-									System.Data.DataRow[] drrGenealogy = dsObjectAccess.Tables[2].Select("GENO_KEY=" + System.Convert.ToInt32(drRow["GENO_KEY"].ToString()));
+									System.Data.DataRow[] drrGenealogy = dsLevelRights.Tables[2].Select("GENO_KEY=" + System.Convert.ToInt32(drRow["GENO_KEY"].ToString()));
 
 									if (drrGenealogy.Length > 0 && drrGenealogy[0]["GENEALOGY_STRING"].ToString().Length > 0)
 									{
@@ -373,12 +373,12 @@ namespace WrenchBizLogic
 
 
 								drRow["OBJECT_PERMISSION"] = 2;
-								drRow["SEC_MESSAGE"] = vsIntMessageColumn + vsGenealogyString + ".";
+								drRow["SEC_MESSAGE"] = vsNoPermissionMessage + vsGenealogyString + ".";
 							}
 						}
 					}
 
-					if (dsObjectAccess != null && dsObjectAccess.Tables.Count > 1 && dsObjectAccess.Tables[1].Rows.Count > 0)
+					if (dsLevelRights != null && dsLevelRights.Tables.Count > 1 && dsLevelRights.Tables[1].Rows.Count > 0)
 					{
 						// Only rows still at 2 are settled from group grants. Rows already decided
 						// by a user grant are not changed by group grants.
@@ -391,30 +391,30 @@ namespace WrenchBizLogic
 								if (drRow["GENO_KEY"].ToString().Length > 0 && drRow.Table.Columns.Contains("OBJECT_RIGHTS"))
 								{
 									viObjectRight = -1;
-									vsMessageColumn = string.Empty;
+									vsViewOrEditColumn = string.Empty;
 									vsSecMessage = string.Empty;
 									if (drRow["OBJECT_RIGHTS"].ToString().Length > 0)
 									{
 										int.TryParse(drRow["OBJECT_RIGHTS"].ToString(), out viObjectRight);
 									}
 									//Security Message to be written based on bit value
-									SM_ColumnCreationForViewOrEdit(iObjectType, iObjectAccess, viObjectRight, ref vsMessageColumn, ref vsSecMessage, CSecurity.SecurityAccessType.Level);
+									SM_ColumnCreationForViewOrEdit(iObjectType, iObjectAccess, viObjectRight, ref vsViewOrEditColumn, ref vsSecMessage, CSecurity.SecurityAccessType.Level);
 
-									System.Data.DataRow[] drSelect = dsObjectAccess.Tables[1].Select("OBJECT_ID=" + System.Convert.ToInt32(drRow["GENO_KEY"].ToString()));
+									System.Data.DataRow[] drSelect = dsLevelRights.Tables[1].Select("OBJECT_ID=" + System.Convert.ToInt32(drRow["GENO_KEY"].ToString()));
 
 									// A single group row sets the permission directly. On 1 the
 									// message is cleared.
 									if (drSelect.Length == 1)
 									{
 
-										if (drSelect[0].Table.Columns.Contains(vsMessageColumn))
+										if (drSelect[0].Table.Columns.Contains(vsViewOrEditColumn))
 										{
-											int.TryParse(drSelect[0][vsMessageColumn].ToString(), out viPermission);
+											int.TryParse(drSelect[0][vsViewOrEditColumn].ToString(), out viPermission);
 											drRow["OBJECT_PERMISSION"] = viPermission;
 											vsGenealogyString = string.Empty;
-											if (dsObjectAccess.Tables.Count > 2 && dsObjectAccess.Tables[2].Rows.Count > 0)
+											if (dsLevelRights.Tables.Count > 2 && dsLevelRights.Tables[2].Rows.Count > 0)
 											{
-												System.Data.DataRow[] drrGenealogy = dsObjectAccess.Tables[2].Select("GENO_KEY=" + System.Convert.ToInt32(drRow["GENO_KEY"].ToString()));
+												System.Data.DataRow[] drrGenealogy = dsLevelRights.Tables[2].Select("GENO_KEY=" + System.Convert.ToInt32(drRow["GENO_KEY"].ToString()));
 												if (drrGenealogy.Length > 0 && drrGenealogy[0]["GENEALOGY_STRING"].ToString().Length > 0)
 												{
 													drRow["GENEALOGY_STRING"] = drrGenealogy[0]["GENEALOGY_STRING"];
@@ -450,14 +450,14 @@ namespace WrenchBizLogic
 										dsMultipleTablePermission.Merge(drSelect);
 										dsMultipleTablePermission.AcceptChanges();
 
-										if (dsMultipleTablePermission.Tables[0].Columns.Contains(vsMessageColumn))
+										if (dsMultipleTablePermission.Tables[0].Columns.Contains(vsViewOrEditColumn))
 										{
-											System.Data.DataRow[] drrAllowed = dsMultipleTablePermission.Tables[0].Select(vsMessageColumn + "= 1");
+											System.Data.DataRow[] drrGranted = dsMultipleTablePermission.Tables[0].Select(vsViewOrEditColumn + "= 1");
 
-											if (drrAllowed.Length == 0)
+											if (drrGranted.Length == 0)
 											{
 
-												System.Data.DataRow[] drrDenied = dsMultipleTablePermission.Tables[0].Select(vsMessageColumn + "= 0");
+												System.Data.DataRow[] drrDenied = dsMultipleTablePermission.Tables[0].Select(vsViewOrEditColumn + "= 0");
 												if (drrDenied.Length == 0)
 												{
 													drRow["OBJECT_PERMISSION"] = 2;
@@ -487,7 +487,7 @@ namespace WrenchBizLogic
 												drRow["OBJECT_PERMISSION"] = 1;
 												// The genealogy string is taken from the first
 												// allowing group row.
-												drRow["GENEALOGY_STRING"] = drrAllowed[0]["GENEALOGY_STRING"];
+												drRow["GENEALOGY_STRING"] = drrGranted[0]["GENEALOGY_STRING"];
 												drRow["SEC_MESSAGE"] = string.Empty;
 											}
 										}
@@ -499,7 +499,7 @@ namespace WrenchBizLogic
 
 								else if (drRow["GENO_KEY"].ToString().Length > 0)
 								{
-									System.Data.DataRow[] drSelectRecord = dsObjectAccess.Tables[1].Select("OBJECT_ID=" + System.Convert.ToInt32(drRow["GENO_KEY"].ToString()));
+									System.Data.DataRow[] drSelectRecord = dsLevelRights.Tables[1].Select("OBJECT_ID=" + System.Convert.ToInt32(drRow["GENO_KEY"].ToString()));
 									if (drSelectRecord.Length == 1)
 									{
 
@@ -508,9 +508,9 @@ namespace WrenchBizLogic
 											int.TryParse(drSelectRecord[0][vsResolvedColumn].ToString(), out viPermission);
 											drRow["OBJECT_PERMISSION"] = viPermission;
 											vsGenealogyString = string.Empty;
-											if (dsObjectAccess.Tables.Count > 2 && dsObjectAccess.Tables[2].Rows.Count > 0)
+											if (dsLevelRights.Tables.Count > 2 && dsLevelRights.Tables[2].Rows.Count > 0)
 											{
-												System.Data.DataRow[] drrGenealogy = dsObjectAccess.Tables[2].Select("GENO_KEY=" + System.Convert.ToInt32(drRow["GENO_KEY"].ToString()));
+												System.Data.DataRow[] drrGenealogy = dsLevelRights.Tables[2].Select("GENO_KEY=" + System.Convert.ToInt32(drRow["GENO_KEY"].ToString()));
 												if (drrGenealogy.Length > 0 && drrGenealogy[0]["GENEALOGY_STRING"].ToString().Length > 0)
 												{
 													drRow["GENEALOGY_STRING"] = drrGenealogy[0]["GENEALOGY_STRING"];
@@ -521,7 +521,7 @@ namespace WrenchBizLogic
 
 											if (viPermission != 1)
 											{
-												drRow["SEC_MESSAGE"] = vsIntMessageColumn + vsGenealogyString + ".";
+												drRow["SEC_MESSAGE"] = vsNoPermissionMessage + vsGenealogyString + ".";
 											}
 											else
 											{
@@ -537,33 +537,33 @@ namespace WrenchBizLogic
 										dsMultipleTablePermission.AcceptChanges();
 										if (dsMultipleTablePermission.Tables[0].Columns.Contains(vsResolvedColumn))
 										{
-											System.Data.DataRow[] drrAllowed = dsMultipleTablePermission.Tables[0].Select(vsResolvedColumn + "= 1");
+											System.Data.DataRow[] drrGranted = dsMultipleTablePermission.Tables[0].Select(vsResolvedColumn + "= 1");
 
-											if (drrAllowed.Length == 0)
+											if (drrGranted.Length == 0)
 											{
 
 												System.Data.DataRow[] drrDenied = dsMultipleTablePermission.Tables[0].Select(vsResolvedColumn + "= 0");
 												if (drrDenied.Length == 0)
 												{
 													drRow["OBJECT_PERMISSION"] = 2;
-													drRow["SEC_MESSAGE"] = vsIntMessageColumn + dsMultipleTablePermission.Tables[0].Rows[0]["GENEALOGY_STRING"] + ".";
+													drRow["SEC_MESSAGE"] = vsNoPermissionMessage + dsMultipleTablePermission.Tables[0].Rows[0]["GENEALOGY_STRING"] + ".";
 
 												}
 												else
 												{
 													drRow["OBJECT_PERMISSION"] = 0;
-													drRow["SEC_MESSAGE"] = vsIntMessageColumn + dsMultipleTablePermission.Tables[0].Rows[0]["GENEALOGY_STRING"] + ".";
+													drRow["SEC_MESSAGE"] = vsNoPermissionMessage + dsMultipleTablePermission.Tables[0].Rows[0]["GENEALOGY_STRING"] + ".";
 												}
 												drrDenied = null;
 											}
 											else
 											{
 												drRow["OBJECT_PERMISSION"] = 1;
-												drRow["GENEALOGY_STRING"] = drrAllowed[0]["GENEALOGY_STRING"];
+												drRow["GENEALOGY_STRING"] = drrGranted[0]["GENEALOGY_STRING"];
 												drRow["SEC_MESSAGE"] = string.Empty;
 											}
 
-											drrAllowed = null;
+											drrGranted = null;
 
 										}
 
@@ -590,12 +590,12 @@ namespace WrenchBizLogic
 
 
 			var vsWhere = string.Empty;
-			var vsInValues = string.Empty;
+			var vsObjectIds = string.Empty;
 			WrenchSrvShared.CDBManager objDB = new WrenchSrvShared.CDBManager();
 			{
 				string[] argsSQL = new string[2];
 
-				System.Data.DataSet dsObjectAccess = new System.Data.DataSet();
+				System.Data.DataSet dsDocStatus = new System.Data.DataSet();
 
 
 
@@ -610,10 +610,10 @@ namespace WrenchBizLogic
 				{
 					if (rdsObjectAccess.Tables[0].Rows.Count == 1)
 					{
-						vsInValues = rdsObjectAccess.Tables[0].Rows[0]["OBJECT_ID"].ToString();
-						if (vsInValues.Length > 0)
+						vsObjectIds = rdsObjectAccess.Tables[0].Rows[0]["OBJECT_ID"].ToString();
+						if (vsObjectIds.Length > 0)
 						{
-							vsWhere = " IDOC_ID = " + vsInValues;
+							vsWhere = " IDOC_ID = " + vsObjectIds;
 						}
 					}
 					else if (rdsObjectAccess.Tables[0].Rows.Count > 1)
@@ -622,18 +622,18 @@ namespace WrenchBizLogic
 						// empty id is skipped.
 						foreach (System.Data.DataRow drRow in rdsObjectAccess.Tables[0].Rows)
 						{
-							if (vsInValues == string.Empty)
+							if (vsObjectIds == string.Empty)
 							{
-								vsInValues = drRow["OBJECT_ID"].ToString();
+								vsObjectIds = drRow["OBJECT_ID"].ToString();
 							}
 							else if (drRow["OBJECT_ID"].ToString().Length > 0)
 							{
-								vsInValues = vsInValues + "," + drRow["OBJECT_ID"];
+								vsObjectIds = vsObjectIds + "," + drRow["OBJECT_ID"];
 							}
 						}
-						if (vsInValues.Length > 0)
+						if (vsObjectIds.Length > 0)
 						{
-							vsWhere = " IDOC_ID in(" + vsInValues + ")";
+							vsWhere = " IDOC_ID in(" + vsObjectIds + ")";
 						}
 					}
 
@@ -641,10 +641,10 @@ namespace WrenchBizLogic
 					{
 
 						argsSQL[0] = "SELECT DOC_STATUS,OBSOLETE_STATUS,IDOC_ID FROM DOC_INFO WHERE " + vsWhere;
-						dsObjectAccess = objDB.GetData(argsSQL);
+						dsDocStatus = objDB.GetData(argsSQL);
 						argsSQL = null;
 
-						if (dsObjectAccess == null || dsObjectAccess.Tables.Count < 1 || dsObjectAccess.Tables[0].Rows.Count < 1)
+						if (dsDocStatus == null || dsDocStatus.Tables.Count < 1 || dsDocStatus.Tables[0].Rows.Count < 1)
 						{
 							return;
 						}
@@ -661,7 +661,7 @@ namespace WrenchBizLogic
 							if (drRow["OBJECT_ID"].ToString().Length > 0)
 							{
 
-								drSelect = dsObjectAccess.Tables[0].Select("IDOC_ID=" + System.Convert.ToInt32(drRow["OBJECT_ID"].ToString()));
+								drSelect = dsDocStatus.Tables[0].Select("IDOC_ID=" + System.Convert.ToInt32(drRow["OBJECT_ID"].ToString()));
 								// Statuses other than 0, 1 and 3, or an empty DOC_STATUS, leave
 								// OBJECT_RIGHTS unset and add no permission name.
 								if (drSelect.Length > 0 && drSelect[0]["DOC_STATUS"].ToString().Length > 0)
@@ -689,7 +689,7 @@ namespace WrenchBizLogic
 													{
 														sPermission = sPermission + ",CAN_EDIT_WORK_IN_PROGRESS";
 													}
-													drRow["OBJECT_RIGHTS"] = 2;
+													drRow["OBJECT_RIGHTS"] = (int)CSecurity.SecurityAccess.EditWorkinProgress;
 													break;
 												// Access kinds that are neither View nor an edit
 												// kind set nothing for this status.
@@ -704,7 +704,7 @@ namespace WrenchBizLogic
 														{
 															sPermission = sPermission + ",CAN_VIEW_WORK_IN_PROGRESS";
 														}
-														drRow["OBJECT_RIGHTS"] = 8;
+														drRow["OBJECT_RIGHTS"] = (int)CSecurity.SecurityAccess.ViewWorkinProgress;
 													}
 													break;
 											}
@@ -727,7 +727,7 @@ namespace WrenchBizLogic
 													{
 														sPermission = sPermission + ",CAN_EDIT_TRANSMITTAL_RELEASED";
 													}
-													drRow["OBJECT_RIGHTS"] = 3;
+													drRow["OBJECT_RIGHTS"] = (int)CSecurity.SecurityAccess.EditTransmittalReleased;
 													break;
 												default:
 													if (iObjectAccess == CSecurity.SecurityAccess.View)
@@ -743,7 +743,7 @@ namespace WrenchBizLogic
 
 															sPermission = sPermission + ",CAN_VIEW_TRANSMITTAL_RELEASED";
 														}
-														drRow["OBJECT_RIGHTS"] = 9;
+														drRow["OBJECT_RIGHTS"] = (int)CSecurity.SecurityAccess.ViewTransmittalReleased;
 
 													}
 													break;
@@ -774,16 +774,16 @@ namespace WrenchBizLogic
 													{
 														if (System.Convert.ToInt32(drSelect[0]["OBSOLETE_STATUS"].ToString()) == 1)
 														{
-															drRow["OBJECT_RIGHTS"] = 60;
+															drRow["OBJECT_RIGHTS"] = (int)CSecurity.SecurityAccess.EditObsoletedocuments;
 														}
 														else
 														{
-															drRow["OBJECT_RIGHTS"] = 4;
+															drRow["OBJECT_RIGHTS"] = (int)CSecurity.SecurityAccess.EditWorkflowCompleted;
 														}
 													}
 													else
 													{
-														drRow["OBJECT_RIGHTS"] = 4;
+														drRow["OBJECT_RIGHTS"] = (int)CSecurity.SecurityAccess.EditWorkflowCompleted;
 													}
 
 													break;
@@ -804,17 +804,17 @@ namespace WrenchBizLogic
 														{
 															if (System.Convert.ToInt32(drSelect[0]["OBSOLETE_STATUS"].ToString()) == 1)
 															{
-																drRow["OBJECT_RIGHTS"] = 61;
+																drRow["OBJECT_RIGHTS"] = (int)CSecurity.SecurityAccess.ViewObsoletedocuments;
 
 															}
 															else
 															{
-																drRow["OBJECT_RIGHTS"] = 10;
+																drRow["OBJECT_RIGHTS"] = (int)CSecurity.SecurityAccess.ViewWorkflowCompleted;
 															}
 														}
 														else
 														{
-															drRow["OBJECT_RIGHTS"] = 10;
+															drRow["OBJECT_RIGHTS"] = (int)CSecurity.SecurityAccess.ViewWorkflowCompleted;
 														}
 
 													}
@@ -832,12 +832,10 @@ namespace WrenchBizLogic
 				}
 				else
 				{
-					var vifunctionNamesMsg = string.Empty;
 					// The message table is indexed from zero, so object type n reads row n-1,
 					// column 1. That requires the enum values to start at 1 and match the table
 					// rows.
-					int intfunctionNamesMsg = (int)iObjectType - 1;
-					vifunctionNamesMsg = CSecurity.CSecurityMsg.SecurityModuleRightsMsg[intfunctionNamesMsg, 1];
+					string vsModuleName = CSecurity.CSecurityMsg.SecurityModuleRightsMsg[(int)iObjectType - 1, 1];
 
 					// For non-document types, access other than Edit or View leaves sPermission
 					// and sMessage unchanged.
@@ -852,11 +850,11 @@ namespace WrenchBizLogic
 						{
 							if (iObjectType == CSecurity.SecurityObjectType.Project)
 							{
-								sMessage = "You do not have manage permission in this " + vifunctionNamesMsg + ".";
+								sMessage = "You do not have manage permission in this " + vsModuleName + ".";
 							}
 							else
 							{
-								sMessage = "You do not have edit permission in this " + vifunctionNamesMsg + ".";
+								sMessage = "You do not have edit permission in this " + vsModuleName + ".";
 							}
 						}
 						else
@@ -876,7 +874,7 @@ namespace WrenchBizLogic
 						sPermission = "CAN_VIEW";
 						if (iAccessType == CSecurity.SecurityAccessType.Object)
 						{
-							sMessage = "You do not have view permission in this " + vifunctionNamesMsg + ".";
+							sMessage = "You do not have view permission in this " + vsModuleName + ".";
 						}
 						else
 						{
