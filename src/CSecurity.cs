@@ -246,7 +246,7 @@ namespace WrenchBizLogic
 					if(iModuleTypeId == (int)CSecurity.SecurityObjectType.StatutoryBodyGroup || 
 						iModuleTypeId == (int)CSecurity.SecurityObjectType.ProductStructure)
 					{
-						DataRow[] dartModuleInfo = null;
+						DataRow[] drowsModule = null;
 						foreach(DataRow Row in rdsModuleAccess.Tables[0].Rows)
 						{
 							if(Row["OBJECT_ID"].ToString().Length >0)
@@ -254,18 +254,18 @@ namespace WrenchBizLogic
 								iModulePermission = -1;
 								// The user-level row found for each module id sets that module
 								// row's own OBJECT_PERMISSION.
-								dartModuleInfo =  rdsObjectSecDetails.Tables[0].Select(
+								drowsModule =  rdsObjectSecDetails.Tables[0].Select(
 									"MODULE_ID=" + Convert.ToInt32(Row["OBJECT_ID"].ToString()));
 
-								if(dartModuleInfo.Length > 0)
+								if(drowsModule.Length > 0)
 								{
-									int.TryParse(dartModuleInfo[0]["SEC_SETTING"].ToString(),out iModulePermission);
+									int.TryParse(drowsModule[0]["SEC_SETTING"].ToString(),out iModulePermission);
 									Row["OBJECT_PERMISSION"] = iModulePermission;
 									// Only codes 0 and 2 attach the message, and any other value
 									// leaves SEC_MESSAGE unchanged.
 									if(iModulePermission == 0 || iModulePermission == 2)
 									{
-										Row["SEC_MESSAGE"] = sNoPermissionMessage.ToString();
+										Row["SEC_MESSAGE"] = sNoPermissionMessage;
 									}
 									else if(iModulePermission == 1)
 									{
@@ -273,7 +273,7 @@ namespace WrenchBizLogic
 									}
 								}
 							}
-							dartModuleInfo = null;
+							drowsModule = null;
 						}
 					}
 					else
@@ -288,7 +288,7 @@ namespace WrenchBizLogic
 
 								if(iModulePermission == 0 || iModulePermission == 2)
 								{
-									Row["SEC_MESSAGE"] = sNoPermissionMessage.ToString();
+									Row["SEC_MESSAGE"] = sNoPermissionMessage;
 								}
 								else if(iModulePermission == 1)
 								{
@@ -306,7 +306,7 @@ namespace WrenchBizLogic
 					foreach(DataRow Row in rdsModuleAccess.Tables[0].Rows)
 					{
 						Row["OBJECT_PERMISSION"] = 2;
-						Row["SEC_MESSAGE"] = sNoPermissionMessage.ToString();
+						Row["SEC_MESSAGE"] = sNoPermissionMessage;
 					}
 				}
 				
@@ -315,47 +315,47 @@ namespace WrenchBizLogic
 				{
 					// Only rows with no user-level setting (code 2) take the group result, so an
 					// explicit user grant or denial is never overridden by a group.
-					DataRow[] dartModuleInfo = rdsModuleAccess.Tables[0].Select("OBJECT_PERMISSION=2");
+					DataRow[] drowsModule = rdsModuleAccess.Tables[0].Select("OBJECT_PERMISSION=2");
 
-					if( dartModuleInfo.Length > 0)
+					if( drowsModule.Length > 0)
 					{
 						if(iModuleTypeId == (int)CSecurity.SecurityObjectType.StatutoryBodyGroup || 
 							iModuleTypeId == (int)CSecurity.SecurityObjectType.ProductStructure)
 						{
-							DataRow[] dartObjectInfo = null;
-							foreach(DataRow Row in dartModuleInfo)
+							DataRow[] drowsGroup = null;
+							foreach(DataRow Row in drowsModule)
 							{
 								if(Row["OBJECT_ID"].ToString().Length >0)
 								{
-									dartObjectInfo =  rdsObjectSecDetails.Tables[1].Select(
+									drowsGroup =  rdsObjectSecDetails.Tables[1].Select(
 										"MODULE_ID=" + Convert.ToInt32(Row["OBJECT_ID"].ToString()));
 
-									if(dartObjectInfo.Length > 0)
+									if(drowsGroup.Length > 0)
 									{
 										DataSet rdsTempDS = new DataSet();
 										// The matching rows are merged into a temporary DataSet
 										// because Select can only be run against a table.
-										rdsTempDS.Merge(dartObjectInfo);
+										rdsTempDS.Merge(drowsGroup);
 										rdsTempDS.AcceptChanges();
 
 										// Among the groups, any grant wins. If there is no grant,
 										// any explicit denial gives 0, and otherwise the code
 										// stays 2. For example, groups with values 0 and 1 give 1.
-										DataRow[] darrPermissions = rdsTempDS.Tables[0].Select("SEC_SETTING = 1");
+										DataRow[] darrGranted = rdsTempDS.Tables[0].Select("SEC_SETTING = 1");
 
-										if(darrPermissions.Length == 0)
+										if(darrGranted.Length == 0)
 										{
-											DataRow[] dartPermissions = rdsTempDS.Tables[0].Select("SEC_SETTING = 0");
+											DataRow[] darrDenied = rdsTempDS.Tables[0].Select("SEC_SETTING = 0");
 
-											if(dartPermissions.Length == 0)
+											if(darrDenied.Length == 0)
 											{
 												Row["OBJECT_PERMISSION"] = 2;
-												Row["SEC_MESSAGE"] = sNoPermissionMessage.ToString();
+												Row["SEC_MESSAGE"] = sNoPermissionMessage;
 											}
 											else
 											{
 												Row["OBJECT_PERMISSION"] = 0;
-												Row["SEC_MESSAGE"] = sNoPermissionMessage.ToString();
+												Row["SEC_MESSAGE"] = sNoPermissionMessage;
 											}
 										}
 										else
@@ -366,28 +366,28 @@ namespace WrenchBizLogic
 										rdsTempDS = null;
 									}
 								}
-								dartObjectInfo = null;
+								drowsGroup = null;
 							}
 						}
 						else if(rdsObjectSecDetails.Tables[1].Rows.Count > 0)
 						{
-							DataRow[] darrPermissions = rdsObjectSecDetails.Tables[1].Select("SEC_SETTING = 1");
-							DataRow[] dartPermissions = rdsObjectSecDetails.Tables[1].Select("SEC_SETTING = 0");
+							DataRow[] darrGranted = rdsObjectSecDetails.Tables[1].Select("SEC_SETTING = 1");
+							DataRow[] darrDenied = rdsObjectSecDetails.Tables[1].Select("SEC_SETTING = 0");
 
 							// The group result applies to every row still at 2.
-							foreach(DataRow Row in dartModuleInfo)
+							foreach(DataRow Row in drowsModule)
 							{
-								if(darrPermissions.Length == 0)
+								if(darrGranted.Length == 0)
 								{
-									if(dartPermissions.Length == 0)
+									if(darrDenied.Length == 0)
 									{
 										Row["OBJECT_PERMISSION"] = 2;
-										Row["SEC_MESSAGE"] = sNoPermissionMessage.ToString();
+										Row["SEC_MESSAGE"] = sNoPermissionMessage;
 									}
 									else
 									{
 										Row["OBJECT_PERMISSION"] = 0;
-										Row["SEC_MESSAGE"] = sNoPermissionMessage.ToString();
+										Row["SEC_MESSAGE"] = sNoPermissionMessage;
 									}
 								}
 								else
@@ -398,7 +398,7 @@ namespace WrenchBizLogic
 							}
 						}
 					}
-					dartModuleInfo = null;
+					drowsModule = null;
 				}
 			}
 			finally
@@ -417,7 +417,7 @@ namespace WrenchBizLogic
 		private void SM_ObjectSecurity(CSecurity.SecurityObjectType iObjectType,
 			ref DataSet rdsObjectAccess,string sLoginName,CSecurity.SecurityAccess iObjectAccess)
 		{
-			if((int)iObjectAccess == (int)CSecurity.SecurityAccess.None)
+			if(iObjectAccess == CSecurity.SecurityAccess.None)
 			{
 				return;
 			}
@@ -476,27 +476,27 @@ namespace WrenchBizLogic
 				
 				// The type code must match WF_RUN.OBJECT_TYPE. Types not listed here leave it
 				// empty, and the query then matches OBJECT_TYPE=''.
-				switch((int)iObjectType)
+				switch(iObjectType)
 				{
-					case (int)WrenchBizLogic.CSecurity.SecurityObjectType.Documents:
+					case CSecurity.SecurityObjectType.Documents:
 						sObjectType = "DOC";
 						break;
-					case (int)WrenchBizLogic.CSecurity.SecurityObjectType.ChangeRequest:
+					case CSecurity.SecurityObjectType.ChangeRequest:
 						sObjectType = "DCR";
 						break;
-					case (int)WrenchBizLogic.CSecurity.SecurityObjectType.ChangeNote:
+					case CSecurity.SecurityObjectType.ChangeNote:
 						sObjectType = "DCN";
 						break;
-					case (int)WrenchBizLogic.CSecurity.SecurityObjectType.ProductStructure:
+					case CSecurity.SecurityObjectType.ProductStructure:
 						sObjectType = "BOM";
 						break;
-					case (int)WrenchBizLogic.CSecurity.SecurityObjectType.Part:
+					case CSecurity.SecurityObjectType.Part:
 						sObjectType = "PRT";
 						break;
-					case (int)WrenchBizLogic.CSecurity.SecurityObjectType.Task:
+					case CSecurity.SecurityObjectType.Task:
 						sObjectType = "TSK";
 						break;
-					case (int)WrenchBizLogic.CSecurity.SecurityObjectType.MOM:
+					case CSecurity.SecurityObjectType.MOM:
 						sObjectType = "MOM";
 						break;
 					default:
@@ -528,7 +528,7 @@ namespace WrenchBizLogic
 					{
 						// With several rows, an IN list is used. If every OBJECT_ID is empty, no
 						// filter is built and the query is skipped.
-						if(sObjectIDs.ToString().Length == 0)
+						if(sObjectIDs.Length == 0)
 						{
 							sObjectIDs = SM_ToIdValue(Row["OBJECT_ID"]);
 						}
@@ -537,7 +537,7 @@ namespace WrenchBizLogic
 							sObjectIDs = sObjectIDs + "," + SM_ToIdValue(Row["OBJECT_ID"]);
 						}
 					}
-					if(sObjectIDs.ToString().Length > 0)
+					if(sObjectIDs.Length > 0)
 					{
 						sObjectFilter = "AND WR.OBJECT_ID in (" + sObjectIDs + ")";
 					}
@@ -573,8 +573,8 @@ namespace WrenchBizLogic
 					if(rdsObjectSecDetails.Tables[0].Rows.Count > 0)
 					{
 						DataRow[] drows = null;
-						DataRow[] drowsTemp = null;
-						DataRow[] drowsFinal = null;
+						DataRow[] drowsGranted = null;
+						DataRow[] drowsDenied = null;
 						foreach(DataRow Row in rdsObjectAccess.Tables[0].Rows)
 						{
 							drows = rdsObjectSecDetails.Tables[0].Select("OBJECT_ID="+Row["OBJECT_ID"].ToString());
@@ -590,25 +590,25 @@ namespace WrenchBizLogic
 								if(rdsTempDS!= null && rdsTempDS.Tables.Count > 0 && rdsTempDS.Tables[0].Rows.Count > 0
 									&& rdsTempDS.Tables[0].Columns.Contains(sPermissionCol))
 								{
-									drowsTemp = rdsTempDS.Tables[0].Select(sPermissionCol + " = 1");
-									if(drowsTemp.Length > 0)
+									drowsGranted = rdsTempDS.Tables[0].Select(sPermissionCol + " = 1");
+									if(drowsGranted.Length > 0)
 									{
 										Row["OBJECT_PERMISSION"] = 1;
 										Row["SEC_MESSAGE"] = string.Empty;
 									}
 									else
 									{
-										drowsFinal = rdsTempDS.Tables[0].Select(sPermissionCol + " = 0");
+										drowsDenied = rdsTempDS.Tables[0].Select(sPermissionCol + " = 0");
 										
-										if(drowsFinal.Length > 0)
+										if(drowsDenied.Length > 0)
 										{
 											Row["OBJECT_PERMISSION"] = 0;
-											Row["SEC_MESSAGE"] = sNoPermissionMessage.ToString();
+											Row["SEC_MESSAGE"] = sNoPermissionMessage;
 										}
 										else
 										{
 											Row["OBJECT_PERMISSION"] = 2;
-											Row["SEC_MESSAGE"] = sNoPermissionMessage.ToString();
+											Row["SEC_MESSAGE"] = sNoPermissionMessage;
 										}
 									}
 								}
@@ -622,7 +622,7 @@ namespace WrenchBizLogic
 								if(Convert.ToInt32(drows[0][sPermissionCol].ToString()) == 0 
 									|| Convert.ToInt32(drows[0][sPermissionCol].ToString()) == 2)
 								{
-									Row["SEC_MESSAGE"] = sNoPermissionMessage.ToString();
+									Row["SEC_MESSAGE"] = sNoPermissionMessage;
 									Row["OBJECT_PERMISSION"] = drows[0][sPermissionCol];
 								}
 								else
@@ -633,8 +633,8 @@ namespace WrenchBizLogic
 
 							}
 							drows = null;
-							drowsTemp = null;
-							drowsFinal = null;
+							drowsGranted = null;
+							drowsDenied = null;
 						}
 					}
 
@@ -658,7 +658,7 @@ namespace WrenchBizLogic
 					{
 						foreach(DataRow Row in arrObjectInfo)
 						{
-							if(sObjectIDs.ToString().Length == 0)
+							if(sObjectIDs.Length == 0)
 							{
 								sObjectIDs = SM_ToIdValue(Row["TASK_ID"]);
 							}
@@ -667,7 +667,7 @@ namespace WrenchBizLogic
 								sObjectIDs = sObjectIDs + "," + SM_ToIdValue(Row["TASK_ID"]);
 							}
 						}
-						if(sObjectIDs.ToString().Length > 0)
+						if(sObjectIDs.Length > 0)
 						{
 							sObjectFilter = "AND WR.OBJECT_ID in (" + sObjectIDs + ")";
 						}
@@ -704,69 +704,69 @@ namespace WrenchBizLogic
 
 						if(rdsWFSecDetails.Tables[0].Rows.Count > 0)
 						{
-							DataRow[] dartWFInfo = null;
-							DataRow[] drowsTemp = null;
-							DataRow[] drowsFinal = null;
+							DataRow[] drowsTaskStage = null;
+							DataRow[] drowsGranted = null;
+							DataRow[] drowsDenied = null;
 
 							foreach(DataRow Row in arrObjectInfo)
 							{
 								// The task stage result overwrites the document's permission,
 								// including turning it into a grant.
-								dartWFInfo = rdsWFSecDetails.Tables[0].Select("OBJECT_ID="+Row["TASK_ID"].ToString());
+								drowsTaskStage = rdsWFSecDetails.Tables[0].Select("OBJECT_ID="+Row["TASK_ID"].ToString());
 								
-								if(dartWFInfo.Length >1)
+								if(drowsTaskStage.Length >1)
 								{
 									DataSet rdsTempDS = new DataSet();
-									rdsTempDS.Merge(dartWFInfo);
+									rdsTempDS.Merge(drowsTaskStage);
 									rdsTempDS.AcceptChanges();
 									
 									if(rdsTempDS!= null && rdsTempDS.Tables.Count > 0 && rdsTempDS.Tables[0].Rows.Count > 0
 										&& rdsTempDS.Tables[0].Columns.Contains(sPermissionCol))
 									{
-										drowsTemp = rdsTempDS.Tables[0].Select(sPermissionCol + " = 1");
+										drowsGranted = rdsTempDS.Tables[0].Select(sPermissionCol + " = 1");
 										
-										if(drowsTemp.Length > 0)
+										if(drowsGranted.Length > 0)
 										{
 											Row["OBJECT_PERMISSION"] = 1;
 											Row["SEC_MESSAGE"] = string.Empty;
 										}
 										else
 										{
-											drowsFinal = rdsTempDS.Tables[0].Select(sPermissionCol + " = 0");
+											drowsDenied = rdsTempDS.Tables[0].Select(sPermissionCol + " = 0");
 											
-											if(drowsFinal.Length > 0)
+											if(drowsDenied.Length > 0)
 											{
 												Row["OBJECT_PERMISSION"] = 0;
-												Row["SEC_MESSAGE"] = sNoPermissionMessage.ToString();
+												Row["SEC_MESSAGE"] = sNoPermissionMessage;
 											}
 											else
 											{
 												Row["OBJECT_PERMISSION"] = 2;
-												Row["SEC_MESSAGE"] = sNoPermissionMessage.ToString();
+												Row["SEC_MESSAGE"] = sNoPermissionMessage;
 											}
 										}
 									}
 								}
-								else if(dartWFInfo.Length == 1 && dartWFInfo[0].Table.Columns.Contains(sPermissionCol) 
-									&& dartWFInfo[0][sPermissionCol].ToString().Length > 0)
+								else if(drowsTaskStage.Length == 1 && drowsTaskStage[0].Table.Columns.Contains(sPermissionCol) 
+									&& drowsTaskStage[0][sPermissionCol].ToString().Length > 0)
 								{
-									if(Convert.ToInt32(dartWFInfo[0][sPermissionCol].ToString()) == 0 
-										|| Convert.ToInt32(dartWFInfo[0][sPermissionCol].ToString()) == 2)
+									if(Convert.ToInt32(drowsTaskStage[0][sPermissionCol].ToString()) == 0 
+										|| Convert.ToInt32(drowsTaskStage[0][sPermissionCol].ToString()) == 2)
 									{
-										Row["SEC_MESSAGE"] = sNoPermissionMessage.ToString();
-										Row["OBJECT_PERMISSION"] = dartWFInfo[0][sPermissionCol];
+										Row["SEC_MESSAGE"] = sNoPermissionMessage;
+										Row["OBJECT_PERMISSION"] = drowsTaskStage[0][sPermissionCol];
 									}
 									else
 									{
-										Row["OBJECT_PERMISSION"] = dartWFInfo[0][sPermissionCol];
+										Row["OBJECT_PERMISSION"] = drowsTaskStage[0][sPermissionCol];
 										Row["SEC_MESSAGE"] = string.Empty;
 									}
 
 								}
 
-								dartWFInfo = null;
-								drowsTemp = null;
-								drowsFinal = null;
+								drowsTaskStage = null;
+								drowsGranted = null;
+								drowsDenied = null;
 
 							}
 						}
@@ -789,8 +789,8 @@ namespace WrenchBizLogic
 			string sObjectType = string.Empty;
 			string sObjectIDs = string.Empty;
 			string sRunIdFilter = string.Empty;
-			DataSet rdsModuleSecDetails = new DataSet();
-			DataSet rdsWFModuleSecDetails = new DataSet();
+			DataSet rdsWFRuns = new DataSet();
+			DataSet rdsTaskRuns = new DataSet();
             CDBManager pDBManager;
             System.Text.StringBuilder pStringBuilder = null;
 			try
@@ -811,33 +811,33 @@ namespace WrenchBizLogic
 					drows = null;
 				}
 
-				switch((int)iObjectType)
+				switch(iObjectType)
 				{
-					case (int)WrenchBizLogic.CSecurity.SecurityObjectType.Documents:
+					case CSecurity.SecurityObjectType.Documents:
 						sObjectType = "DOC";
 						break;
 					
-					case (int)WrenchBizLogic.CSecurity.SecurityObjectType.ChangeRequest:
+					case CSecurity.SecurityObjectType.ChangeRequest:
 						sObjectType = "DCR";
 						break;
 					
-					case (int)WrenchBizLogic.CSecurity.SecurityObjectType.ChangeNote:
+					case CSecurity.SecurityObjectType.ChangeNote:
 						sObjectType = "DCN";
 						break;
 					
-					case (int)WrenchBizLogic.CSecurity.SecurityObjectType.ProductStructure:
+					case CSecurity.SecurityObjectType.ProductStructure:
 						sObjectType = "BOM";
 						break;
 					
-					case (int)WrenchBizLogic.CSecurity.SecurityObjectType.Part:
+					case CSecurity.SecurityObjectType.Part:
 						sObjectType = "PRT";
 						break;
 					
-					case (int)WrenchBizLogic.CSecurity.SecurityObjectType.Task:
+					case CSecurity.SecurityObjectType.Task:
 						sObjectType = "TSK";
 						break;
 					
-					case (int)WrenchBizLogic.CSecurity.SecurityObjectType.MOM:
+					case CSecurity.SecurityObjectType.MOM:
 						sObjectType = "MOM";
 						break;
 					
@@ -857,7 +857,7 @@ namespace WrenchBizLogic
 					{
 						foreach(DataRow Row in rdsObjectAccess.Tables[0].Rows)
 						{
-							if(sObjectIDs.ToString().Length == 0)
+							if(sObjectIDs.Length == 0)
 							{
 								sObjectIDs = SM_ToIdValue(Row["OBJECT_ID"]);
 							}
@@ -867,7 +867,7 @@ namespace WrenchBizLogic
 							}
 						}
 						
-						if(sObjectIDs.ToString().Length > 0)
+						if(sObjectIDs.Length > 0)
 						{
 							sRunIdFilter = "AND OBJECT_ID IN ("+ sObjectIDs +")";
 						}
@@ -890,39 +890,39 @@ namespace WrenchBizLogic
 					pStringBuilder = new System.Text.StringBuilder();
 					// Only guided runs (GUIDED_UNGUIDED=1) are read. OBJECT_IDs are compared as
 					// quoted text when there is one id and as numbers when there are several.
-					pStringBuilder.Append("select RUN_ID,STATUS,OBJECT_ID,OBJECT_TYPE,GUIDED_UNGUIDED,WF_TEAM_ID from WF_RUN WHERE OBJECT_TYPE = '"+sObjectType.ToString()+"'" 
+					pStringBuilder.Append("select RUN_ID,STATUS,OBJECT_ID,OBJECT_TYPE,GUIDED_UNGUIDED,WF_TEAM_ID from WF_RUN WHERE OBJECT_TYPE = '"+sObjectType+"'" 
 						+ sRunIdFilter +"AND GUIDED_UNGUIDED =1");
 
-					rdsModuleSecDetails= pDBManager.GetData(pStringBuilder.ToString());
+					rdsWFRuns= pDBManager.GetData(pStringBuilder.ToString());
 					pStringBuilder = null;
 
-					if(rdsModuleSecDetails == null || rdsModuleSecDetails.Tables.Count < 1)
+					if(rdsWFRuns == null || rdsWFRuns.Tables.Count < 1)
 					{
 						// A missing result table is treated as a read failure and reported as an
 						// error.
 						throw new ApplicationException("Failed to read work flow details.");
 					}
 
-					if(rdsModuleSecDetails.Tables[0].Rows.Count > 0)
+					if(rdsWFRuns.Tables[0].Rows.Count > 0)
 					{
 						foreach(DataRow Row in rdsObjectAccess.Tables[0].Rows)
 						{
 							// Added filter Status =0 to get the current document/task lock details.
-							DataRow[] drowsTemp = rdsModuleSecDetails.Tables[0].Select("OBJECT_ID=" 
+							DataRow[] drowsOpenRun = rdsWFRuns.Tables[0].Select("OBJECT_ID=" 
 								+ Convert.ToInt32(Row["OBJECT_ID"].ToString()) + " AND STATUS = 0");
-							if(drowsTemp.Length >0)
+							if(drowsOpenRun.Length >0)
 							{
-								if(drowsTemp[0]["RUN_ID"].ToString().Length >0)
+								if(drowsOpenRun[0]["RUN_ID"].ToString().Length >0)
 								{
-									Row["WF_RUN_ID"] = drowsTemp[0]["RUN_ID"];
+									Row["WF_RUN_ID"] = drowsOpenRun[0]["RUN_ID"];
 								}
-								if(drowsTemp[0]["WF_TEAM_ID"].ToString().Length >0)
+								if(drowsOpenRun[0]["WF_TEAM_ID"].ToString().Length >0)
 								{
-									Row["WF_TEAM_ID"]= drowsTemp[0]["WF_TEAM_ID"];
+									Row["WF_TEAM_ID"]= drowsOpenRun[0]["WF_TEAM_ID"];
 								}
 								
 							}
-							drowsTemp = null;
+							drowsOpenRun = null;
 						}
 					}
 				}
@@ -956,7 +956,7 @@ namespace WrenchBizLogic
 							}
                                 
 						}
-						if(sObjectIDs.ToString().Length > 0)
+						if(sObjectIDs.Length > 0)
 						{
 							sRunIdFilter = "AND WO.OBJECT_ID  in ("+ sObjectIDs +")";
 						}
@@ -975,11 +975,11 @@ namespace WrenchBizLogic
 							pStringBuilder.Append(" LEFT OUTER JOIN WF_RUN WR ON WR.OBJECT_ID = WO.TASK_ID AND WR.OBJECT_TYPE = 'TSK'");
 							pStringBuilder.Append(" WHERE WO.OBJECT_TYPE = 0"+ sRunIdFilter +"AND WO.LINK_TYPE = 0 AND WR.GUIDED_UNGUIDED =1");
 									
-							rdsWFModuleSecDetails = pDBManager.GetData(pStringBuilder.ToString());
+							rdsTaskRuns = pDBManager.GetData(pStringBuilder.ToString());
 							pStringBuilder = null;
 								
-							if(rdsWFModuleSecDetails == null || rdsWFModuleSecDetails.Tables.Count < 1 
-								|| rdsWFModuleSecDetails.Tables[0].Rows.Count < 1)
+							if(rdsTaskRuns == null || rdsTaskRuns.Tables.Count < 1 
+								|| rdsTaskRuns.Tables[0].Rows.Count < 1)
 							{
 								// When no linked task has a guided run, the method returns here
 								// before the TASK_ID column is added and before the final
@@ -995,34 +995,34 @@ namespace WrenchBizLogic
 							rdsObjectAccess.Tables[0].Columns.Add("TASK_ID", typeof(System.Int32));
 						}
 
-						DataRow[] dartModuleInfo = null;
+						DataRow[] drowsTaskRun = null;
 						foreach(DataRow Row in drowsNoRun)
 						{
 							if(Row["OBJECT_ID"].ToString().Length >0)
 							{
-								dartModuleInfo =  rdsWFModuleSecDetails.Tables[0].Select(
+								drowsTaskRun =  rdsTaskRuns.Tables[0].Select(
 									"OBJECT_ID=" +Convert.ToInt32(Row["OBJECT_ID"].ToString()) + " AND OBJECT_TYPE = 0");
 
-								if(dartModuleInfo.Length > 0)
+								if(drowsTaskRun.Length > 0)
 								{
-									if(dartModuleInfo[0]["RUN_ID"].ToString().Length >0)
+									if(drowsTaskRun[0]["RUN_ID"].ToString().Length >0)
 									{
 										// A document can take its task's run only when it has none
 										// of its own, because only rows from drowsNoRun are
 										// updated.
-										Row["WF_RUN_ID"] = dartModuleInfo[0]["RUN_ID"];
+										Row["WF_RUN_ID"] = drowsTaskRun[0]["RUN_ID"];
 									}
-									if(dartModuleInfo[0]["WF_TEAM_ID"].ToString().Length >0)
+									if(drowsTaskRun[0]["WF_TEAM_ID"].ToString().Length >0)
 									{
-										Row["WF_TEAM_ID"]= dartModuleInfo[0]["WF_TEAM_ID"];
+										Row["WF_TEAM_ID"]= drowsTaskRun[0]["WF_TEAM_ID"];
 									}
-									if(dartModuleInfo[0]["TASK_ID"].ToString().Length >0)
+									if(drowsTaskRun[0]["TASK_ID"].ToString().Length >0)
 									{
-										Row["TASK_ID"]= dartModuleInfo[0]["TASK_ID"];
+										Row["TASK_ID"]= drowsTaskRun[0]["TASK_ID"];
 									}
 								}
 							}
-							dartModuleInfo = null;
+							drowsTaskRun = null;
 						}
 					}
 					rdsObjectAccess.AcceptChanges();
@@ -1034,8 +1034,8 @@ namespace WrenchBizLogic
 			finally
 			{
 				pDBManager = null;
-				rdsModuleSecDetails = null;
-				rdsWFModuleSecDetails = null;
+				rdsWFRuns = null;
+				rdsTaskRuns = null;
 				pStringBuilder = null;
 			}
 		}
