@@ -116,7 +116,7 @@ namespace WrenchBizLogic
 
                 // Only documents are looked up by genealogy key; for any other type rdsGenoKeys
                 // stays null and nothing is queued.
-                if (iObject_Type == 15)   // Documents
+                if (iObject_Type == (int)SecurityObjectType.Documents)
                 {
                     string[] sSQL = new string[1];
                     rdsGenoKeys = new DataSet();
@@ -237,7 +237,7 @@ namespace WrenchBizLogic
         }
 
         //Function to Collect Next or Previous Genealogy Levels
-        private void CollectGenealogyLevels(int inherentance, int iGenoKey, int iObject, ref DataSet rdsLevels, ref CDBManager oDBManager)
+        private void CollectGenealogyLevels(int iInheritance, int iGenoKey, int iObject, ref DataSet rdsLevels, ref CDBManager oDBManager)
         {
             string[] sSQL = null;
             string sGenoObject = string.Empty;
@@ -272,11 +272,11 @@ namespace WrenchBizLogic
                 }
                 // Inheritance 1 asks for parent levels and 2 for child levels; any other value
                 // leaves sSQL[0] null before it is passed to GetData.
-                if (inherentance == 1)  // Return only previous level genealogy keys
+                if (iInheritance == (int)Security_Inheritance.From_Parent)  // Return only previous level genealogy keys
                 {
                     sSQL[0] = " GENEALOGY_LEVELS 'PARENTS', " + iGenoKey + ", " + iGetObject;
                 }
-                else if (inherentance == 2)  // Return only child level genealogy keys
+                else if (iInheritance == (int)Security_Inheritance.To_Child)  // Return only child level genealogy keys
                 {
                     sSQL[0] = " GENEALOGY_LEVELS 'CHILDREN', " + iGenoKey + ", " + iGetObject;
                 }
@@ -348,23 +348,23 @@ namespace WrenchBizLogic
                         rdsGenoKeys = new DataSet();
                         if (iApplyTo == 1)  // Apply to same level genealogy
                         {
-                            if (iObjectType == 1)  // Project
+                            if (iObjectType == (int)SecurityObjectType.Project)
                             {
                                 iObjectID = 5;
                             }
-                            else if (iObjectType == 14)  // BOM
+                            else if (iObjectType == (int)SecurityObjectType.ProductStructure)
                             {
                                 iObjectID = 8;
                             }
-                            else if (iObjectType == 15)  // Document
+                            else if (iObjectType == (int)SecurityObjectType.Documents)
                             {
                                 iObjectID = 0;
                             }
-                            else if (iObjectType == 16)  // Task
+                            else if (iObjectType == (int)SecurityObjectType.Task)
                             {
                                 iObjectID = 1;
                             }
-                            else if (iObjectType == 17)  // Part
+                            else if (iObjectType == (int)SecurityObjectType.Part)
                             {
                                 iObjectID = 2;
                             }
@@ -372,7 +372,7 @@ namespace WrenchBizLogic
                             // as the selected key, for the object code mapped above.
                             sSQL[0] = " SELECT GY.GENO_KEY FROM GENEALOGY  GY  INNER JOIN  (SELECT LEVEL_NUMBER,LEVEL_CODE,GENO_KEY FROM GENEALOGY WHERE GENO_KEY =" + iGenoObject + "AND OBJECT =" + iObjectID + ")  DS ON DS.LEVEL_NUMBER = GY.LEVEL_NUMBER AND DS.LEVEL_CODE = GY.LEVEL_CODE";
                             //Get default Document Number, Creation, File Generation Property
-                            if (iObjectType == 15)
+                            if (iObjectType == (int)SecurityObjectType.Documents)
                             {
                                 // For documents a second query reads the numbering and file
                                 // settings of the source level so they can be copied to each
@@ -403,7 +403,7 @@ namespace WrenchBizLogic
                                         // Child levels are collected only for inheritance 2;
                                         // otherwise rdsLevels keeps what an earlier pass loaded,
                                         // or null.
-                                        if (iInheritance == 2)
+                                        if (iInheritance == (int)Security_Inheritance.To_Child)
                                         {
                                             CollectGenealogyLevels(iInheritance, System.Convert.ToInt32(rdsGenoKeys.Tables[0].Rows[iRow]["GENO_KEY"].ToString()), iObjectType, ref rdsLevels, ref oDBManager);
                                         }
@@ -411,7 +411,7 @@ namespace WrenchBizLogic
                                                                         iInheritance, iIsMulty, oRows[0], rdsLevels, ref oQuery, ref oDBManager, sClientIP, sLoginName, oDtDefProperty);
                                         // Document settings are copied to every same-level key; an
                                         // empty number value is written as 0 and empty text as ''.
-                                        if (iObjectType == 15 && rdsGenoKeys.Tables.Count > 1 && rdsGenoKeys.Tables[1].Rows.Count > 0)
+                                        if (iObjectType == (int)SecurityObjectType.Documents && rdsGenoKeys.Tables.Count > 1 && rdsGenoKeys.Tables[1].Rows.Count > 0)
                                         {
                                             sbQuery = null;
                                             sbQuery = new StringBuilder();
@@ -487,7 +487,7 @@ namespace WrenchBizLogic
                                 {
                                     // Without same-level apply only the key named in the row is
                                     // used, with its own child levels when inheritance is 2.
-                                    if (iInheritance == 2)
+                                    if (iInheritance == (int)Security_Inheritance.To_Child)
                                     {
                                         CollectGenealogyLevels(iInheritance, iProperty_Index, iObjectType, ref rdsLevels, ref oDBManager);
                                     }
@@ -513,25 +513,25 @@ namespace WrenchBizLogic
         {
             // Dispatches by object type: 1 project, 14 BOM, 15 document, 16 task, 17 part; any
             // other type queues nothing.
-            if (iObject_Type == 1)   // Project
+            if (iObject_Type == (int)SecurityObjectType.Project)
             {
                 CreateQueryforProject(iObjectID, iObject_Type, iInheritance, oSelectedRow, rdsLevels, ref oQuery, ref oDBManager);
             }
-            else if (iObject_Type == 14)
+            else if (iObject_Type == (int)SecurityObjectType.ProductStructure)
             {
                 CreateQueryforBOM(iObjectID, iObject_Type, iInheritance, oSelectedRow, rdsLevels, ref oQuery, ref oDBManager);
             }
-            else if (iObject_Type == 15)
+            else if (iObject_Type == (int)SecurityObjectType.Documents)
             {
                 // Only documents also receive the client IP, login name and default property
                 // table.
                 CreateQueryforDocument(iObjectID, iObject_Type, iInheritance, oSelectedRow, rdsLevels, ref oQuery, ref oDBManager, sIPAddress, sLoginName, oDtDefProperty);
             }
-            else if (iObject_Type == 16)
+            else if (iObject_Type == (int)SecurityObjectType.Task)
             {
                 CreateQueryforTask(iObjectID, iObject_Type, iInheritance, oSelectedRow, rdsLevels, ref oQuery, ref oDBManager);
             }
-            else if (iObject_Type == 17)
+            else if (iObject_Type == (int)SecurityObjectType.Part)
             {
                 CreateQueryforPart(iObjectID, iObject_Type, iInheritance, oSelectedRow, rdsLevels, ref oQuery, ref oDBManager);
             }

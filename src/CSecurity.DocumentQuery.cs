@@ -23,7 +23,7 @@ namespace WrenchBizLogic
             try
             {
                 sbOutput = new StringBuilder();
-                if (iInheritance == 1) //set Parent's inheritance on Child irrespective of whether overriden or not
+                if (iInheritance == (int)Security_Inheritance.From_Parent) //set Parent's inheritance on Child irrespective of whether overriden or not
                 {
                     bInhChild = true;
                     sQuery = new string[1];
@@ -91,7 +91,7 @@ namespace WrenchBizLogic
                         }
                     }
                 }
-                else if (iInheritance == 2 && oSelectedRow != null) //set Parent's value on children when its overriden
+                else if (iInheritance == (int)Security_Inheritance.To_Child && oSelectedRow != null) //set Parent's value on children when its overriden
                 {
                     for (int i = 0; i < oSelectedRow.Table.Columns.Count; i++)
                     {
@@ -224,7 +224,7 @@ namespace WrenchBizLogic
                     }
                 }
 
-                if (iInheritance == 0 || bInhChild)
+                if (iInheritance == (int)Security_Inheritance.None || bInhChild)
                 {
                     if (oSelectedRow != null)
                     {

@@ -87,7 +87,7 @@ namespace WrenchBizLogic
                 else if (iApplyTo_CurrentGenoObjects == 1)
                 {
                     DataSet rds = null;
-                    if (iObject_Type == 15)//DOCUMENTS
+                    if (iObject_Type == (int)SecurityObjectType.Documents)
                     {
                         string[] sQueryarray = new string[1];
                         rds = new DataSet();
@@ -202,15 +202,15 @@ namespace WrenchBizLogic
                     rds = new DataSet();
                     if (_applyToSameLevels == 1)
                     {
-                        if (iObject_Type == 1)
+                        if (iObject_Type == (int)SecurityObjectType.Project)
                             _level = 5;
-                        else if (iObject_Type == 14)
+                        else if (iObject_Type == (int)SecurityObjectType.ProductStructure)
                             _level = 8;
-                        else if (iObject_Type == 15)
+                        else if (iObject_Type == (int)SecurityObjectType.Documents)
                             _level = 0;
-                        else if (iObject_Type == 16)
+                        else if (iObject_Type == (int)SecurityObjectType.Task)
                             _level = 1;
-                        else if (iObject_Type == 17)
+                        else if (iObject_Type == (int)SecurityObjectType.Part)
                             _level = 2;
                         squery[0] = " SELECT GY.GENO_KEY FROM GENEALOGY  GY  INNER JOIN  (SELECT LEVEL_NUMBER,LEVEL_CODE,GENO_KEY FROM GENEALOGY WHERE GENO_KEY =" + _genokey + "AND OBJECT =" + _level + ")  DS ON DS.LEVEL_NUMBER = GY.LEVEL_NUMBER AND DS.LEVEL_CODE = GY.LEVEL_CODE";
                         rds = oDBManager.GetData(squery);
@@ -279,7 +279,7 @@ namespace WrenchBizLogic
             bool _genober = false;
             try
             {
-                if (iInheritance == 1)
+                if (iInheritance == (int)Security_Inheritance.From_Parent)
                 {
                     _genober = true;
                     dss = new string[1] { " select * from SEC_GENEALOGY_USER  where  geno_key in(SELECT parent_geno_key  FROM   GENEALOGY WHERE  GENO_KEY =" + iGenoKey + ") and LOGIN_NAME ='" + CTools.CompileSQL(sLogiName) + "' AND OBJECT_TYPE=" + iObject_Type + "" };
@@ -303,7 +303,7 @@ namespace WrenchBizLogic
                         }
                     }
                 }
-                else if (iInheritance == 2)
+                else if (iInheritance == (int)Security_Inheritance.To_Child)
                 {
                     if (oSelectedRow != null)
                     {
@@ -330,7 +330,7 @@ namespace WrenchBizLogic
                         }
                     }
                 }
-                if (iInheritance == 0 || _genober == true)
+                if (iInheritance == (int)Security_Inheritance.None || _genober == true)
                 {
                     if (oSelectedRow != null)
                     {

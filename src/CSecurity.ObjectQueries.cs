@@ -33,7 +33,7 @@ namespace WrenchBizLogic
             try
             {
                 // inheritance = child
-                if (iInheritance == 1)
+                if (iInheritance == (int)Security_Inheritance.From_Parent)
                 {
                     bIsModify = true;
 
@@ -70,7 +70,7 @@ namespace WrenchBizLogic
                         }
                     }
                 }
-                else if (iInheritance == 2) // parent
+                else if (iInheritance == (int)Security_Inheritance.To_Child) // parent
                 {
 
                     if (oSelectedRow != null)
@@ -103,7 +103,7 @@ namespace WrenchBizLogic
                     }
                 }
                 }
-                if (iInheritance == 0 || bIsModify)
+                if (iInheritance == (int)Security_Inheritance.None || bIsModify)
                 {
                     if (oSelectedRow != null)
                     {
@@ -172,7 +172,7 @@ namespace WrenchBizLogic
             try
             {
                 // inheritance = child
-                if (iInheritance == 1)
+                if (iInheritance == (int)Security_Inheritance.From_Parent)
                 {
                     bIsModify = true;
 
@@ -199,7 +199,7 @@ namespace WrenchBizLogic
                         }
                     }
                 }
-                else if (iInheritance == 2) // parent
+                else if (iInheritance == (int)Security_Inheritance.To_Child) // parent
                 {
 
                     if (oSelectedRow != null)
@@ -220,7 +220,7 @@ namespace WrenchBizLogic
                         }
                     }
                 }
-                if (iInheritance == 0 || bIsModify)
+                if (iInheritance == (int)Security_Inheritance.None || bIsModify)
                 {
                     if (oSelectedRow != null)
                     {
@@ -274,7 +274,7 @@ namespace WrenchBizLogic
             try
             {
                 // inheritance = child
-                if (iInheritance == 1)
+                if (iInheritance == (int)Security_Inheritance.From_Parent)
                 {
                     bIsModify = true;
 
@@ -301,7 +301,7 @@ namespace WrenchBizLogic
                         }
                     }
                 }
-                else if (iInheritance == 2) // parent
+                else if (iInheritance == (int)Security_Inheritance.To_Child) // parent
                 {
 
                     if (oSelectedRow != null)
@@ -325,7 +325,7 @@ namespace WrenchBizLogic
                     }
                 }
                 }
-                if (iInheritance == 0 || bIsModify)
+                if (iInheritance == (int)Security_Inheritance.None || bIsModify)
                 {
                     if (oSelectedRow != null)
                     {
@@ -377,7 +377,7 @@ namespace WrenchBizLogic
             try
             {
                 // inheritance = child
-                if (iInheritance == 1)
+                if (iInheritance == (int)Security_Inheritance.From_Parent)
                 {
                     bIsModify = true;
 
@@ -408,7 +408,7 @@ namespace WrenchBizLogic
                     }
                 }
                 }
-                else if (iInheritance == 2) // parent
+                else if (iInheritance == (int)Security_Inheritance.To_Child) // parent
                 {
 
                     if (oSelectedRow != null)
@@ -438,7 +438,7 @@ namespace WrenchBizLogic
                     }
                 }
                 }
-                if (iInheritance == 0 || bIsModify)
+                if (iInheritance == (int)Security_Inheritance.None || bIsModify)
                 {
                     if (oSelectedRow != null)
                     {

@@ -46,7 +46,7 @@ namespace WrenchBizLogic
 
                 // iInheritance picks how empty and non 0/1 values are treated. Any value other
                 // than 0, 1 or 2 appends nothing.
-                if (iInheritance == 1)
+                if (iInheritance == (int)Security_Inheritance.From_Parent)
                 {
                     for (int i = 0; i < rRow.Table.Columns.Count; i++)
                     {
@@ -107,7 +107,7 @@ namespace WrenchBizLogic
                         }
                     }
                 }
-                else if (iInheritance == 2)
+                else if (iInheritance == (int)Security_Inheritance.To_Child)
                 {
                     for (int i = 0; i < rRow.Table.Columns.Count; i++)
                     {
@@ -171,7 +171,7 @@ namespace WrenchBizLogic
                         }
                     }
                 }
-                else if (iInheritance == 0)
+                else if (iInheritance == (int)Security_Inheritance.None)
                 {
                     for (int i = 0; i < rRow.Table.Columns.Count; i++)
                     {

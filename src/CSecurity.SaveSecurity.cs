@@ -452,23 +452,23 @@ namespace WrenchBizLogic
                     if (iSecurityForCGO == 1)
                     {
                         //...get the GENO_KEY from the genealogy table
-                        if (iObject_Type == 1)
+                        if (iObject_Type == (int)SecurityObjectType.Project)
                         {
                             iGenoKey = (int)Objects.Project;
                         }
-                        else if (iObject_Type == 14)
+                        else if (iObject_Type == (int)SecurityObjectType.ProductStructure)
                         {
                             iGenoKey = (int)Objects.ProductStructrue;
                         }
-                        else if (iObject_Type == 15) //Document
+                        else if (iObject_Type == (int)SecurityObjectType.Documents)
                         {
                             iGenoKey = (int)Objects.Document;
                         }
-                        else if (iObject_Type == 16)
+                        else if (iObject_Type == (int)SecurityObjectType.Task)
                         {
                             iGenoKey = (int)Objects.Task;
                         }
-                        else if (iObject_Type == 17)
+                        else if (iObject_Type == (int)SecurityObjectType.Part)
                         {
                             iGenoKey = (int)Objects.Part;
                         }
@@ -570,7 +570,7 @@ namespace WrenchBizLogic
             bool bPickParentValue = false;
             try
             {
-                if (iInheritance == 1)
+                if (iInheritance == (int)Security_Inheritance.From_Parent)
                 {
                     bPickParentValue = true;
                     strQuery = new string[1];
@@ -606,7 +606,7 @@ namespace WrenchBizLogic
                         }
                     }
                 }
-                else if (iInheritance == 2 && drSelectedRow != null)
+                else if (iInheritance == (int)Security_Inheritance.To_Child && drSelectedRow != null)
                 {
                     CreateColumnsforUserorGroup(drSelectedRow, iMulty, iInheritance, bPickParentValue, ref sUpdate);
 
@@ -637,7 +637,7 @@ namespace WrenchBizLogic
                         }
                     }
                 }
-                if (iInheritance == 0 || bPickParentValue == true)
+                if (iInheritance == (int)Security_Inheritance.None || bPickParentValue == true)
                 {
                     if (drSelectedRow != null)
                     {
