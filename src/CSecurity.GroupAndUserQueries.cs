@@ -175,84 +175,84 @@ namespace WrenchBizLogic
         private void GetUserBasedSecurity(DataSet rdsUserSecurity, ref ArrayList oQuery, ref CDBManager oDBManager)
         {
             int iObject_Type = 0;
-            int iObject = 0;
-            int _applyToSameLevels = 0;
-            int _applytoInheritance = 0;
-            int _genokey = 0;
-            int _applytoAllCGO = 0;
-            string _logiName = string.Empty;
-            int _multy = 0;
-            DataRow[] dr = null;
-            string[] squery = null;
-            string squery2 = string.Empty;
-            DataSet rds = null;
-            DataSet ds = null;
-            int _level = -1;
+            int iSecurity_Type = 0;
+            int iSecurityForCGO = 0;
+            int iInheritenceType = 0;
+            int iGenoObjectId = 0;
+            int iApplyToAllCGO = 0;
+            string sLoginName = string.Empty;
+            int iMulty = 0;
+            DataRow[] drcheck = null;
+            string[] strQ = null;
+            string strTemp = string.Empty;
+            DataSet dsTemp = null;
+            DataSet dsLevels = null;
+            int iGenoObject = -1;
             try
             {
                 if (rdsUserSecurity != null && rdsUserSecurity.Tables.Count > 0 && rdsUserSecurity.Tables["SEC_RES_PROPERTY"].Rows.Count > 0 &&
                     rdsUserSecurity.Tables["SEC_RIGHTS_DEF_PROP"].Rows.Count > 0)
                 {
-                    int.TryParse(rdsUserSecurity.Tables["SEC_RES_PROPERTY"].Rows[0]["APPLY_TO_SAME_LGS"].ToString(), out _applyToSameLevels);
-                    int.TryParse(rdsUserSecurity.Tables["SEC_RES_PROPERTY"].Rows[0]["SEC_INHERITANCE"].ToString(), out _applytoInheritance);
-                    int.TryParse(rdsUserSecurity.Tables["SEC_RES_PROPERTY"].Rows[0]["SEC_TYPE"].ToString(), out iObject);
-                    int.TryParse(rdsUserSecurity.Tables["SEC_RES_PROPERTY"].Rows[0]["GENO_OBJECT_ID"].ToString(), out _genokey);
+                    int.TryParse(rdsUserSecurity.Tables["SEC_RES_PROPERTY"].Rows[0]["APPLY_TO_SAME_LGS"].ToString(), out iSecurityForCGO);
+                    int.TryParse(rdsUserSecurity.Tables["SEC_RES_PROPERTY"].Rows[0]["SEC_INHERITANCE"].ToString(), out iInheritenceType);
+                    int.TryParse(rdsUserSecurity.Tables["SEC_RES_PROPERTY"].Rows[0]["SEC_TYPE"].ToString(), out iSecurity_Type);
+                    int.TryParse(rdsUserSecurity.Tables["SEC_RES_PROPERTY"].Rows[0]["GENO_OBJECT_ID"].ToString(), out iGenoObjectId);
                     int.TryParse(rdsUserSecurity.Tables["SEC_RES_PROPERTY"].Rows[0]["OBJECT_TYPE"].ToString(), out iObject_Type);
-                    squery = new string[3];
-                    rds = new DataSet();
-                    if (_applyToSameLevels == 1)
+                    strQ = new string[3];
+                    dsTemp = new DataSet();
+                    if (iSecurityForCGO == 1)
                     {
                         if (iObject_Type == (int)SecurityObjectType.Project)
-                            _level = 5;
+                            iGenoObject = (int)Objects.Project;
                         else if (iObject_Type == (int)SecurityObjectType.ProductStructure)
-                            _level = 8;
+                            iGenoObject = (int)Objects.ProductStructrue;
                         else if (iObject_Type == (int)SecurityObjectType.Documents)
-                            _level = 0;
+                            iGenoObject = (int)Objects.Document;
                         else if (iObject_Type == (int)SecurityObjectType.Task)
-                            _level = 1;
+                            iGenoObject = (int)Objects.Task;
                         else if (iObject_Type == (int)SecurityObjectType.Part)
-                            _level = 2;
-                        squery[0] = " SELECT GY.GENO_KEY FROM GENEALOGY  GY  INNER JOIN  (SELECT LEVEL_NUMBER,LEVEL_CODE,GENO_KEY FROM GENEALOGY WHERE GENO_KEY =" + _genokey + "AND OBJECT =" + _level + ")  DS ON DS.LEVEL_NUMBER = GY.LEVEL_NUMBER AND DS.LEVEL_CODE = GY.LEVEL_CODE";
-                        rds = oDBManager.GetData(squery);
+                            iGenoObject = (int)Objects.Part;
+                        strQ[0] = " SELECT GY.GENO_KEY FROM GENEALOGY  GY  INNER JOIN  (SELECT LEVEL_NUMBER,LEVEL_CODE,GENO_KEY FROM GENEALOGY WHERE GENO_KEY =" + iGenoObjectId + "AND OBJECT =" + iGenoObject + ")  DS ON DS.LEVEL_NUMBER = GY.LEVEL_NUMBER AND DS.LEVEL_CODE = GY.LEVEL_CODE";
+                        dsTemp = oDBManager.GetData(strQ);
                     }
 
                     for (int i = 0; i < rdsUserSecurity.Tables["SEC_RES_PROPERTY"].Rows.Count; i++)
                     {
-                        _logiName = rdsUserSecurity.Tables["SEC_RES_PROPERTY"].Rows[i]["GU_NAME"].ToString();
-                        int.TryParse(rdsUserSecurity.Tables["SEC_RES_PROPERTY"].Rows[i]["IS_MULTY"].ToString(), out _multy);
-                        int.TryParse(rdsUserSecurity.Tables["SEC_RES_PROPERTY"].Rows[i]["SEC_INHERITANCE"].ToString(), out _applytoInheritance);
-                        dr = null;
-                        dr = rdsUserSecurity.Tables["SEC_RIGHTS_DEF_PROP"].Select("LOGIN_NAME='" + CTools.CompileSQL(_logiName) + "'");
-                        if (dr != null && dr.Length > 0)
+                        sLoginName = rdsUserSecurity.Tables["SEC_RES_PROPERTY"].Rows[i]["GU_NAME"].ToString();
+                        int.TryParse(rdsUserSecurity.Tables["SEC_RES_PROPERTY"].Rows[i]["IS_MULTY"].ToString(), out iMulty);
+                        int.TryParse(rdsUserSecurity.Tables["SEC_RES_PROPERTY"].Rows[i]["SEC_INHERITANCE"].ToString(), out iInheritenceType);
+                        drcheck = null;
+                        drcheck = rdsUserSecurity.Tables["SEC_RIGHTS_DEF_PROP"].Select("LOGIN_NAME='" + CTools.CompileSQL(sLoginName) + "'");
+                        if (drcheck != null && drcheck.Length > 0)
                         {
-                            if (_applyToSameLevels == 1)
+                            if (iSecurityForCGO == 1)
                             {
-                                if (rds != null && rds.Tables.Count > 0 && rds.Tables[0].Rows.Count > 0)
+                                if (dsTemp != null && dsTemp.Tables.Count > 0 && dsTemp.Tables[0].Rows.Count > 0)
                                 {
-                                    foreach (DataRow _R in rds.Tables[0].Rows)
+                                    foreach (DataRow drObject in dsTemp.Tables[0].Rows)
                                     {
-                                        if (_applytoInheritance == 2)//inheritance for future rows
+                                        if (iInheritenceType == (int)Security_Inheritance.To_Child)//inheritance for future rows
                                         {
-                                            CollectGenealogyLevels(_applytoInheritance, Convert.ToInt32(_R["GENO_KEY"].ToString()), iObject_Type, ref ds, ref oDBManager);
+                                            CollectGenealogyLevels(iInheritenceType, Convert.ToInt32(drObject["GENO_KEY"].ToString()), iObject_Type, ref dsLevels, ref oDBManager);
                                         }
-                                        CreateQueryForUser(_logiName, iObject, iObject_Type, Convert.ToInt32(_R["GENO_KEY"].ToString()), _applytoInheritance, _multy, dr[0], ds, ref oQuery, ref oDBManager);
+                                        CreateQueryForUser(sLoginName, iSecurity_Type, iObject_Type, Convert.ToInt32(drObject["GENO_KEY"].ToString()), iInheritenceType, iMulty, drcheck[0], dsLevels, ref oQuery, ref oDBManager);
                                     }
                                 }
                             }
                             else
                             {
-                                if (iObject == 1)//genealogy
+                                if (iSecurity_Type == (int)CSecurity.Security_Type.Geno_Key)//genealogy
                                 {
-                                    if (_applytoInheritance == 2)//inheritance for future rows
+                                    if (iInheritenceType == (int)Security_Inheritance.To_Child)//inheritance for future rows
                                     {
-                                        CollectGenealogyLevels(_applytoInheritance, _genokey, iObject_Type, ref ds, ref oDBManager);
+                                        CollectGenealogyLevels(iInheritenceType, iGenoObjectId, iObject_Type, ref dsLevels, ref oDBManager);
                                     }
-                                    CreateQueryForUser(_logiName, iObject, iObject_Type, _genokey, _applytoInheritance, _multy, dr[0], ds, ref oQuery, ref oDBManager);
+                                    CreateQueryForUser(sLoginName, iSecurity_Type, iObject_Type, iGenoObjectId, iInheritenceType, iMulty, drcheck[0], dsLevels, ref oQuery, ref oDBManager);
                                 }
-                                if (iObject == 2)//specimen,Documents,Record
+                                if (iSecurity_Type == (int)CSecurity.Security_Type.Object)//specimen,Documents,Record
                                 {
-                                    int.TryParse(rdsUserSecurity.Tables["SEC_RES_PROPERTY"].Rows[0]["APPLY_TO_ALL_CGO"].ToString(), out _applytoAllCGO);
-                                    CreateQueryForUserforObject(_logiName, iObject, iObject_Type, _genokey, _applytoInheritance, _multy, _applytoAllCGO, dr[0], ds, ref oQuery, ref oDBManager);
+                                    int.TryParse(rdsUserSecurity.Tables["SEC_RES_PROPERTY"].Rows[0]["APPLY_TO_ALL_CGO"].ToString(), out iApplyToAllCGO);
+                                    CreateQueryForUserforObject(sLoginName, iSecurity_Type, iObject_Type, iGenoObjectId, iInheritenceType, iMulty, iApplyToAllCGO, drcheck[0], dsLevels, ref oQuery, ref oDBManager);
                                 }
                             }
                         }
@@ -262,44 +262,44 @@ namespace WrenchBizLogic
             }
             finally
             {
-                rds = null;
-                ds = null;
-                squery = null;
+                dsTemp = null;
+                dsLevels = null;
+                strQ = null;
             }
         }
 
-        private void CreateQueryForUser(string sLogiName, int iObject, int iObject_Type, int iGenoKey, int iInheritance, int iMulty, DataRow oSelectedRow, DataSet rdsLevels, ref ArrayList oQuery, ref CDBManager oDBManager)
+        private void CreateQueryForUser(string sLoginName, int iObject, int iObject_Type, int iGenoKey, int iInheritance, int iMulty, DataRow oSelectedRow, DataSet rdsLevels, ref ArrayList oQuery, ref CDBManager oDBManager)
         {
-            StringBuilder art = null;
-            string aut = string.Empty;
-            string[] dss = null;
-            DataSet _rds = null;
-            string _geno = string.Empty;
+            StringBuilder oStrBuilder = null;
+            string sUpdate = string.Empty;
+            string[] strQuery = null;
+            DataSet rdsTemp = null;
+            string strData = string.Empty;
             string _value = string.Empty;
-            bool _genober = false;
+            bool bPickParentValue = false;
             try
             {
                 if (iInheritance == (int)Security_Inheritance.From_Parent)
                 {
-                    _genober = true;
-                    dss = new string[1] { " select * from SEC_GENEALOGY_USER  where  geno_key in(SELECT parent_geno_key  FROM   GENEALOGY WHERE  GENO_KEY =" + iGenoKey + ") and LOGIN_NAME ='" + CTools.CompileSQL(sLogiName) + "' AND OBJECT_TYPE=" + iObject_Type + "" };
-                    _rds = oDBManager.GetData(dss);
-                    if (_rds != null && _rds.Tables.Count > 0 && _rds.Tables[0].Rows.Count > 0)
+                    bPickParentValue = true;
+                    strQuery = new string[1] { " select * from SEC_GENEALOGY_USER  where  geno_key in(SELECT parent_geno_key  FROM   GENEALOGY WHERE  GENO_KEY =" + iGenoKey + ") and LOGIN_NAME ='" + CTools.CompileSQL(sLoginName) + "' AND OBJECT_TYPE=" + iObject_Type + "" };
+                    rdsTemp = oDBManager.GetData(strQuery);
+                    if (rdsTemp != null && rdsTemp.Tables.Count > 0 && rdsTemp.Tables[0].Rows.Count > 0)
                     {
-                        CreateColumnsforUserorGroup(_rds.Tables[0].Rows[0], iMulty, iInheritance, _genober, ref aut);
-                        if (aut.Length > 0)
+                        CreateColumnsforUserorGroup(rdsTemp.Tables[0].Rows[0], iMulty, iInheritance, bPickParentValue, ref sUpdate);
+                        if (sUpdate.Length > 0)
                         {
-                            aut = aut.Substring(0, aut.Length - 1);
-                            art = new StringBuilder();
-                            art.Append("if not exists (select distinct geno_key from SEC_GENEALOGY_USER where geno_key =" + iGenoKey + "and LOGIN_NAME='" + CTools.CompileSQL(sLogiName) + "' and OBJECT_TYPE=" + iObject_Type + ")");
-                            art.Append("insert into SEC_GENEALOGY_USER(GENO_KEY,LOGIN_NAME,OBJECT_TYPE,IS_MODIFIED)values(" + iGenoKey + ",'" + CTools.CompileSQL(sLogiName) + "'," + iObject_Type + ",0)");
-                            art.Append("update SEC_GENEALOGY_USER set " + aut + ",IS_MODIFIED =" + Convert.ToInt32(_rds.Tables[0].Rows[0]["IS_MODIFIED"].ToString()) + " where GENO_KEY =" + iGenoKey + " and LOGIN_NAME ='" + CTools.CompileSQL(sLogiName) + "' ");
-                            art.Append("and OBJECT_TYPE =" + iObject_Type + " ");
-                            art.Append("or (geno_key in(SELECT  geno_key ");
-                            art.Append("FROM  SEC_GENEALOGY_USER ");
-                            art.Append("WHERE  is_modified = " + iGenoKey + " ");
-                            art.Append("AND login_name = '" + CTools.CompileSQL(sLogiName) + "' AND object_type = " + iObject_Type + ") and login_name ='" + CTools.CompileSQL(sLogiName) + "'and object_type =" + iObject_Type + ")");
-                            _genober = false;
+                            sUpdate = sUpdate.Substring(0, sUpdate.Length - 1);
+                            oStrBuilder = new StringBuilder();
+                            oStrBuilder.Append("if not exists (select distinct geno_key from SEC_GENEALOGY_USER where geno_key =" + iGenoKey + "and LOGIN_NAME='" + CTools.CompileSQL(sLoginName) + "' and OBJECT_TYPE=" + iObject_Type + ")");
+                            oStrBuilder.Append("insert into SEC_GENEALOGY_USER(GENO_KEY,LOGIN_NAME,OBJECT_TYPE,IS_MODIFIED)values(" + iGenoKey + ",'" + CTools.CompileSQL(sLoginName) + "'," + iObject_Type + ",0)");
+                            oStrBuilder.Append("update SEC_GENEALOGY_USER set " + sUpdate + ",IS_MODIFIED =" + Convert.ToInt32(rdsTemp.Tables[0].Rows[0]["IS_MODIFIED"].ToString()) + " where GENO_KEY =" + iGenoKey + " and LOGIN_NAME ='" + CTools.CompileSQL(sLoginName) + "' ");
+                            oStrBuilder.Append("and OBJECT_TYPE =" + iObject_Type + " ");
+                            oStrBuilder.Append("or (geno_key in(SELECT  geno_key ");
+                            oStrBuilder.Append("FROM  SEC_GENEALOGY_USER ");
+                            oStrBuilder.Append("WHERE  is_modified = " + iGenoKey + " ");
+                            oStrBuilder.Append("AND login_name = '" + CTools.CompileSQL(sLoginName) + "' AND object_type = " + iObject_Type + ") and login_name ='" + CTools.CompileSQL(sLoginName) + "'and object_type =" + iObject_Type + ")");
+                            bPickParentValue = false;
                         }
                     }
                 }
@@ -307,57 +307,57 @@ namespace WrenchBizLogic
                 {
                     if (oSelectedRow != null)
                     {
-                        CreateColumnsforUserorGroup(oSelectedRow, iMulty, iInheritance, _genober, ref aut);
-                        if (aut.Length > 0)
+                        CreateColumnsforUserorGroup(oSelectedRow, iMulty, iInheritance, bPickParentValue, ref sUpdate);
+                        if (sUpdate.Length > 0)
                         {
-                            aut = aut.Substring(0, aut.Length - 1);
-                            art = new StringBuilder();
+                            sUpdate = sUpdate.Substring(0, sUpdate.Length - 1);
+                            oStrBuilder = new StringBuilder();
                             if (rdsLevels != null && rdsLevels.Tables.Count > 0 && rdsLevels.Tables[0].Rows.Count > 0)
                             {
                                 for (int i = 0; i < rdsLevels.Tables[0].Rows.Count; i++)
                                 {
-                                    if (_geno.Length > 0)
-                                        _geno = rdsLevels.Tables[0].Rows[i]["GENO_KEY"].ToString();
+                                    if (strData.Length > 0)
+                                        strData = rdsLevels.Tables[0].Rows[i]["GENO_KEY"].ToString();
                                     else
-                                        _geno = _geno + "," + rdsLevels.Tables[0].Rows[i]["GENO_KEY"].ToString();
+                                        strData = strData + "," + rdsLevels.Tables[0].Rows[i]["GENO_KEY"].ToString();
 
-                                    art.Append("if not exists (select distinct GENO_KEY from SEC_GENEALOGY_USER where GENO_KEY =" + rdsLevels.Tables[0].Rows[i]["GENO_KEY"].ToString() + "and LOGIN_NAME='" + CTools.CompileSQL(sLogiName) + "'and OBJECT_TYPE=" + iObject_Type + ")");
-                                    art.Append("insert into SEC_GENEALOGY_USER(GENO_KEY,LOGIN_NAME,OBJECT_TYPE,IS_MODIFIED)values(" + rdsLevels.Tables[0].Rows[i]["GENO_KEY"].ToString() + ",'" + CTools.CompileSQL(sLogiName) + "'," + iObject_Type + ",0)");
-                                    art.Append("update SEC_GENEALOGY_USER set " + aut + ",IS_MODIFIED =" + iGenoKey + " where GENO_KEY =" + rdsLevels.Tables[0].Rows[i]["GENO_KEY"].ToString() + " and LOGIN_NAME ='" + CTools.CompileSQL(sLogiName) + "' ");
-                                    art.Append("and OBJECT_TYPE =" + iObject_Type + " ");
+                                    oStrBuilder.Append("if not exists (select distinct GENO_KEY from SEC_GENEALOGY_USER where GENO_KEY =" + rdsLevels.Tables[0].Rows[i]["GENO_KEY"].ToString() + "and LOGIN_NAME='" + CTools.CompileSQL(sLoginName) + "'and OBJECT_TYPE=" + iObject_Type + ")");
+                                    oStrBuilder.Append("insert into SEC_GENEALOGY_USER(GENO_KEY,LOGIN_NAME,OBJECT_TYPE,IS_MODIFIED)values(" + rdsLevels.Tables[0].Rows[i]["GENO_KEY"].ToString() + ",'" + CTools.CompileSQL(sLoginName) + "'," + iObject_Type + ",0)");
+                                    oStrBuilder.Append("update SEC_GENEALOGY_USER set " + sUpdate + ",IS_MODIFIED =" + iGenoKey + " where GENO_KEY =" + rdsLevels.Tables[0].Rows[i]["GENO_KEY"].ToString() + " and LOGIN_NAME ='" + CTools.CompileSQL(sLoginName) + "' ");
+                                    oStrBuilder.Append("and OBJECT_TYPE =" + iObject_Type + " ");
                                 }
                             }
                         }
                     }
                 }
-                if (iInheritance == (int)Security_Inheritance.None || _genober == true)
+                if (iInheritance == (int)Security_Inheritance.None || bPickParentValue == true)
                 {
                     if (oSelectedRow != null)
                     {
-                        CreateColumnsforUserorGroup(oSelectedRow, iMulty, iInheritance, _genober, ref aut);
-                        if (aut.Length > 0)
+                        CreateColumnsforUserorGroup(oSelectedRow, iMulty, iInheritance, bPickParentValue, ref sUpdate);
+                        if (sUpdate.Length > 0)
                         {
-                            aut = aut.Substring(0, aut.Length - 1);
-                            art = new StringBuilder();
-                            art.Append("if not exists (select distinct geno_key from SEC_GENEALOGY_USER where geno_key =" + iGenoKey + "and login_name='" + CTools.CompileSQL(sLogiName) + "'and object_type=" + iObject_Type + ")");
-                            art.Append("insert into SEC_GENEALOGY_USER(geno_key,login_name,object_type,is_modified)values(" + iGenoKey + ",'" + CTools.CompileSQL(sLogiName) + "'," + iObject_Type + ",0)");
-                            art.Append("update SEC_GENEALOGY_USER set " + aut + ",is_modified =" + iGenoKey + " where geno_key =" + iGenoKey + " and login_name ='" + CTools.CompileSQL(sLogiName) + "'and object_type =" + iObject_Type + " ");
-                            art.Append("or (geno_key in(SELECT  geno_key ");
-                            art.Append("FROM  SEC_GENEALOGY_USER ");
-                            art.Append("WHERE  is_modified = " + iGenoKey + " ");
-                            art.Append("AND login_name = '" + CTools.CompileSQL(sLogiName) + "' AND object_type = " + iObject_Type + ") and login_name ='" + CTools.CompileSQL(sLogiName) + "'and object_type =" + iObject_Type + ")");
+                            sUpdate = sUpdate.Substring(0, sUpdate.Length - 1);
+                            oStrBuilder = new StringBuilder();
+                            oStrBuilder.Append("if not exists (select distinct geno_key from SEC_GENEALOGY_USER where geno_key =" + iGenoKey + "and login_name='" + CTools.CompileSQL(sLoginName) + "'and object_type=" + iObject_Type + ")");
+                            oStrBuilder.Append("insert into SEC_GENEALOGY_USER(geno_key,login_name,object_type,is_modified)values(" + iGenoKey + ",'" + CTools.CompileSQL(sLoginName) + "'," + iObject_Type + ",0)");
+                            oStrBuilder.Append("update SEC_GENEALOGY_USER set " + sUpdate + ",is_modified =" + iGenoKey + " where geno_key =" + iGenoKey + " and login_name ='" + CTools.CompileSQL(sLoginName) + "'and object_type =" + iObject_Type + " ");
+                            oStrBuilder.Append("or (geno_key in(SELECT  geno_key ");
+                            oStrBuilder.Append("FROM  SEC_GENEALOGY_USER ");
+                            oStrBuilder.Append("WHERE  is_modified = " + iGenoKey + " ");
+                            oStrBuilder.Append("AND login_name = '" + CTools.CompileSQL(sLoginName) + "' AND object_type = " + iObject_Type + ") and login_name ='" + CTools.CompileSQL(sLoginName) + "'and object_type =" + iObject_Type + ")");
                         }
                     }
                 }
-                if (art != null && art.Length > 0)
+                if (oStrBuilder != null && oStrBuilder.Length > 0)
                 {
-                    oQuery.Add(art.ToString());
+                    oQuery.Add(oStrBuilder.ToString());
                 }
             }
             finally
             {
-                art = null;
-                dss = null;
+                oStrBuilder = null;
+                strQuery = null;
             }
         }
     }

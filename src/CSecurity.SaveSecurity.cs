@@ -421,7 +421,7 @@ namespace WrenchBizLogic
             string strTemp = string.Empty;
             DataSet dsTemp = null;
             DataSet dsLevels = null;
-            int iGenoKey = -1;
+            int iGenoObject = -1;
             try
             {
                 if (
@@ -454,28 +454,28 @@ namespace WrenchBizLogic
                         //...get the GENO_KEY from the genealogy table
                         if (iObject_Type == (int)SecurityObjectType.Project)
                         {
-                            iGenoKey = (int)Objects.Project;
+                            iGenoObject = (int)Objects.Project;
                         }
                         else if (iObject_Type == (int)SecurityObjectType.ProductStructure)
                         {
-                            iGenoKey = (int)Objects.ProductStructrue;
+                            iGenoObject = (int)Objects.ProductStructrue;
                         }
                         else if (iObject_Type == (int)SecurityObjectType.Documents)
                         {
-                            iGenoKey = (int)Objects.Document;
+                            iGenoObject = (int)Objects.Document;
                         }
                         else if (iObject_Type == (int)SecurityObjectType.Task)
                         {
-                            iGenoKey = (int)Objects.Task;
+                            iGenoObject = (int)Objects.Task;
                         }
                         else if (iObject_Type == (int)SecurityObjectType.Part)
                         {
-                            iGenoKey = (int)Objects.Part;
+                            iGenoObject = (int)Objects.Part;
                         }
 
                         strQ[0] = " SELECT GY.GENO_KEY FROM GENEALOGY " +
                                     " GY  INNER JOIN  (SELECT LEVEL_NUMBER,LEVEL_CODE,GENO_KEY FROM GENEALOGY WHERE" +
-                                    " GENO_KEY =" + iGenoObjectId + "AND OBJECT =" + iGenoKey + ") " +
+                                    " GENO_KEY =" + iGenoObjectId + "AND OBJECT =" + iGenoObject + ") " +
                                     " DS ON DS.LEVEL_NUMBER = GY.LEVEL_NUMBER AND DS.LEVEL_CODE = GY.LEVEL_CODE";
                         dsTemp = oDBManager.GetData(strQ);
                     }
@@ -556,7 +556,7 @@ namespace WrenchBizLogic
         /// <param name="oDBManager">CDBManager  parameter-to get teh data</param>
         private void CreateQueryForUserGroup
         (
-            int iGroupCode, int iObject, int iObject_Type, int iGenoKey, int iInheritance, int iMulty,
+            int iGroupCode, int iObject, int iObject_Type, int iGenoObject, int iInheritance, int iMulty,
             DataRow drSelectedRow, DataSet rdsLevels, ref ArrayList oQuery, ref CDBManager oDBManager
         )
         {
@@ -578,7 +578,7 @@ namespace WrenchBizLogic
                     //..............To gEt ParentGenoKey Security
                     strQuery[0] = " select * from SEC_GENEALOGY_USER_GRP  where " +
                         "  geno_key in(SELECT parent_geno_key  FROM   genealogy WHERE  geno_key =" +
-                        iGenoKey + ") and user_group_id =" + iGroupCode +
+                        iGenoObject + ") and user_group_id =" + iGroupCode +
                         " AND OBJECT_TYPE=" + iObject_Type;
                     rdsTemp = oDBManager.GetData(strQuery);
 
@@ -590,14 +590,14 @@ namespace WrenchBizLogic
                         {
                             sUpdate = sUpdate.Substring(0, sUpdate.Length - 1);
                             oStrBuilder = new StringBuilder();
-                            oStrBuilder.Append("if not exists (select distinct geno_key from SEC_GENEALOGY_USER_GRP where geno_key =" + iGenoKey + "and user_group_id=" + iGroupCode + "and OBJECT_TYPE=" + iObject_Type + ")"); //tbUsers
-                            oStrBuilder.Append("insert into SEC_GENEALOGY_USER_GRP(geno_key,user_group_id,OBJECT_TYPE,is_modified)values(" + iGenoKey + "," + iGroupCode + "," + iObject_Type + ",0)");
-                            oStrBuilder.Append("update SEC_GENEALOGY_USER_GRP set " + sUpdate + ",is_modified =" + Convert.ToInt32((rdsTemp.Tables[0].Rows[0]["IS_MODIFIED"].ToString())) + " where geno_key =" + iGenoKey + " and user_group_id =" + iGroupCode + " "); //tbUsers
+                            oStrBuilder.Append("if not exists (select distinct geno_key from SEC_GENEALOGY_USER_GRP where geno_key =" + iGenoObject + "and user_group_id=" + iGroupCode + "and OBJECT_TYPE=" + iObject_Type + ")"); //tbUsers
+                            oStrBuilder.Append("insert into SEC_GENEALOGY_USER_GRP(geno_key,user_group_id,OBJECT_TYPE,is_modified)values(" + iGenoObject + "," + iGroupCode + "," + iObject_Type + ",0)");
+                            oStrBuilder.Append("update SEC_GENEALOGY_USER_GRP set " + sUpdate + ",is_modified =" + Convert.ToInt32((rdsTemp.Tables[0].Rows[0]["IS_MODIFIED"].ToString())) + " where geno_key =" + iGenoObject + " and user_group_id =" + iGroupCode + " "); //tbUsers
                             oStrBuilder.Append("and OBJECT_TYPE =" + iObject_Type + " ");
 
                             oStrBuilder.Append("or (geno_key in(SELECT  geno_key ");
                             oStrBuilder.Append("FROM  SEC_GENEALOGY_USER_GRP ");
-                            oStrBuilder.Append("WHERE  is_modified = " + iGenoKey + " ");
+                            oStrBuilder.Append("WHERE  is_modified = " + iGenoObject + " ");
                             oStrBuilder.Append("AND user_group_id = " + iGroupCode);
                             oStrBuilder.Append(" AND OBJECT_TYPE = " + iObject_Type + ")");
                             oStrBuilder.Append(" and user_group_id =" + iGroupCode + "and ");
@@ -616,7 +616,7 @@ namespace WrenchBizLogic
                         oStrBuilder = new StringBuilder();
                         if (rdsLevels != null && rdsLevels.Tables.Count > 0 && rdsLevels.Tables[0].Rows.Count > 0)
                         {
-                            //................. need to admit the modified column as iGenoKey
+                            //................. need to admit the modified column as iGenoObject
                             for (iTemp = 0; iTemp < rdsLevels.Tables[0].Rows.Count; iTemp++)
                             {
                                 if (strData.Length > 0)
@@ -630,7 +630,7 @@ namespace WrenchBizLogic
 
                                 oStrBuilder.Append("if not exists (select distinct geno_key from SEC_GENEALOGY_USER_GRP where geno_key =" + rdsLevels.Tables[0].Rows[iTemp]["GENO_KEY"].ToString() + "and user_group_id=" + iGroupCode + "and OBJECT_TYPE=" + iObject_Type + ")"); //tbUsers
                                 oStrBuilder.Append("insert into SEC_GENEALOGY_USER_GRP(geno_key,user_group_id,OBJECT_TYPE,is_modified)values(" + rdsLevels.Tables[0].Rows[iTemp]["GENO_KEY"].ToString() + "," + iGroupCode + "," + iObject_Type + ",0)");
-                                oStrBuilder.Append("update SEC_GENEALOGY_USER_GRP set " + sUpdate + ",is_modified =" + iGenoKey + " where geno_key =" + rdsLevels.Tables[0].Rows[iTemp]["GENO_KEY"].ToString() + " and user_group_id =" + iGroupCode + " "); //tbUsers
+                                oStrBuilder.Append("update SEC_GENEALOGY_USER_GRP set " + sUpdate + ",is_modified =" + iGenoObject + " where geno_key =" + rdsLevels.Tables[0].Rows[iTemp]["GENO_KEY"].ToString() + " and user_group_id =" + iGroupCode + " "); //tbUsers
                                 oStrBuilder.Append("and OBJECT_TYPE =" + iObject_Type + " ");
 
                             }
@@ -647,13 +647,13 @@ namespace WrenchBizLogic
                         {
                             sUpdate = sUpdate.Substring(0, sUpdate.Length - 1);
                             oStrBuilder = new StringBuilder();
-                            oStrBuilder.Append("if not exists (select distinct geno_key from SEC_GENEALOGY_USER_GRP where geno_key =" + iGenoKey + "and user_group_id=" + iGroupCode + "and OBJECT_TYPE=" + iObject_Type + ")"); //tbUsers
-                            oStrBuilder.Append("insert into SEC_GENEALOGY_USER_GRP(geno_key,user_group_id,object_type,is_modified)VALUES(" + iGenoKey + "," + iGroupCode + "," + iObject_Type + ",0)");
-                            oStrBuilder.Append("update SEC_GENEALOGY_USER_GRP set " + sUpdate + ",is_modified =" + iGenoKey + " where geno_key =" + iGenoKey + " and user_group_id =" + iGroupCode + "and OBJECT_TYPE =" + iObject_Type + " "); //tbUsers
+                            oStrBuilder.Append("if not exists (select distinct geno_key from SEC_GENEALOGY_USER_GRP where geno_key =" + iGenoObject + "and user_group_id=" + iGroupCode + "and OBJECT_TYPE=" + iObject_Type + ")"); //tbUsers
+                            oStrBuilder.Append("insert into SEC_GENEALOGY_USER_GRP(geno_key,user_group_id,object_type,is_modified)VALUES(" + iGenoObject + "," + iGroupCode + "," + iObject_Type + ",0)");
+                            oStrBuilder.Append("update SEC_GENEALOGY_USER_GRP set " + sUpdate + ",is_modified =" + iGenoObject + " where geno_key =" + iGenoObject + " and user_group_id =" + iGroupCode + "and OBJECT_TYPE =" + iObject_Type + " "); //tbUsers
 
                             oStrBuilder.Append("or (geno_key in(SELECT  geno_key ");
                             oStrBuilder.Append("FROM  SEC_GENEALOGY_USER_GRP ");
-                            oStrBuilder.Append("WHERE  is_modified = " + iGenoKey + " ");
+                            oStrBuilder.Append("WHERE  is_modified = " + iGenoObject + " ");
                             oStrBuilder.Append("AND user_group_id = " + iGroupCode);
                             oStrBuilder.Append(" AND OBJECT_TYPE = " + iObject_Type + ")");
                             oStrBuilder.Append(" and user_group_id =" + iGroupCode + "and ");
