@@ -241,44 +241,44 @@ namespace WrenchBizLogic
         {
             string[] sSQL = null;
             string sGenoObject = string.Empty;
-            int iGetObject = -1;
+            int iGenoObject = -1;
             try
             {
                 // rdsLevels is replaced on every call, so a caller sees only the levels of the
                 // last key asked for.
                 rdsLevels = new DataSet();
                 sSQL = new string[1];
-                // Maps the security object type to the object code used in GENEALOGY: projects 5,
-                // BOM 8, documents 0, tasks 1, parts 2; any other type keeps -1.
-                if (iObject == 1)  // Projects
+                // Maps the security object type to the object code used in GENEALOGY; any other
+                // type keeps -1.
+                if (iObject == (int)SecurityObjectType.Project)
                 {
-                    iGetObject = 5;
+                    iGenoObject = (int)Objects.Project;
                 }
-                else if (iObject == 14) // BOM
+                else if (iObject == (int)SecurityObjectType.ProductStructure)
                 {
-                    iGetObject = 8;
+                    iGenoObject = (int)Objects.ProductStructrue;
                 }
-                else if (iObject == 15) // Document
+                else if (iObject == (int)SecurityObjectType.Documents)
                 {
-                    iGetObject = 0;
+                    iGenoObject = (int)Objects.Document;
                 }
-                else if (iObject == 16) // Tasks
+                else if (iObject == (int)SecurityObjectType.Task)
                 {
-                    iGetObject = 1;
+                    iGenoObject = (int)Objects.Task;
                 }
-                else if (iObject == 17) // Parts
+                else if (iObject == (int)SecurityObjectType.Part)
                 {
-                    iGetObject = 2;
+                    iGenoObject = (int)Objects.Part;
                 }
                 // Inheritance 1 asks for parent levels and 2 for child levels; any other value
                 // leaves sSQL[0] null before it is passed to GetData.
                 if (iInheritance == (int)Security_Inheritance.From_Parent)  // Return only previous level genealogy keys
                 {
-                    sSQL[0] = " GENEALOGY_LEVELS 'PARENTS', " + iGenoKey + ", " + iGetObject;
+                    sSQL[0] = " GENEALOGY_LEVELS 'PARENTS', " + iGenoKey + ", " + iGenoObject;
                 }
                 else if (iInheritance == (int)Security_Inheritance.To_Child)  // Return only child level genealogy keys
                 {
-                    sSQL[0] = " GENEALOGY_LEVELS 'CHILDREN', " + iGenoKey + ", " + iGetObject;
+                    sSQL[0] = " GENEALOGY_LEVELS 'CHILDREN', " + iGenoKey + ", " + iGenoObject;
                 }
                 rdsLevels = oDBManager.GetData(sSQL);
             }
@@ -293,12 +293,12 @@ namespace WrenchBizLogic
         {
             int iApplyTo = -1;
             int iInheritance = -1;
-            int iObject = -1;
-            int iGenoObject = -1;
+            int iSecurity_Type = -1;
+            int iGenoObjectId = -1;
             int iObjectType = -1;
             int iProperty_Index = -1;
             int iIsMulty = -1;
-            int iObjectID = -1;
+            int iGenoObject = -1;
             string[] sSQL = null;
             DataRow[] oRows = null;
             DataSet rdsGenoKeys = null;
@@ -340,8 +340,8 @@ namespace WrenchBizLogic
                     // value that does not parse gives 0.
                     int.TryParse(rdsDefaultProperty.Tables["SEC_RES_PROPERTY"].Rows[0]["APPLY_TO_SAME_LGS"].ToString(), out iApplyTo);
                     int.TryParse(rdsDefaultProperty.Tables["SEC_RES_PROPERTY"].Rows[0]["SEC_INHERITANCE"].ToString(), out iInheritance);
-                    int.TryParse(rdsDefaultProperty.Tables["SEC_RES_PROPERTY"].Rows[0]["SEC_TYPE"].ToString(), out iObject);
-                    int.TryParse(rdsDefaultProperty.Tables["SEC_RES_PROPERTY"].Rows[0]["GENO_OBJECT_ID"].ToString(), out iGenoObject);
+                    int.TryParse(rdsDefaultProperty.Tables["SEC_RES_PROPERTY"].Rows[0]["SEC_TYPE"].ToString(), out iSecurity_Type);
+                    int.TryParse(rdsDefaultProperty.Tables["SEC_RES_PROPERTY"].Rows[0]["GENO_OBJECT_ID"].ToString(), out iGenoObjectId);
                     int.TryParse(rdsDefaultProperty.Tables["SEC_RES_PROPERTY"].Rows[0]["OBJECT_TYPE"].ToString(), out iObjectType);
                     oDtDefProperty = rdsDefaultProperty.Tables["SEC_RIGHTS_DEF_PROP"]; 
                         sSQL = new string[3];
@@ -350,34 +350,34 @@ namespace WrenchBizLogic
                         {
                             if (iObjectType == (int)SecurityObjectType.Project)
                             {
-                                iObjectID = 5;
+                                iGenoObject = (int)Objects.Project;
                             }
                             else if (iObjectType == (int)SecurityObjectType.ProductStructure)
                             {
-                                iObjectID = 8;
+                                iGenoObject = (int)Objects.ProductStructrue;
                             }
                             else if (iObjectType == (int)SecurityObjectType.Documents)
                             {
-                                iObjectID = 0;
+                                iGenoObject = (int)Objects.Document;
                             }
                             else if (iObjectType == (int)SecurityObjectType.Task)
                             {
-                                iObjectID = 1;
+                                iGenoObject = (int)Objects.Task;
                             }
                             else if (iObjectType == (int)SecurityObjectType.Part)
                             {
-                                iObjectID = 2;
+                                iGenoObject = (int)Objects.Part;
                             }
                             // Finds every genealogy key with the same level number and level code
                             // as the selected key, for the object code mapped above.
-                            sSQL[0] = " SELECT GY.GENO_KEY FROM GENEALOGY  GY  INNER JOIN  (SELECT LEVEL_NUMBER,LEVEL_CODE,GENO_KEY FROM GENEALOGY WHERE GENO_KEY =" + iGenoObject + "AND OBJECT =" + iObjectID + ")  DS ON DS.LEVEL_NUMBER = GY.LEVEL_NUMBER AND DS.LEVEL_CODE = GY.LEVEL_CODE";
+                            sSQL[0] = " SELECT GY.GENO_KEY FROM GENEALOGY  GY  INNER JOIN  (SELECT LEVEL_NUMBER,LEVEL_CODE,GENO_KEY FROM GENEALOGY WHERE GENO_KEY =" + iGenoObjectId + "AND OBJECT =" + iGenoObject + ")  DS ON DS.LEVEL_NUMBER = GY.LEVEL_NUMBER AND DS.LEVEL_CODE = GY.LEVEL_CODE";
                             //Get default Document Number, Creation, File Generation Property
                             if (iObjectType == (int)SecurityObjectType.Documents)
                             {
                                 // For documents a second query reads the numbering and file
                                 // settings of the source level so they can be copied to each
                                 // matching level.
-                                sSQL[1] = " select  DOC_NUM_TMPL_ID ,CAN_CHANGE_NUM_LOGIC, USE_FILE_PROJECT , USE_FILE , CHARACTERS_FILE_PROJECT ,  CHARACTERS_FILE , SELECT_DOCUMENT_TEMPLATE  from DP_LEVEL_DOC  WHERE GENO_KEY = " + iGenoObject;
+                                sSQL[1] = " select  DOC_NUM_TMPL_ID ,CAN_CHANGE_NUM_LOGIC, USE_FILE_PROJECT , USE_FILE , CHARACTERS_FILE_PROJECT ,  CHARACTERS_FILE , SELECT_DOCUMENT_TEMPLATE  from DP_LEVEL_DOC  WHERE GENO_KEY = " + iGenoObjectId;
                             }
                             rdsGenoKeys = oDBManager.GetData(sSQL);
                         }
@@ -407,7 +407,7 @@ namespace WrenchBizLogic
                                         {
                                             CollectGenealogyLevels(iInheritance, System.Convert.ToInt32(rdsGenoKeys.Tables[0].Rows[iRow]["GENO_KEY"].ToString()), iObjectType, ref rdsLevels, ref oDBManager);
                                         }
-                                        CreateQueryForDefaultProperties(System.Convert.ToInt32(rdsGenoKeys.Tables[0].Rows[iRow]["GENO_KEY"].ToString()), iObject, iObjectType, iProperty_Index,
+                                        CreateQueryForDefaultProperties(System.Convert.ToInt32(rdsGenoKeys.Tables[0].Rows[iRow]["GENO_KEY"].ToString()), iSecurity_Type, iObjectType, iProperty_Index,
                                                                         iInheritance, iIsMulty, oRows[0], rdsLevels, ref oQuery, ref oDBManager, sClientIP, sLoginName, oDtDefProperty);
                                         // Document settings are copied to every same-level key; an
                                         // empty number value is written as 0 and empty text as ''.
@@ -491,7 +491,7 @@ namespace WrenchBizLogic
                                     {
                                         CollectGenealogyLevels(iInheritance, iProperty_Index, iObjectType, ref rdsLevels, ref oDBManager);
                                     }
-                                    CreateQueryForDefaultProperties(iProperty_Index, iObject, iObjectType, iGenoObject,
+                                    CreateQueryForDefaultProperties(iProperty_Index, iSecurity_Type, iObjectType, iGenoObjectId,
                                                                     iInheritance, iIsMulty, oRows[0], rdsLevels, ref oQuery, ref oDBManager, sClientIP, sLoginName, oDtDefProperty);
                                 }
                             }
