@@ -12,11 +12,11 @@ namespace WrenchBizLogic
         {
 
             StringBuilder sbOutput = null;
-            string sbColumns = String.Empty;
+            string sColumns = String.Empty;
             string[] sQuery = null;
             DataSet dsLevels;
             DataSet rdsQuery;
-            string sbUpdateColumns = String.Empty;
+            string sUpdateColumns = String.Empty;
             string sPreviousValue = String.Empty;
             bool bInhChild = false;
             string mailid = string.Empty;
@@ -31,16 +31,16 @@ namespace WrenchBizLogic
                     dsLevels = oDBManager.GetData(sQuery);
                     if (dsLevels != null && dsLevels.Tables.Count > 0 && dsLevels.Tables[0].Rows.Count > 0)
                     {
-                        CreateColumnsforProperties(dsLevels.Tables[0].Rows[0], ref sbColumns);
+                        CreateColumnsforProperties(dsLevels.Tables[0].Rows[0], ref sColumns);
                         mailid = dsLevels.Tables[0].Rows[0]["IN_MAIL_ID"].ToString();
-                        if (sbColumns.Length > 0)
+                        if (sColumns.Length > 0)
                         {
-                            sbColumns = sbColumns.Substring(0, sbColumns.Length - 1);
+                            sColumns = sColumns.Substring(0, sColumns.Length - 1);
                             if (mailid.Length == 0)
                                 mailid = oSelectedRow["IN_MAIL_ID"].ToString(); //if no mailid given inherit it from selected root
                             sbOutput = new System.Text.StringBuilder();
                             sbOutput.Append("IF NOT EXISTS (Select 1 from DP_LEVEL_DOC  WHERE GENO_KEY =" + iObjectID + "and IN_MAIL_ID ='" + CompileSQL(mailid) + "')UPDATE GENO_FETCH_MAIL SET MAIL_FETCH_ON = NULL WHERE GENO_KEY =" + iObjectID + " ");
-                            sbOutput.Append("update DP_LEVEL_DOC set " + sbColumns + ",is_modified =" + Convert.ToInt32(dsLevels.Tables[0].Rows[0]["GENO_KEY"].ToString()) + " where geno_key =" + iObjectID + "OR is_modified =" + iObjectID + " ");
+                            sbOutput.Append("update DP_LEVEL_DOC set " + sColumns + ",is_modified =" + Convert.ToInt32(dsLevels.Tables[0].Rows[0]["GENO_KEY"].ToString()) + " where geno_key =" + iObjectID + "OR is_modified =" + iObjectID + " ");
                             sbOutput.Append("DELETE FROM DP_LEVEL_DOC_APPR_MAP WHERE GENO_KEY=" + iObjectID + " ");
 
                             sbOutput.Append("INSERT INTO DP_LEVEL_DOC_APPR_MAP (GENO_KEY, APP_STAT_CODE, DESCRIPTION,");
@@ -99,18 +99,18 @@ namespace WrenchBizLogic
                             continue;
                         if (oSelectedRow.Table.Columns[i].ColumnName != "IS_MODIFIED" && oSelectedRow.Table.Columns[i].ColumnName != "GENO_KEY" && oSelectedRow.Table.Columns[i].ColumnName != "IS_INHERITED")
                         {
-                            if (sbColumns.Length == 0)
+                            if (sColumns.Length == 0)
                             {
                                 if (oSelectedRow[i].ToString().Length > 0)
                                 {
                                     if (oSelectedRow.Table.Columns[i].DataType == typeof(string) || (oSelectedRow.Table.Columns[i].DataType == typeof(System.DateTime)))
                                     {
-                                        sbColumns = oSelectedRow.Table.Columns[i].ColumnName + " = " +
+                                        sColumns = oSelectedRow.Table.Columns[i].ColumnName + " = " +
                                             "'" + CompileSQL(oSelectedRow[i].ToString()) + "'" + ",";
                                     }
                                     else
                                     {
-                                        sbColumns = oSelectedRow.Table.Columns[i].ColumnName + " = " +
+                                        sColumns = oSelectedRow.Table.Columns[i].ColumnName + " = " +
                                             oSelectedRow[i].ToString() + ",";
                                     }
                                 }
@@ -120,9 +120,9 @@ namespace WrenchBizLogic
                                 if (oSelectedRow[i].ToString().Length > 0)
                                 {
                                     if (oSelectedRow.Table.Columns[i].DataType == typeof(string) || (oSelectedRow.Table.Columns[i].DataType == typeof(System.DateTime)))
-                                        sbColumns = sbColumns + oSelectedRow.Table.Columns[i].ColumnName + " = " + "'" + CompileSQL(oSelectedRow[i].ToString()) + "'" + ",";
+                                        sColumns = sColumns + oSelectedRow.Table.Columns[i].ColumnName + " = " + "'" + CompileSQL(oSelectedRow[i].ToString()) + "'" + ",";
                                     else
-                                        sbColumns = sbColumns + oSelectedRow.Table.Columns[i].ColumnName + " = " + oSelectedRow[i].ToString() + ",";
+                                        sColumns = sColumns + oSelectedRow.Table.Columns[i].ColumnName + " = " + oSelectedRow[i].ToString() + ",";
                                 }
                                 else
                                 {
@@ -130,9 +130,9 @@ namespace WrenchBizLogic
                                         oSelectedRow.Table.Columns[i].ColumnName == "USE_FILE_PROJECT" ||
                                         oSelectedRow.Table.Columns[i].ColumnName == "USE_FILE" ||
                                         oSelectedRow.Table.Columns[i].ColumnName == "SELECT_DOCUMENT_TEMPLATE")
-                                        sbColumns = sbColumns + oSelectedRow.Table.Columns[i].ColumnName + "= 0,";
+                                        sColumns = sColumns + oSelectedRow.Table.Columns[i].ColumnName + "= 0,";
                                     else if (oSelectedRow.Table.Columns[i].ColumnName == "CAN_CHANGE_NUM_LOGIC")
-                                        sbColumns = sbColumns + oSelectedRow.Table.Columns[i].ColumnName + "= 1,";
+                                        sColumns = sColumns + oSelectedRow.Table.Columns[i].ColumnName + "= 1,";
 
 
                                 }
@@ -140,9 +140,9 @@ namespace WrenchBizLogic
                         }
                     }
 
-                    if (sbColumns.Length > 0)
+                    if (sColumns.Length > 0)
                     {
-                        sbColumns = sbColumns.Substring(0, sbColumns.Length - 1);
+                        sColumns = sColumns.Substring(0, sColumns.Length - 1);
                         sbOutput = new System.Text.StringBuilder();
                         if (rdsLevels != null && rdsLevels.Tables.Count > 0 && rdsLevels.Tables[0].Rows.Count > 0)
                         {
@@ -157,10 +157,10 @@ namespace WrenchBizLogic
                                 DataSet PreviousDataSet = new DataSet();
                                 PreviousDataSet.Tables.Add();
                                 PreviousDataSet.Tables[0].Merge(oDtDefProperty);
-                                GetGenealogyProperties(Convert.ToInt32(rdsLevels.Tables[0].Rows[i]["GENO_KEY"].ToString()), ref CurrentDataSet, ref sbUpdateColumns, ref oDBManager);
-                                LogCreation(Convert.ToInt32(rdsLevels.Tables[0].Rows[i]["GENO_KEY"].ToString()), CurrentDataSet, PreviousDataSet, ref sbUpdateColumns, ref oDBManager, sIPAddress, sLoginName);
+                                GetGenealogyProperties(Convert.ToInt32(rdsLevels.Tables[0].Rows[i]["GENO_KEY"].ToString()), ref CurrentDataSet, ref sUpdateColumns, ref oDBManager);
+                                LogCreation(Convert.ToInt32(rdsLevels.Tables[0].Rows[i]["GENO_KEY"].ToString()), CurrentDataSet, PreviousDataSet, ref sUpdateColumns, ref oDBManager, sIPAddress, sLoginName);
 
-                                sbOutput.Append("update DP_LEVEL_DOC set " + sbColumns + ",is_modified =" + iObjectID + " where geno_key =" + Convert.ToInt32(rdsLevels.Tables[0].Rows[i]["GENO_KEY"].ToString()) + " ");
+                                sbOutput.Append("update DP_LEVEL_DOC set " + sColumns + ",is_modified =" + iObjectID + " where geno_key =" + Convert.ToInt32(rdsLevels.Tables[0].Rows[i]["GENO_KEY"].ToString()) + " ");
                                 if (iObjectID != Convert.ToInt32(rdsLevels.Tables[0].Rows[i]["GENO_KEY"].ToString()))
                                 {
                                     sbOutput.Append("DELETE FROM DP_LEVEL_DOC_APPR_MAP WHERE GENO_KEY=" + Convert.ToInt32(rdsLevels.Tables[0].Rows[i]["GENO_KEY"].ToString()) + " ");
@@ -228,11 +228,11 @@ namespace WrenchBizLogic
                 {
                     if (oSelectedRow != null)
                     {
-                        CreateColumnsforProperties(oSelectedRow, ref sbColumns);
+                        CreateColumnsforProperties(oSelectedRow, ref sColumns);
 
-                        if (sbColumns.Length > 0)
+                        if (sColumns.Length > 0)
                         {
-                            sbColumns = sbColumns.Substring(0, sbColumns.Length - 1);
+                            sColumns = sColumns.Substring(0, sColumns.Length - 1);
                             if (mailid.Length == 0)
                                 mailid = oSelectedRow["IN_MAIL_ID"].ToString(); //if no mailid given inherit it from selected root
                             sQuery = null;
@@ -245,10 +245,10 @@ namespace WrenchBizLogic
                             DataSet PreviousDataSet = new DataSet();
                             PreviousDataSet.Tables.Add();
                             PreviousDataSet.Tables[0].Merge(oDtDefProperty);
-                            GetGenealogyProperties(iObjectID, ref CurrentDataSet, ref sbUpdateColumns, ref oDBManager);
-                            LogCreation(iObjectID, CurrentDataSet, PreviousDataSet, ref sbUpdateColumns, ref oDBManager, sIPAddress, sLoginName);
+                            GetGenealogyProperties(iObjectID, ref CurrentDataSet, ref sUpdateColumns, ref oDBManager);
+                            LogCreation(iObjectID, CurrentDataSet, PreviousDataSet, ref sUpdateColumns, ref oDBManager, sIPAddress, sLoginName);
                             sbOutput.Append("IF NOT EXISTS (Select 1 from DP_LEVEL_DOC  WHERE GENO_KEY =" + iObjectID + "and IN_MAIL_ID ='" + CompileSQL(mailid) + "')UPDATE GENO_FETCH_MAIL SET MAIL_FETCH_ON = NULL WHERE GENO_KEY =" + iObjectID + " ");
-                            sbOutput.Append("update DP_LEVEL_DOC set " + sbColumns + ",is_modified =" + iObjectID + " where geno_key =" + iObjectID + " OR is_modified=" + iObjectID + " ");
+                            sbOutput.Append("update DP_LEVEL_DOC set " + sColumns + ",is_modified =" + iObjectID + " where geno_key =" + iObjectID + " OR is_modified=" + iObjectID + " ");
 
                             if (rdsQuery != null && rdsQuery.Tables.Count > 0 && rdsQuery.Tables[0].Rows.Count > 0)
                             {

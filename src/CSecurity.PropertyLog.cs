@@ -70,7 +70,7 @@ namespace WrenchBizLogic
                                         // The empty-value fallback writes "COL = 2 ," with a space
                                         // before the comma. For example, an empty READ gives "READ
                                         // = 2 ,".
-                                        sQuery = rRow.Table.Columns[i].ColumnName + " = " + 2 + " ,";
+                                        sQuery = rRow.Table.Columns[i].ColumnName + " = " + (int)SecurityAccessValues.Unspecfiled + " ,";
                                     }
                                 }
                                 else if (rRow[i].ToString().Length > 0)
@@ -79,7 +79,7 @@ namespace WrenchBizLogic
                                 }
                                 else
                                 {
-                                    sQuery = sQuery + rRow.Table.Columns[i].ColumnName + " = " + 2 + " ,";
+                                    sQuery = sQuery + rRow.Table.Columns[i].ColumnName + " = " + (int)SecurityAccessValues.Unspecfiled + " ,";
                                 }
                             }
                             else
@@ -92,7 +92,7 @@ namespace WrenchBizLogic
                                     }
                                     else
                                     {
-                                        sQuery = rRow.Table.Columns[i].ColumnName + " = " + 2 + " ,";
+                                        sQuery = rRow.Table.Columns[i].ColumnName + " = " + (int)SecurityAccessValues.Unspecfiled + " ,";
                                     }
                                 }
                                 else if (rRow[i].ToString().Length > 0)
@@ -101,7 +101,7 @@ namespace WrenchBizLogic
                                 }
                                 else
                                 {
-                                    sQuery = sQuery + rRow.Table.Columns[i].ColumnName + " = " + 2 + " ,";
+                                    sQuery = sQuery + rRow.Table.Columns[i].ColumnName + " = " + (int)SecurityAccessValues.Unspecfiled + " ,";
                                 }
                             }
                         }
@@ -131,7 +131,7 @@ namespace WrenchBizLogic
                                         }
                                         else
                                         {
-                                            sQuery = rRow.Table.Columns[i].ColumnName + " = " + 2 + " ,";
+                                            sQuery = rRow.Table.Columns[i].ColumnName + " = " + (int)SecurityAccessValues.Unspecfiled + " ,";
                                         }
                                     }
                                     else if (rRow[i].ToString().Length > 0)
@@ -140,7 +140,7 @@ namespace WrenchBizLogic
                                     }
                                     else
                                     {
-                                        sQuery = sQuery + rRow.Table.Columns[i].ColumnName + " = " + 2 + " ,";
+                                        sQuery = sQuery + rRow.Table.Columns[i].ColumnName + " = " + (int)SecurityAccessValues.Unspecfiled + " ,";
                                     }
                                 }
                             }
@@ -156,7 +156,7 @@ namespace WrenchBizLogic
                                     }
                                     else
                                     {
-                                        sQuery = rRow.Table.Columns[i].ColumnName + " = " + 2 + " ,";
+                                        sQuery = rRow.Table.Columns[i].ColumnName + " = " + (int)SecurityAccessValues.Unspecfiled + " ,";
                                     }
                                 }
                                 else if (rRow[i].ToString().Length > 0)
@@ -165,7 +165,7 @@ namespace WrenchBizLogic
                                 }
                                 else
                                 {
-                                    sQuery = sQuery + rRow.Table.Columns[i].ColumnName + " = " + 2 + " ,";
+                                    sQuery = sQuery + rRow.Table.Columns[i].ColumnName + " = " + (int)SecurityAccessValues.Unspecfiled + " ,";
                                 }
                             }
                         }
@@ -211,7 +211,7 @@ namespace WrenchBizLogic
                                             }
                                             else
                                             {
-                                                sQuery = rRow.Table.Columns[i].ColumnName + " = " + 2 + " ,";
+                                                sQuery = rRow.Table.Columns[i].ColumnName + " = " + (int)SecurityAccessValues.Unspecfiled + " ,";
                                             }
                                         }
                                         else if (rRow[i].ToString().Length > 0)
@@ -220,7 +220,7 @@ namespace WrenchBizLogic
                                         }
                                         else
                                         {
-                                            sQuery = sQuery + rRow.Table.Columns[i].ColumnName + " = " + 2 + " ,";
+                                            sQuery = sQuery + rRow.Table.Columns[i].ColumnName + " = " + (int)SecurityAccessValues.Unspecfiled + " ,";
                                         }
                                     }
                                 }
@@ -238,7 +238,7 @@ namespace WrenchBizLogic
                                     }
                                     else
                                     {
-                                        sQuery = rRow.Table.Columns[i].ColumnName + " = " + 2 + " ,";
+                                        sQuery = rRow.Table.Columns[i].ColumnName + " = " + (int)SecurityAccessValues.Unspecfiled + " ,";
                                     }
                                 }
                                 else if (rRow[i].ToString().Length > 0)
@@ -247,7 +247,7 @@ namespace WrenchBizLogic
                                 }
                                 else
                                 {
-                                    sQuery = sQuery + rRow.Table.Columns[i].ColumnName + " = " + 2 + " ,";
+                                    sQuery = sQuery + rRow.Table.Columns[i].ColumnName + " = " + (int)SecurityAccessValues.Unspecfiled + " ,";
                                 }
                             }
                         }
@@ -271,7 +271,7 @@ namespace WrenchBizLogic
         /// </summary>
         public string CompileSQL(string vsInput)
         {
-            return vsInput.Replace("|", "").Replace("'", "''").Trim().ToString();
+            return vsInput.Replace("|", "").Replace("'", "''").Trim();
         }
 
         /// <summary>
