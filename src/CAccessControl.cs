@@ -144,14 +144,12 @@ namespace WrenchBizLogic
         public CEnum.ReturnCode LogOut(string vsToken, ref DataTable dtLicenseTable)
         {
             CEnum.ReturnCode iRC = CEnum.ReturnCode.FAILED;
-            CTools oTools = new CTools();
             string sMachineId = string.Empty;
             string sLoginId = string.Empty;
-            string sOldLoginId = string.Empty;
             DataRow[] arrDrRow = null;
             try
             {
-                GetTokenValues(ref vsToken, ref sOldLoginId, ref sLoginId);
+                GetTokenValues(ref vsToken, ref sMachineId, ref sLoginId);
                 arrDrRow = dtLicenseTable.Select("LOGIN_ID = '" + sLoginId.Replace("'", "''") + "'");
                 if (arrDrRow != null && arrDrRow.Length > 0)
                 {
@@ -842,11 +840,11 @@ namespace WrenchBizLogic
             string sTokenDecrypted = oCrypto.DecryptString(sToken);
             sTokenDecrypted = sTokenDecrypted.TrimEnd(charsToTrim);
 
-            string sTokenPassword = sTokenDecrypted.Substring(0, sTokenDecrypted.Length - TOKEN_PASSWORD_FORMAT.Length);
-            string sEnctyptedToken = sTokenDecrypted.Substring(sTokenDecrypted.Length - TOKEN_PASSWORD_FORMAT.Length);
-            string sMachineLogindDecrypted = oCrypto.DecryptString(sTokenPassword,sEnctyptedToken).TrimEnd(charsToTrim);
-            sMachineId = sMachineLogindDecrypted.Substring(sMachineLogindDecrypted.IndexOf(",") + 1);
-            sLoginId = sMachineLogindDecrypted.Substring(0,sMachineLogindDecrypted.IndexOf(","));
+            string sEncryptedLogin = sTokenDecrypted.Substring(0, sTokenDecrypted.Length - TOKEN_PASSWORD_FORMAT.Length);
+            string sTokenPassword = sTokenDecrypted.Substring(sTokenDecrypted.Length - TOKEN_PASSWORD_FORMAT.Length);
+            string sLoginMachineDecrypted = oCrypto.DecryptString(sEncryptedLogin,sTokenPassword).TrimEnd(charsToTrim);
+            sMachineId = sLoginMachineDecrypted.Substring(sLoginMachineDecrypted.IndexOf(",") + 1);
+            sLoginId = sLoginMachineDecrypted.Substring(0,sLoginMachineDecrypted.IndexOf(","));
         }
         /// <summary>
         /// Validates token basd on token and dtable

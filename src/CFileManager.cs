@@ -155,9 +155,6 @@ namespace WrenchBizLogic
 
             try
             {
-                CFrameWork loCFW;
-                loCFW = new CFrameWork(ref this.oBaton);               
-               
                 if (GetClientFileDetails(ref dsFileDetails) == CEnum.ReturnCode.SUCCESS)
                 {
                     DataRow[] lodrAddress = dsFileDetails.Tables[0].Select("FILE_NAME='" + sSourceFileName.Trim().Replace("'", "''") + "'");
@@ -167,7 +164,6 @@ namespace WrenchBizLogic
                 lsFilePath =  lsFilePath.TrimEnd(new char[] { '\\' });
 
                 //Build FilePath
-                filePath = sSourceFileName;
                 filePath = Path.Combine(lsFilePath, sSourceFileName);
                 if (!IsInsideFolder(lsFilePath, filePath))
                 {
@@ -195,7 +191,7 @@ namespace WrenchBizLogic
 
         public CEnum.ReturnCode GetClientFileDetails(ref DataSet dsFileDetails)
         {
-            CEnum.ReturnCode liRetVal = (CEnum.ReturnCode)(-1);
+            CEnum.ReturnCode liRetVal = CEnum.ReturnCode.FAILED;
             StringBuilder lsbSQL;
             string lsMsg = string.Empty;
 

@@ -196,15 +196,15 @@ namespace WrenchBizLogic
         public int GetFileInfo(string sFilePath, ref long iFileLength, ref List<string> rlError)
         {
             int liRetVal = -1;
-            System.IO.FileInfo lfiExcel = null;
+            System.IO.FileInfo lfiFile = null;
             iFileLength = 0;
 
             try
             {
                 if (File.Exists(sFilePath))
                 {
-                    lfiExcel = new System.IO.FileInfo(sFilePath);
-                    iFileLength = lfiExcel.Length;
+                    lfiFile = new System.IO.FileInfo(sFilePath);
+                    iFileLength = lfiFile.Length;
                     liRetVal = 1;
                 }
 
@@ -216,7 +216,7 @@ namespace WrenchBizLogic
             }
             finally
             {
-                lfiExcel = null;
+                lfiFile = null;
             }
             return liRetVal;
         }

@@ -17,7 +17,7 @@ namespace WrenchBizLogic
         {
             string sUpdQry = string.Empty;
             DataSet ds_CheckCount = null;
-            Int32 istValue = 0;
+            Int32 iTableIndex = 0;
 
             DataView oDvCopy = new DataView(oDsCharValues.Tables[0]);
             oDvCopy.Sort = "TABLE_ID ASC";
@@ -72,35 +72,35 @@ namespace WrenchBizLogic
                     foreach (DataRow dr in drUpdRows)
                     {
 
-                        istValue = System.Convert.ToInt32(dr["TABLE_ID"].ToString()) - 1;
-                        if (arrsqlUpd[istValue] == string.Empty)
+                        iTableIndex = System.Convert.ToInt32(dr["TABLE_ID"].ToString()) - 1;
+                        if (arrsqlUpd[iTableIndex] == string.Empty)
                         {
-                            arrsqlUpd[istValue] = "UPDATE CUSTOM_OBJECT_CHAR_DETAILS_" + (istValue + 1).ToString().Trim() + " SET ";
-                            sUpdQry = "UPDATE CUSTOM_OBJECT_CHAR_DETAILS_" + (istValue + 1).ToString().Trim() + " SET ";
+                            arrsqlUpd[iTableIndex] = "UPDATE CUSTOM_OBJECT_CHAR_DETAILS_" + (iTableIndex + 1).ToString().Trim() + " SET ";
+                            sUpdQry = "UPDATE CUSTOM_OBJECT_CHAR_DETAILS_" + (iTableIndex + 1).ToString().Trim() + " SET ";
                         }
-                        if (arrsqlUpd[istValue] != sUpdQry)
-                            arrsqlUpd[istValue] = arrsqlUpd[istValue] + ",";
+                        if (arrsqlUpd[iTableIndex] != sUpdQry)
+                            arrsqlUpd[iTableIndex] = arrsqlUpd[iTableIndex] + ",";
 
                         if ((dr["DATA_TYPE"].ToString().Trim() == "3" && (!dr["LOV_TYPE"].ToString().Trim().Equals("1"))))//Check if Datetime
                         {
                             if (dr["CHAR_VALUE"].ToString().Trim() != "")
                             {
-                                arrsqlUpd[istValue] = arrsqlUpd[istValue] + QuoteName(dr["FIELD_NAME"].ToString()) + "='" + System.Convert.ToDateTime(dr["CHAR_VALUE"].ToString().Trim()).ToString("yyyy/MM/dd HH:mm", System.Globalization.CultureInfo.InvariantCulture) + "'";
+                                arrsqlUpd[iTableIndex] = arrsqlUpd[iTableIndex] + QuoteName(dr["FIELD_NAME"].ToString()) + "='" + System.Convert.ToDateTime(dr["CHAR_VALUE"].ToString().Trim()).ToString("yyyy/MM/dd HH:mm", System.Globalization.CultureInfo.InvariantCulture) + "'";
                             }
                             else
                             {
-                                arrsqlUpd[istValue] = arrsqlUpd[istValue] + QuoteName(dr["FIELD_NAME"].ToString()) + "= null";
+                                arrsqlUpd[iTableIndex] = arrsqlUpd[iTableIndex] + QuoteName(dr["FIELD_NAME"].ToString()) + "= null";
                             }
                         }
                         else
                         {
                             if (dr["CHAR_VALUE"].ToString().Trim() != "")
                             {
-                                arrsqlUpd[istValue] = arrsqlUpd[istValue] + QuoteName(dr["FIELD_NAME"].ToString()) + "=N'" + CTools.CompileSQL(dr["CHAR_VALUE"].ToString()) + "'";
+                                arrsqlUpd[iTableIndex] = arrsqlUpd[iTableIndex] + QuoteName(dr["FIELD_NAME"].ToString()) + "=N'" + CTools.CompileSQL(dr["CHAR_VALUE"].ToString()) + "'";
                             }
                             else
                             {
-                                arrsqlUpd[istValue] = arrsqlUpd[istValue] + QuoteName(dr["FIELD_NAME"].ToString()) + "= null";
+                                arrsqlUpd[iTableIndex] = arrsqlUpd[iTableIndex] + QuoteName(dr["FIELD_NAME"].ToString()) + "= null";
                             }
                         }
 
@@ -121,33 +121,33 @@ namespace WrenchBizLogic
                 {
                     foreach (DataRow dr in drUpdRows)
                     {
-                        istValue = System.Convert.ToInt32(dr["TABLE_ID"].ToString()) - 1;
-                        if (arrsqlUpd[istValue] != string.Empty)
-                            arrsqlUpd[istValue] = arrsqlUpd[istValue] + "," + QuoteName(dr["FIELD_NAME"].ToString());
+                        iTableIndex = System.Convert.ToInt32(dr["TABLE_ID"].ToString()) - 1;
+                        if (arrsqlUpd[iTableIndex] != string.Empty)
+                            arrsqlUpd[iTableIndex] = arrsqlUpd[iTableIndex] + "," + QuoteName(dr["FIELD_NAME"].ToString());
                         else
-                            arrsqlUpd[istValue] = "Insert into CUSTOM_OBJECT_CHAR_DETAILS_" + (istValue + 1).ToString().Trim() + "(OBJECT,OBJECT_ID,OBJECT_REV_NO," + QuoteName(dr["FIELD_NAME"].ToString());
-                        if (arrsqlIns[istValue] != string.Empty)
+                            arrsqlUpd[iTableIndex] = "Insert into CUSTOM_OBJECT_CHAR_DETAILS_" + (iTableIndex + 1).ToString().Trim() + "(OBJECT,OBJECT_ID,OBJECT_REV_NO," + QuoteName(dr["FIELD_NAME"].ToString());
+                        if (arrsqlIns[iTableIndex] != string.Empty)
                         {
                             if ((dr["DATA_TYPE"].ToString().Trim() == "3" && (!dr["LOV_TYPE"].ToString().Trim().Equals("1"))))//Check if Datetime
                             {
                                 if (dr["CHAR_VALUE"].ToString().Trim() != "")
                                 {
-                                    arrsqlIns[istValue] = arrsqlIns[istValue] + ",'" + Convert.ToDateTime(dr["CHAR_VALUE"].ToString().Trim()).ToString("yyyy/MM/dd HH:mm", System.Globalization.CultureInfo.InvariantCulture) + "'";
+                                    arrsqlIns[iTableIndex] = arrsqlIns[iTableIndex] + ",'" + Convert.ToDateTime(dr["CHAR_VALUE"].ToString().Trim()).ToString("yyyy/MM/dd HH:mm", System.Globalization.CultureInfo.InvariantCulture) + "'";
                                 }
                                 else
                                 {
-                                    arrsqlIns[istValue] = arrsqlIns[istValue] + ",null";
+                                    arrsqlIns[iTableIndex] = arrsqlIns[iTableIndex] + ",null";
                                 }
                             }
                             else
                             {
                                 if (dr["CHAR_VALUE"].ToString().Trim() != "")
                                 {
-                                    arrsqlIns[istValue] = arrsqlIns[istValue] + ",N'" + CTools.CompileSQL(dr["CHAR_VALUE"].ToString()) + "'";
+                                    arrsqlIns[iTableIndex] = arrsqlIns[iTableIndex] + ",N'" + CTools.CompileSQL(dr["CHAR_VALUE"].ToString()) + "'";
                                 }
                                 else
                                 {
-                                    arrsqlIns[istValue] = arrsqlIns[istValue] + ",null";
+                                    arrsqlIns[iTableIndex] = arrsqlIns[iTableIndex] + ",null";
                                 }
                             }
                         }
@@ -157,22 +157,22 @@ namespace WrenchBizLogic
                             {
                                 if (dr["CHAR_VALUE"].ToString().Trim() != "")
                                 {
-                                    arrsqlIns[istValue] = ObjType + "," + ObjID + "," + iRev_NO + ",'" + Convert.ToDateTime(dr["CHAR_VALUE"].ToString().Trim()).ToString("yyyy/MM/dd HH:mm", System.Globalization.CultureInfo.InvariantCulture) + "'";
+                                    arrsqlIns[iTableIndex] = ObjType + "," + ObjID + "," + iRev_NO + ",'" + Convert.ToDateTime(dr["CHAR_VALUE"].ToString().Trim()).ToString("yyyy/MM/dd HH:mm", System.Globalization.CultureInfo.InvariantCulture) + "'";
                                 }
                                 else
                                 {
-                                    arrsqlIns[istValue] = ObjType + "," + ObjID + "," + iRev_NO + ",null";
+                                    arrsqlIns[iTableIndex] = ObjType + "," + ObjID + "," + iRev_NO + ",null";
                                 }
                             }
                             else
                             {
                                 if (dr["CHAR_VALUE"].ToString().Trim() != "")
                                 {
-                                    arrsqlIns[istValue] = ObjType + "," + ObjID + "," + iRev_NO + ",N'" + CTools.CompileSQL(dr["CHAR_VALUE"].ToString()) + "'";
+                                    arrsqlIns[iTableIndex] = ObjType + "," + ObjID + "," + iRev_NO + ",N'" + CTools.CompileSQL(dr["CHAR_VALUE"].ToString()) + "'";
                                 }
                                 else
                                 {
-                                    arrsqlIns[istValue] = ObjType + "," + ObjID + "," + iRev_NO + ",null";
+                                    arrsqlIns[iTableIndex] = ObjType + "," + ObjID + "," + iRev_NO + ",null";
                                 }
                             }
                         }
@@ -180,7 +180,7 @@ namespace WrenchBizLogic
                     iCntr = 0;
                     for (iCntr = 0; iCntr < maxMapID; iCntr++)
                     {
-                        if (arrsqlIns[iCntr] != string.Empty && !arrsqlIns[iCntr].ToString().ToUpper().StartsWith("UPDATE CUSTOM_OBJECT_CHAR_DETAILS_"))
+                        if (arrsqlIns[iCntr] != string.Empty && !arrsqlIns[iCntr].ToUpper().StartsWith("UPDATE CUSTOM_OBJECT_CHAR_DETAILS_"))
                         {
                             arrsqlIns[iCntr] = arrsqlUpd[iCntr] + ") VALUES (" + arrsqlIns[iCntr] + ")";
                         }
@@ -198,7 +198,7 @@ namespace WrenchBizLogic
         {
             return "[" + sName.Trim().Replace("]", "]]") + "]";
         }
-        private void SaveCustomLovInObjects(ref ArrayList vArrSql, DataTable voDtCustom, int viObject, int viObjecId, int viObjectRev)
+        private void SaveCustomLovInObjects(ref ArrayList vArrSql, DataTable voDtCustom, int viObject, int viObjectId, int viObjectRev)
         {
             string vsSql = string.Empty; ArrayList arrObj = new ArrayList(0); vArrSql = new ArrayList(0);
             Boolean objExists = false;
@@ -209,23 +209,23 @@ namespace WrenchBizLogic
                     objExists = true;
                     viObjectRev = 0;
                 }
-                vArrSql.Add("DELETE FROM CUSTOM_OBJECT_CHAR_LOV_VALUES WHERE OBJECT=" + viObject + " AND OBJECT_REV_NO=" + viObjectRev + " AND OBJECT_ID=" + viObjecId);
+                vArrSql.Add("DELETE FROM CUSTOM_OBJECT_CHAR_LOV_VALUES WHERE OBJECT=" + viObject + " AND OBJECT_REV_NO=" + viObjectRev + " AND OBJECT_ID=" + viObjectId);
                 foreach (DataRow dr in voDtCustom.Rows)
                 {
                     if (objExists)
                     {
                         Int32.TryParse(dr["OBJECT"].ToString(), out  viObject);
-                        Int32.TryParse(dr["OBJECT_ID"].ToString(), out  viObjecId); 
+                        Int32.TryParse(dr["OBJECT_ID"].ToString(), out  viObjectId); 
                         Int32.TryParse(dr["OBJECT_REV_NO"].ToString(), out  viObjectRev);
-                        string sObjKey = viObject + "," + viObjecId + "," + viObjectRev;
+                        string sObjKey = viObject + "," + viObjectId + "," + viObjectRev;
                         if (!arrObj.Contains(sObjKey))
                         {
                             arrObj.Add(sObjKey);
-                            vArrSql.Add("DELETE FROM CUSTOM_OBJECT_CHAR_LOV_VALUES WHERE OBJECT=" + viObject + " AND OBJECT_REV_NO=" + viObjectRev + " AND OBJECT_ID=" + viObjecId);
+                            vArrSql.Add("DELETE FROM CUSTOM_OBJECT_CHAR_LOV_VALUES WHERE OBJECT=" + viObject + " AND OBJECT_REV_NO=" + viObjectRev + " AND OBJECT_ID=" + viObjectId);
                     }
                     }
                     vsSql = "INSERT INTO CUSTOM_OBJECT_CHAR_LOV_VALUES (OBJECT,OBJECT_ID,OBJECT_REV_NO,CHAR_ID,LOV_ID) "
-                     + " VALUES(" + viObject + "," + viObjecId + "," + viObjectRev 
+                     + " VALUES(" + viObject + "," + viObjectId + "," + viObjectRev 
                      + "," + Convert.ToInt64(dr["CHAR_ID"].ToString().Trim()) + "," + Convert.ToInt64(dr["LOV_ID"].ToString().Trim()) + ")";
                     vArrSql.Add(vsSql);
                 }

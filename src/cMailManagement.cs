@@ -422,7 +422,6 @@ namespace WrenchBizLogic
                             {
                                 int iSpecDocID = Convert.ToInt32(sprRow["DOC_ID_ASSO"].ToString()); // only specter file
                                 DataRow dtRowNew = odsDocSpec.Tables["ATTACHMENTS"].NewRow();
-                                dtRowNew = odsDocSpec.Tables["ATTACHMENTS"].NewRow();
                                 dtRowNew["IDOC_ID"] = iSpecDocID;
                                 dtRowNew["REVISION_NO"] = 0;
                                 odsDocSpec.Tables["ATTACHMENTS"].Rows.Add(dtRowNew);
@@ -523,7 +522,6 @@ namespace WrenchBizLogic
                             {
                                 int iSpecDocID = Convert.ToInt32(sprRow["DOC_ID_ASSO"].ToString()); // only specter file
                                 DataRow dtRowNew = odsDocSpec.Tables["ATTACHMENTS"].NewRow();
-                                dtRowNew = odsDocSpec.Tables["ATTACHMENTS"].NewRow();
                                 dtRowNew["IDOC_ID"] = iSpecDocID;
                                 dtRowNew["REVISION_NO"] = 0;
                                 odsDocSpec.Tables["ATTACHMENTS"].Rows.Add(dtRowNew);

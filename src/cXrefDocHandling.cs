@@ -134,9 +134,7 @@ namespace WrenchBizLogic
                 if (alSQL.Count > 0)
                 {
                     string[] sSQLs = new string[alSQL.Count];
-                    int iCount = alSQL.Count;
                     alSQL.CopyTo(sSQLs);
-                    string sError = string.Empty;
                     oDBManager.ExecuteSQL(sSQLs);
                 }
 
@@ -406,7 +404,6 @@ namespace WrenchBizLogic
                             if (alSQL.Count > 0)
                             {
                                 sSQL = new string[alSQL.Count];
-                                int iCount = alSQL.Count;
                                 alSQL.CopyTo(sSQL);
                                 oDBManager.ExecuteSQL(sSQL);
                             }
